@@ -1,0 +1,38 @@
+using Obnotia.Utils;
+
+namespace Game.modules
+{
+	/// <summary>
+	/// One resource entry from the URL list JSON.
+	/// </summary>
+	public class DataUrl
+	{
+		public string strId;
+		public int type;
+		public string path;
+		public string extension;
+		
+		public DataUrl(string id, string path, string extension, int type)
+		{
+			strId = id;
+			this.path = path;
+			this.extension = extension;
+			this.type = type;
+		}
+
+		public DataUrl(System.Collections.Hashtable table)
+		{
+			strId = SCommon.GetString(table, "id");
+			path = SCommon.GetString(table, "path");
+			extension = SCommon.GetString(table, "extension");
+
+			string strType = SCommon.GetString(table, "type");
+			// Maps "text" to 1, "texture" to 2 and "audio" to 3; any other value leaves type at 0.
+			switch(strType) {
+			case "text" : type = 1; break;
+			case "texture" : type = 2; break;
+			case "audio" : type = 3; break;
+			}
+		}
+	}
+}
