@@ -24,7 +24,7 @@ namespace Game
 			m_effects = new List<ClipEffect>();
 		}
 		
-		public ClipEffect Add( string nameClip, float x, float y, MovieClip canvas = null, int loop = 1, ClipEffect.CallbackEffect onEndAnimation = null )
+		public ClipEffect Add( string nameClip, float x = 0f, float y = 0f, MovieClip canvas = null, int loop = 1, ClipEffect.CallbackEffect onEndAnimation = null )
 		{
 			// Without a canvas argument, the manager's default canvas is used.
 			if (canvas == null)

@@ -365,4 +365,12 @@ namespace Game
 		}
 		// ------------------------------------------------------------------
 	}
+
+	// The record ids ("i" tag) the parser reads: the Action ids.
+	static class EnemyActionParser
+	{
+		public const int ACTION_DIZZY = Action.DIZZY, ACTION_BREAK_BLOCK = Action.BREAK_BLOCK, ACTION_BREAK_DODGE = Action.BREAK_DODGE, ACTION_MINI_BREAK = Action.MINI_BREAK;
+		public const int ACTION_STAND_BLOCK = Action.STAND, ACTION_BLOCK = Action.BLOCK, ACTION_STAND_DODGE = Action.DODGE, ACTION_TAUNT = Action.TAUNT, ACTION_POPUP = Action.POPUP;
+		public const int ACTION_HP = Action.HEALTH, ACTION_EXP = Action.EXPERIENCE, ACTION_PARRY_BREAK_TIME = Action.BREAK_PARRY;
+	}
 }

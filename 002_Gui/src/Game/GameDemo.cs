@@ -32,6 +32,8 @@ namespace Game
         public const int CHEAT_MAXIMIZE_STATES = 5;
         public const int CHEAT_UNLIMIT_PERKS = 6;
 
+        public const int SKILL_DAMAGE = Player.SKILL_STRENGHT, SKILL_COOLDOWN = Player.SKILL_SPEED, SKILL_SHIELD = Player.SKILL_SHIELD, SKILL_PERK = Player.SKILL_PERK, SKILL_GLITCH = Player.SKILL_GLITCH;
+
         // Storage keys of the web services registration
         public const string WS_USER_NAME = "ws_username";
         public const string WS_USER_AGE = "ws_userage";

@@ -132,9 +132,9 @@ namespace Game
 
 		protected virtual void OnInit()
 		{
-			AudioManager.instance.PlaySound("lru_mus_level" + (GameDemo.indexLevel + 1), AudioManager.TYPE_MUSIC);
+			AudioManager.instance.PlaySound("lru_mus_level" + (GameDemo.indexLevel + 1));
 
-			Achievements.instance.RegisterEvent(AchievementsView.AVHIEVEMENT_TYPE_CHALLENGE_LEVELS, GameDemo.indexLevel + 1);
+			Achievements.instance.RegisterEvent(Achievements.EVENT_START_LEVEL, GameDemo.indexLevel + 1);
 
 			//Compute Spots.
 			int lastGenerated = -1;
@@ -154,7 +154,7 @@ namespace Game
 				m_spots.Add(new Spot(i + 1, lastGenerated));
 			}
 
-			m_game.hud.SetMode(GuiLabScene.HUD_INTRO);
+			m_game.hud.SetMode(GuiHud.MODE_EMPTY);
 			m_state = ST_INIT;
 			GameDemo.wsAchievements = "00000";
 
@@ -259,15 +259,15 @@ namespace Game
 				{
 					switch (enemyColor)
 					{
-						case Enemy.COLOR_PRIMARY:
+						case Enemy.RED:
 							break;
-						case Enemy.COLOR_VIRUTED:
+						case Enemy.YELLOW:
 							prefab += "_3";
 							break;
-						case Enemy.COLOR_STRESSORED:
+						case Enemy.BLUE:
 							prefab += "_1";
 							break;
-						case Enemy.COLOR_ATROPHIED:
+						case Enemy.GREEN:
 							prefab += "_2";
 							break;
 					}
@@ -371,7 +371,7 @@ namespace Game
 			// makes a second skip a no-op.
 			SApplication.DestroyAndNull(ref m_cutsceneIntroParent);
 			m_cutsceneIntro = null;
-			m_game.hud.SetMode(GuiLabScene.HUD_PLAYING);
+			m_game.hud.SetMode(GuiHud.MODE_GAME);
 			InitFights();
 		}
 
@@ -385,7 +385,7 @@ namespace Game
 
 		protected virtual void InitFights()
 		{
-			m_game.hud.SetMode(GuiLabScene.HUD_PLAYING);
+			m_game.hud.SetMode(GuiHud.MODE_GAME);
 
 			m_player = new Player(GameDemo.idPlayer, m_game, this, PlayerData.GetSkills(GameDemo.idPlayer),
 			                      new Vector3(), new Quaternion());
@@ -406,7 +406,7 @@ namespace Game
 				case ST_INTRO_DIALOG:
 					break;
 				case ST_INTRO_FIGHT:
-					clip = m_game.SetClipEffect("Swf/lru_combatsim_gui.swf:mcGuiMessages02", GuiLabScene.HIERARCHY_GUI_MESSAGE, ST_TRANSITION_CUTSCENE, OnEndClipEffect);
+					clip = m_game.SetClipEffect("Swf/lru_combatsim_gui.swf:mcGuiMessages02", GameDemo.CLIP_EFX_CENTER, ST_TRANSITION_CUTSCENE, OnEndClipEffect);
 
 					if (clip != null)
 					{
@@ -445,9 +445,9 @@ namespace Game
 
 		public void OnPlayerPerkActivated()
 		{
-			Achievements.instance.RegisterEvent(AchievementsView.AVHIEVEMENT_TYPE_PLAYER_PERKS, m_isBossInScene ? 1 : 0);
+			Achievements.instance.RegisterEvent(Achievements.EVENT_PERK, m_isBossInScene ? 1 : 0);
 
-			if (GameDemo.idPlayer == GameDemo.PLAYER_BREE)
+			if (GameDemo.idPlayer == Player.BREE)
 			{
 				AudioManager.instance.PlaySound("snd_lru_player_perk_bree", 2);
 			}
@@ -457,8 +457,8 @@ namespace Game
 			}
 
 			ClipEffect ce = m_game.SetClipEffect("Swf/lru_combatsim_gui.swf:mcGuiMessages03",
-			                                     GuiLabScene.HIERARCHY_GUI_PERK,
-			                                     GuiLabScene.HIERARCHY_WINDOW_PERK);
+			                                     GameDemo.CLIP_EFX_RIGHT_BOTTOM,
+			                                     1);
 
 			if (ce != null)
 			{
@@ -607,38 +607,38 @@ namespace Game
 				m_game.OnWinGame();
 
 				// Save score related to enemies.
-				Stats.instance.SaveRegister(Stats.REGISTER_SCORE_ENEMIES, Stats.instance.GetRegister(Stats.REGISTER_SCORE_ENEMIES) + GameDemo.scoreEnemies);
+				Stats.instance.SaveRegister(Stats.REG_UPGRADE_POINTS, Stats.instance.GetRegister(Stats.REG_UPGRADE_POINTS) + GameDemo.scoreEnemies);
 
 				if (GameDemo.indexLevel + 1 >= GameDemo.TOTAL_LEVELS)
 				{
-					Stats.instance.SaveRegister(Stats.REGISTER_GAME_BEATEN, Stats.instance.GetRegister(Stats.REGISTER_GAME_BEATEN) + 1);
+					Stats.instance.SaveRegister(Stats.REG_END_GAME, Stats.instance.GetRegister(Stats.REG_END_GAME) + 1);
 
 					// The first completion shows the end-game screen; later completions go to
 					// survival.
-					if (Stats.instance.GetRegister(Stats.REGISTER_GAME_BEATEN) == 1)
+					if (Stats.instance.GetRegister(Stats.REG_END_GAME) == 1)
 					{
-						GuiGame.instance.RemoveGame("GuiLabScene", GuiLabScene.HIERARCHY_ENDGAME);
+						GuiGame.instance.RemoveGame("GuiLabScene", GuiManager.SC_ENDCUTSCENE);
 					}
 					else
 					{
-						GuiGame.instance.RemoveGame("GuiLabScene", GuiLabScene.HIERARCHY_SURVIVAL);
+						GuiGame.instance.RemoveGame("GuiLabScene", GuiManager.SC_ENDGAME);
 					}
 				}
 				else
 				{
 					// Only raises the stored highest story level, never lowers it on replays.
-					if (GameDemo.indexLevel + 1 > Stats.instance.GetRegister(Stats.REGISTER_HIGH_LEVEL_STORY))
+					if (GameDemo.indexLevel + 1 > Stats.instance.GetRegister(Stats.REG_MAX_LEVEL_REACHED))
 					{
-						Stats.instance.SaveRegister(Stats.REGISTER_HIGH_LEVEL_STORY, GameDemo.indexLevel + 1);
+						Stats.instance.SaveRegister(Stats.REG_MAX_LEVEL_REACHED, GameDemo.indexLevel + 1);
 					}
 
 					GuiGame.instance.RemoveGame("Labrats_bonus" + (GameDemo.indexLevel + 1),
-					                            GuiLabScene.HIERARCHY_BONUS);
+					                            GuiManager.SC_GAME_BONUS);
 				}
 			}
 			else
 			{
-				GuiGame.instance.RemoveGame("GuiLabScene", GuiLabScene.HIERARCHY_GAMEOVER);
+				GuiGame.instance.RemoveGame("GuiLabScene", GuiManager.SC_TRYAGAIN);
 			}
 		}
 
@@ -679,11 +679,11 @@ namespace Game
 				if (m_dialogsData[0].name == "boss_part1")
 				{
 					m_isBossInScene = true;
-					AudioManager.instance.PlaySound("lru_mus_bossIntro", AudioManager.TYPE_MUSIC);
+					AudioManager.instance.PlaySound("lru_mus_bossIntro");
 					m_isPlayingBossMusic = false;
 					// The boss music still starts, but the boss dialogue is only shown until the
 					// game has been beaten once.
-					setupDialog = Stats.instance.GetRegister(Stats.REGISTER_GAME_BEATEN) == 0;
+					setupDialog = Stats.instance.GetRegister(Stats.REG_END_GAME) == 0;
 				}
 			}
 
@@ -701,7 +701,7 @@ namespace Game
 				// Players who have beaten the game skip the first entry of the first-fight
 				// dialogue when there is a second one.
 				if (m_dialogsData[0].name == "first_fight" && m_dialogsData.Length >= 2
-				    && Stats.instance.GetRegister(Stats.REGISTER_GAME_BEATEN) > 0)
+				    && Stats.instance.GetRegister(Stats.REG_END_GAME) > 0)
 				{
 					m_currentIndexDialogData = 1;
 				}
@@ -727,8 +727,8 @@ namespace Game
 			if (m_dialogsData[m_currentIndexDialogData].name == "boss_part1")
 			{
 				m_game.SetClipEffect("Swf/lru_combatsim_gui.swf:mcGuiFxGlitch02",
-				                     GuiLabScene.HIERARCHY_MESSAGE_GLITCH,
-				                     GuiLabScene.HIERARCHY_GUI_MESSAGE, OnEndClipEffect);
+				                     GameDemo.CLIP_EFX_CENTER,
+				                     1, OnEndClipEffect);
 				return true;
 			}
 			return false;
@@ -857,7 +857,7 @@ namespace Game
 			// from being restarted.
 			if (m_isBossInScene && !m_isPlayingBossMusic && !AudioManager.instance.IsPlayingSound("lru_mus_bossIntro"))
 			{
-				AudioManager.instance.PlaySound("lru_mus_bossmain", AudioManager.TYPE_MUSIC);
+				AudioManager.instance.PlaySound("lru_mus_bossmain");
 				m_isPlayingBossMusic = true;
 			}
 		}

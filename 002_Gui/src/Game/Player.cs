@@ -6,7 +6,6 @@ using Obnotia.Utils;
 
 using Gui;
 using Gui.controls;
-using Gui.animation;
 
 using Obnotia.Game;
 using Obnotia.Xml;
@@ -286,9 +285,9 @@ namespace Game
             
             // The tutorial life bar prompt is skipped while a perk or glitch is active, since the
             // character cannot be changed then.
-            if(m_level.typeLevel == GameDemo.LEVEL_TUTORIAL && clientHealth <= m_tutorialHealthFactor && canChangeCharacter)
+            if(m_level.typeLevel == Level.LEVEL_FIGHT && clientHealth <= m_tutorialHealthFactor && canChangeCharacter)
             {
-                m_game.RegisterEventTutorial(GameDemo.Q_LIFE_BAR);
+                m_game.RegisterEventTutorial(TutorialManager.EVENT_WARNING_HEALTH);
             }
          
         }
@@ -455,15 +454,15 @@ namespace Game
             switch(state)
             {
             case ST_BLOCK_START:
-                if(m_blockDisabled || !m_game.PermitsAction(GameDemo.EV_SHIELD))
+                if(m_blockDisabled || !m_game.PermitsAction(TutorialManager.PLAYER_BLOCK))
                     return false;
                 break;
             case ST_STEP_LEFT:
-                if(m_dodgeDisabled || !m_game.PermitsAction(GameDemo.EV_DODGE_LEFT))
+                if(m_dodgeDisabled || !m_game.PermitsAction(TutorialManager.PLAYER_STEP_LEFT))
                     return false;
                 break;
             case ST_STEP_RIGHT:
-                if(m_dodgeDisabled || !m_game.PermitsAction(GameDemo.EV_DODGE_RIGHT))
+                if(m_dodgeDisabled || !m_game.PermitsAction(TutorialManager.PLAYER_STEP_RIGHT))
                     return false;                                  
                 break;                
                 
@@ -478,14 +477,14 @@ namespace Game
                     // The dodge ends through an event rather than through the animation, because
                     // the step animation leads into the held side state.
                     m_events.ScheduleEvent(EV_END_DODGE, PlayerData.dodgeDuration);    
-                    AudioManager.instance.PlaySound("snd_lru_player_dodge", GameDemo.SOUND_DEFAULT_VOLUMNE); 
+                    AudioManager.instance.PlaySound("snd_lru_player_dodge"); 
                                         
                     break;	
             case ST_ATTACK_LEFT:		
                     // The hit lands partway through the animation, so its delay is divided by the
                     // animation speed; with a hit time of 300 at speed 0.5 it lands after 600.
                     m_events.ScheduleEvent(EV_ATTACK_LEFT, (float)PlayerData.hitTime / (float)globalAnimationSpeed);						
-                    AudioManager.instance.PlaySound("snd_lru_player_punch_l", GameDemo.SOUND_DEFAULT_VOLUMNE);
+                    AudioManager.instance.PlaySound("snd_lru_player_punch_l");
                                         
                     break;
             case ST_ATTACK_CENTER:
@@ -495,7 +494,7 @@ namespace Game
             
             case ST_ATTACK_RIGHT:
                     m_events.ScheduleEvent(EV_ATTACK_RIGHT, (float)PlayerData.hitTime / (float)globalAnimationSpeed);				
-                    AudioManager.instance.PlaySound("snd_lru_player_punch_r", GameDemo.SOUND_DEFAULT_VOLUMNE);
+                    AudioManager.instance.PlaySound("snd_lru_player_punch_r");
                     break;
                     
             case ST_GLITCH:
@@ -530,22 +529,22 @@ namespace Game
             switch(m_state)
             {
             case ST_BLOCK_START:
-                    m_game.OnPlayerAction(GameDemo.EV_SHIELD);
+                    m_game.OnPlayerAction(TutorialManager.PLAYER_BLOCK);
                     break;
             case ST_PERK:
-                    m_game.OnPlayerAction(GameDemo.EV_PERK);
+                    m_game.OnPlayerAction(TutorialManager.PLAYER_PERK);
                     break;            
             case ST_STEP_RIGHT: 
-                    m_game.OnPlayerAction(GameDemo.EV_DODGE_RIGHT);
+                    m_game.OnPlayerAction(TutorialManager.PLAYER_STEP_RIGHT);
                     break;
             case ST_STEP_LEFT:
-                    m_game.OnPlayerAction(GameDemo.EV_DODGE_LEFT);
+                    m_game.OnPlayerAction(TutorialManager.PLAYER_STEP_LEFT);
                     break; 		     
             case ST_ATTACK_LEFT:
-                    m_game.OnPlayerAction(GameDemo.EV_PUNCH);
+                    m_game.OnPlayerAction(TutorialManager.PLAYER_COUNTERPUNCH);
                     break;
             case ST_ATTACK_RIGHT:
-                    m_game.OnPlayerAction(GameDemo.EV_PUNCH);
+                    m_game.OnPlayerAction(TutorialManager.PLAYER_COUNTERPUNCH);
                     break; 
             case ST_ATTACK_CENTER:
                     break;  
@@ -661,17 +660,17 @@ namespace Game
 
             switch(attack)
             {
-                case ST_ATTACK_CENTER: if(!m_game.PermitsAction(GameDemo.EV_HIT_CENTER))
+                case ST_ATTACK_CENTER: if(!m_game.PermitsAction(TutorialManager.PLAYER_ATTACK_CENTER))
                                             return;
                                         break;
                 
                 // Side attacks are allowed if either the side-specific action or the generic punch
                 // is permitted.
-                case ST_ATTACK_LEFT: if(!m_game.PermitsAction(GameDemo.EV_HIT_LEFT) && !m_game.PermitsAction(GameDemo.EV_PUNCH))
+                case ST_ATTACK_LEFT: if(!m_game.PermitsAction(TutorialManager.PLAYER_ATTACK_LEFT) && !m_game.PermitsAction(TutorialManager.PLAYER_COUNTERPUNCH))
                                         return;
                                     break;
                 
-                case ST_ATTACK_RIGHT: if(!m_game.PermitsAction(GameDemo.EV_HIT_RIGHT) && !m_game.PermitsAction(GameDemo.EV_PUNCH))
+                case ST_ATTACK_RIGHT: if(!m_game.PermitsAction(TutorialManager.PLAYER_ATTACK_RIGHT) && !m_game.PermitsAction(TutorialManager.PLAYER_COUNTERPUNCH))
                                         return;
                                     break;
                 
@@ -696,9 +695,9 @@ namespace Game
         
         protected void OnChangeCharacter()
         {
-            if(canChangeCharacter && m_game.PermitsAction(GameDemo.EV_CHANGE))
+            if(canChangeCharacter && m_game.PermitsAction(TutorialManager.PLAYER_SELECT_CHARACTER))
             {
-                m_game.OnPlayerAction(GameDemo.EV_CHANGE);
+                m_game.OnPlayerAction(TutorialManager.PLAYER_SELECT_CHARACTER);
 
                 GuiGame.instance.OnSelectCharacter(); 
 
@@ -730,7 +729,7 @@ namespace Game
             // Blocked hits pass false, so they cause no big camera shake and no perk loss.
             if(isFullHit){
                 // camera shake
-                m_level.DoCameraShake(Level.CAMERASHAKE_BIG);
+                m_level.DoCameraShake(2);
                 
                 IncreasePerkCounter(-PlayerData.perkLossPerHit);
             }
@@ -754,7 +753,7 @@ namespace Game
         
         protected void CancelAttackHits()
         {
-            // Only left and right hit events are cancelled, so a scheduled center hit still lands.
+            // The id range is inclusive, so the left, center and right hit events are all cancelled.
             m_events.CancelEvents(EV_ATTACK_LEFT, EV_ATTACK_RIGHT);
         }
         
@@ -775,7 +774,7 @@ namespace Game
                 return;
             }
             
-            AudioManager.instance.PlaySound("snd_lru_player_block_gethit", GameDemo.SOUND_DEFAULT_VOLUMNE); 
+            AudioManager.instance.PlaySound("snd_lru_player_block_gethit"); 
             
             // create special effect
             m_game.PlayFx(FX_BLOCK, m_level.spot.GetMarker(0), m_level.spot.rotation);    
@@ -788,7 +787,7 @@ namespace Game
                 m_currentState.shield--;
             m_game.hud.SetCountShield(m_currentState.shield, true);    
             
-            m_level.DoCameraShake(Level.CAMERASHAKE_SMALL);
+            m_level.DoCameraShake(1);
             
             // end shield
             if(m_currentState.shield == 0 && m_fxShield != null)
@@ -800,7 +799,7 @@ namespace Game
         
         private void OnPerfectBlockHit()
         {
-            AudioManager.instance.PlaySound("snd_lru_player_block_gethit", GameDemo.SOUND_DEFAULT_VOLUMNE); 
+            AudioManager.instance.PlaySound("snd_lru_player_block_gethit"); 
             
             // create special effect
             m_game.PlayFx(FX_BLOCK, m_level.spot.GetMarker(0), m_level.spot.rotation);    
@@ -808,7 +807,7 @@ namespace Game
             // notify
             m_level.enemy.OnPlayerBlockHit();
             
-            m_level.DoCameraShake(Level.CAMERASHAKE_SMALL);
+            m_level.DoCameraShake(1);
             
         }
         
@@ -927,7 +926,7 @@ namespace Game
 
         protected void OnPerkActivated()
         {
-            if(!m_game.PermitsAction(GameDemo.EV_PERK))
+            if(!m_game.PermitsAction(TutorialManager.PLAYER_PERK))
                 return;
                 
             // check if perk can be initiated
@@ -1032,7 +1031,7 @@ namespace Game
                 m_currentState.perkCounter = PERK_MAX;
                 m_currentState.EnablePerk();
                 
-                m_game.RegisterEventTutorial(GameDemo.Q_LIFE_PERK);
+                m_game.RegisterEventTutorial(TutorialManager.EVENT_PERK_ENABLED);
             }
             
             m_game.hud.SetPlayerPower(m_currentState.perkCounter / PERK_MAX);
@@ -1081,12 +1080,12 @@ namespace Game
                 GotoState(ST_GLITCH);
                 
                 m_game.PlayFx(FX_GLITCH_GOOD, m_level.spot.GetMarker(0), m_level.spot.rotation);
-                AudioManager.instance.PlaySound("snd_lru_player_good_glitch", GameDemo.SOUND_DEFAULT_VOLUMNE); 
+                AudioManager.instance.PlaySound("snd_lru_player_good_glitch"); 
             }
             else
             {
                 m_currentState.ActiveBadGlitch();
-                AudioManager.instance.PlaySound("snd_lru_player_bad_glitch", GameDemo.SOUND_DEFAULT_VOLUMNE); 
+                AudioManager.instance.PlaySound("snd_lru_player_bad_glitch"); 
                 // Bad glitch penalties last until EV_END_GLITCH fires and calls OnEndBadGlitch,
                 // which undoes each hero's penalty.
                 m_events.ScheduleEvent(EV_END_GLITCH, PlayerData.badGlitchTime);
@@ -1165,16 +1164,16 @@ namespace Game
                 switch(m_idPlayer)
                 {
                     case Player.ADAM:
-                        m_game.RegisterEventTutorial(GameDemo.Q_LIFE_BAD_GLITCH_3, time);
+                        m_game.RegisterEventTutorial(TutorialManager.EVENT_ATTACK_WEAK, time);
                         break;
                         
                     case Player.CHASE:
-                        m_game.RegisterEventTutorial(GameDemo.Q_LIFE_BAD_GLITCH_2, time);
+                        m_game.RegisterEventTutorial(TutorialManager.EVENT_SHIELD_LOCKED, time);
                         break;
                         
                     case Player.BREE:
                     case Player.LEO:
-                        m_game.RegisterEventTutorial(GameDemo.Q_LIFE_BAD_GLITCH_1, time);
+                        m_game.RegisterEventTutorial(TutorialManager.EVENT_DODOGE_LOCKED, time);
                         break;
                         
                 }
@@ -1203,20 +1202,20 @@ namespace Game
                     // factor and by the bad glitch factor, which is 0.5 for Adam during a glitch.
                     m_level.enemy.OnPlayerHitLeft(m_enemyFactor * m_damageFactor * m_currentState.hitDamage, m_enemyFactor * m_damageFactor * PlayerData.GetData(m_idPlayer).scratchDamage);
                                         
-                    m_game.OnPlayerAction(GameDemo.EV_HIT_LEFT);
+                    m_game.OnPlayerAction(TutorialManager.PLAYER_ATTACK_LEFT);
                     break;
                     
                 case EV_ATTACK_RIGHT:      
                     m_level.enemy.OnPlayerHitRight(m_enemyFactor * m_damageFactor * m_currentState.hitDamage, m_enemyFactor * m_damageFactor * PlayerData.GetData(m_idPlayer).scratchDamage);
                                         
-                    m_game.OnPlayerAction(GameDemo.EV_HIT_RIGHT);
+                    m_game.OnPlayerAction(TutorialManager.PLAYER_ATTACK_RIGHT);
                     break;    
 
                 case EV_ATTACK_CENTER:       
                     m_level.enemy.OnPlayerHitCenter(m_enemyFactor * m_damageFactor * m_currentState.hitDamage, m_enemyFactor * m_damageFactor * PlayerData.GetData(m_idPlayer).scratchDamage);
                     
-                    m_game.OnPlayerAction(GameDemo.EV_HIT_CENTER);
-                    AudioManager.instance.PlaySound("snd_lru_player_punch_c", GameDemo.SOUND_DEFAULT_VOLUMNE);
+                    m_game.OnPlayerAction(TutorialManager.PLAYER_ATTACK_CENTER);
+                    AudioManager.instance.PlaySound("snd_lru_player_punch_c");
                     break;                                
                     
                 case EV_ATTACK_GLITCH:     
@@ -1229,7 +1228,7 @@ namespace Game
                     m_currentState.ResetGlitches();
                     SetGlitch(0);
                     
-                    AudioManager.instance.PlaySound("snd_lru_player_punch_c", GameDemo.SOUND_DEFAULT_VOLUMNE);
+                    AudioManager.instance.PlaySound("snd_lru_player_punch_c");
                     break;
                         
                 case EV_ENABLE_HITS:        

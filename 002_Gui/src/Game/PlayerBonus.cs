@@ -81,7 +81,7 @@ namespace Game
 			GotoRail(1);
 			// Looping sound that Free stops by the same name; both places must use the same
 			// string.
-			AudioManager.instance.PlaySound("snd_lru_minigame_hover", AudioManager.typeLoop);
+			AudioManager.instance.PlaySound("snd_lru_minigame_hover");
 		}
 
 		/// <summary>
@@ -115,8 +115,8 @@ namespace Game
 		{
 			// Only stand and hit states exist here, so any other state id passed to GotoState has
 			// no skate animation.
-			AddState(STATE_STAND, ANIM_STAND_SKATE, 0, false);
-			AddState(STATE_HIT, 		ANIM_HIT_SKATE, 1, false);
+			AddState(ST_STAND, ANIM_STAND_SKATE, 0, false);
+			AddState(ST_HIT_CENTER, 		ANIM_HIT_SKATE, 1, false);
 		}
 
 		/// <summary>
@@ -130,22 +130,22 @@ namespace Game
 			// An id outside the four cases leaves clip unset and the HUD face unchanged, while the
 			// lookup below still uses the id.
 			switch (m_idPlayer) {
-				case PLAYER_ADAM:
+				case ADAM:
 					clip = Obnotia.Core.SApplication.Instantiate(MODEL_ADAM_SKATE, position, rotation);
 					m_game.hud.SetPlayerFace("adam");
 				break;
 
-				case PLAYER_BREE:
+				case BREE:
 					clip = Obnotia.Core.SApplication.Instantiate(MODEL_BREE_SKATE, position, rotation);
 					m_game.hud.SetPlayerFace("bree");
 				break;
 
-				case PLAYER_CHASE:
+				case CHASE:
 					clip = Obnotia.Core.SApplication.Instantiate(MODEL_CHASE_SKATE, position, rotation);
 					m_game.hud.SetPlayerFace("chase");
 				break;
 
-				case PLAYER_LEO:
+				case LEO:
 					clip = Obnotia.Core.SApplication.Instantiate(MODEL_LEO_SKATE, position, rotation);
 					m_game.hud.SetPlayerFace("leo");
 				break;
@@ -169,7 +169,7 @@ namespace Game
 		protected override void CheckControls()
 		{
 			switch (m_state) {
-				case STATE_STAND:
+				case ST_STAND:
 					// GetKey is checked as well as GetKeyDown, so holding the key requests a move
 					// every frame while standing.
 					if (UnityEngine.Input.GetKeyDown(UnityEngine.KeyCode.LeftArrow)
@@ -182,7 +182,7 @@ namespace Game
 							} else {
 								GotoRail(m_currentRail-1);
 							}
-							m_game.OnPlayerAction(GameDemo.MASK_PLAYER_ACTION_LEFT);
+							m_game.OnPlayerAction(TutorialManager.PLAYER_STEP_LEFT);
 						}
 					} else if (UnityEngine.Input.GetKeyDown(UnityEngine.KeyCode.RightArrow)
 									|| UnityEngine.Input.GetKey(UnityEngine.KeyCode.RightArrow)) {
@@ -196,7 +196,7 @@ namespace Game
 							} else {
 								GotoRail(m_currentRail+1);
 							}
-							m_game.OnPlayerAction(GameDemo.MASK_PLAYER_ACTION_RIGHT);
+							m_game.OnPlayerAction(TutorialManager.PLAYER_STEP_RIGHT);
 						}
 					}
 				break;
@@ -224,7 +224,7 @@ namespace Game
 		public void OnHitBlock(BonusBlock block, float damage)
 		{
 			// The hit animation plays even when no damage is applied below.
-			GotoState(STATE_HIT);
+			GotoState(ST_HIT_CENTER);
 
 			// Invulnerable or invincible players keep full health and skip the damage popup.
 			if (isInvulnerable || GameDemo.cheatInvincible)	return;
@@ -262,21 +262,21 @@ namespace Game
 			bool functional = true;
 
 			switch (type) {
-				case BonusCollectable.TYPE_HEALTH:
+				case BonusItem.TYPE_HEALTH:
 					// update player health by item effect.
 					SetHealth(m_currentState.health + value);
 
 					// trigger event for tutorial.
-					m_game.RegisterEventTutorial(GameDemo.TUTORIAL_HEALTH_PICKED, 3000);
+					m_game.RegisterEventTutorial(TutorialManager.EVENT_BONUS_HEALTH, 3000);
 				break;
 
-				case BonusCollectable.TYPE_EXPERIENCE:
+				case BonusItem.TYPE_EXPERIENCE:
 					// Fractional experience values are truncated, so 2.9 adds 2.
 					m_countExperience += (int)value;
 					m_game.hud.SetBonusPoints(m_countExperience);
 
 					// trigger event for tutorial.
-					m_game.RegisterEventTutorial(GameDemo.TUTORIAL_EXP_PICKED, 3000);
+					m_game.RegisterEventTutorial(TutorialManager.EVENT_BONUS_EXPERIENCE, 3000);
 				break;
 
 				default:
@@ -290,7 +290,7 @@ namespace Game
 				Stats.instance.AddCollectibleCount("0", GameDemo.indexLevel+1, 1);
 
 				int percent = Stats.instance.GetCollectiblePercent("0", GameDemo.indexLevel+1);
-				Achievements.instance.RegisterEvent(Achievements.EVENT_TOTAL_COLLECTIBLE_AMOUNT, percent);
+				Achievements.instance.RegisterEvent(Achievements.EVENT_COLLECT_BONUS, percent);
 			}
 			return functional;
 		}

@@ -77,6 +77,7 @@ namespace Game
 	/// </summary>
 	public class PlayerUpgrades
 	{
+		public enum Skill { STRENGTH, SPEED, SHIELD, PERK, GLITCH }
 		public int damage;
 		public int cooldown;
 		public int shield;
@@ -267,14 +268,14 @@ namespace Game
 			// set upgradable state.
 			m_upgrades = new PlayerUpgrades(this);
 
-			// The array is sized by ENEMY_COLORS, and each color constant must be a valid index in
+			// The array is sized by Enemy.COLORS, and each color constant must be a valid index in
 			// it.
-			m_colorDamages = new float[GameDemo.ENEMY_COLORS];
+			m_colorDamages = new float[Enemy.COLORS];
 			// Percent values are stored as fractions, so 25 becomes 0.25.
-			m_colorDamages[NoteObject.COLOR_RED] = Obnotia.Utils.SCommon.GetFloat(entry, TAG_RED)/100f;
-			m_colorDamages[NoteObject.COLOR_YELLOW] = Obnotia.Utils.SCommon.GetFloat(entry, TAG_YELLOW)/100f;
-			m_colorDamages[NoteObject.COLOR_BLUE] = Obnotia.Utils.SCommon.GetFloat(entry, TAG_BLUE)/100f;
-			m_colorDamages[NoteObject.COLOR_GREEN] = Obnotia.Utils.SCommon.GetFloat(entry, TAG_GREEN)/100f;
+			m_colorDamages[Enemy.RED] = Obnotia.Utils.SCommon.GetFloat(entry, TAG_RED)/100f;
+			m_colorDamages[Enemy.YELLOW] = Obnotia.Utils.SCommon.GetFloat(entry, TAG_YELLOW)/100f;
+			m_colorDamages[Enemy.BLUE] = Obnotia.Utils.SCommon.GetFloat(entry, TAG_BLUE)/100f;
+			m_colorDamages[Enemy.GREEN] = Obnotia.Utils.SCommon.GetFloat(entry, TAG_GREEN)/100f;
 
 			// get initial stat levels from player settings.
 			m_initStrength = Obnotia.Utils.SCommon.GetInt(entry, TAG_INIT_STRENGTH);
@@ -332,16 +333,16 @@ namespace Game
 			string player = Obnotia.Utils.SCommon.GetOptionalString(settings, "player", null);
 			switch (player) {
 				default:
-					GameDemo.idPlayer = GameDemo.PLAYER_ADAM;
+					GameDemo.idPlayer = Player.ADAM;
 				break;
 				case "bree":
-					GameDemo.idPlayer = GameDemo.PLAYER_BREE;
+					GameDemo.idPlayer = Player.BREE;
 				break;
 				case "chase":
-					GameDemo.idPlayer = GameDemo.PLAYER_CHASE;
+					GameDemo.idPlayer = Player.CHASE;
 				break;
 				case "leo":
-					GameDemo.idPlayer = GameDemo.PLAYER_LEO;
+					GameDemo.idPlayer = Player.LEO;
 				break;
 			}
 		}

@@ -86,16 +86,16 @@ namespace Game
 			}
 			
 			m_upgrades=new List<int[]>();
-			for (i=0;i<PlayerData.TOTAL_PLAYERS;i++)
+			for (i=0;i<Player.TYPES;i++)
 			{
-				m_upgrades.Add(new int[PlayerData.SKILL_TOTAL]);
-				m_upgrades[i][PlayerData.SKILL_STRENGTH]=PlayerData.GetData(i).initStrength;
-				m_upgrades[i][PlayerData.SKILL_SPEED]=PlayerData.GetData(i).initSpeed;
-				m_upgrades[i][PlayerData.SKILL_SHIELD]=PlayerData.GetData(i).initShield;
+				m_upgrades.Add(new int[Player.SKILLS]);
+				m_upgrades[i][Player.SKILL_STRENGHT]=PlayerData.GetData(i).initStrength;
+				m_upgrades[i][Player.SKILL_SPEED]=PlayerData.GetData(i).initSpeed;
+				m_upgrades[i][Player.SKILL_SHIELD]=PlayerData.GetData(i).initShield;
 				// Scroll and tool skills start at level 1 for every character; the other three
 				// start at that character's initial data.
-				m_upgrades[i][PlayerData.SKILL_SCROLL]=1;
-				m_upgrades[i][PlayerData.SKILL_TOOL]=1;
+				m_upgrades[i][Player.SKILL_PERK]=1;
+				m_upgrades[i][Player.SKILL_GLITCH]=1;
 				
 			}
 
@@ -315,7 +315,7 @@ namespace Game
 			// reports them as level 1.
 			if (idPlayer<0 || idPlayer>=m_upgrades.Count)
 				return;
-			if (skill<0 || skill>=PlayerData.SKILL_TOTAL)
+			if (skill<0 || skill>=Player.SKILLS)
 				return;
 
 			m_upgrades[idPlayer][skill]=level;
@@ -326,7 +326,7 @@ namespace Game
 		{
 			if (idPlayer<0 || idPlayer>=m_upgrades.Count)
 				return 1;
-			if (skill<0 || skill>=PlayerData.SKILL_TOTAL)
+			if (skill<0 || skill>=Player.SKILLS)
 				return 1;
 			return m_upgrades[idPlayer][skill];
 		}
@@ -365,16 +365,16 @@ namespace Game
 			{
 				m_globalRegisters[i]=0;
 			}
-			for (i=0;i<PlayerData.TOTAL_PLAYERS;i++)
+			for (i=0;i<Player.TYPES;i++)
 			{
-				m_upgrades[i][PlayerData.SKILL_STRENGTH]=PlayerData.GetData(i).initStrength;
-				m_upgrades[i][PlayerData.SKILL_SPEED]=PlayerData.GetData(i).initSpeed;
-				m_upgrades[i][PlayerData.SKILL_SHIELD]=PlayerData.GetData(i).initShield;
-				m_upgrades[i][PlayerData.SKILL_SCROLL]=1;
-				m_upgrades[i][PlayerData.SKILL_TOOL]=1;
+				m_upgrades[i][Player.SKILL_STRENGHT]=PlayerData.GetData(i).initStrength;
+				m_upgrades[i][Player.SKILL_SPEED]=PlayerData.GetData(i).initSpeed;
+				m_upgrades[i][Player.SKILL_SHIELD]=PlayerData.GetData(i).initShield;
+				m_upgrades[i][Player.SKILL_PERK]=1;
+				m_upgrades[i][Player.SKILL_GLITCH]=1;
 				// Pushes the reset levels back into PlayerData so live skills match the wiped
 				// save.
-				for (int j=0;j<PlayerData.SKILL_TOTAL;j++)
+				for (int j=0;j<Player.SKILLS;j++)
 				{
 					PlayerData.UpgradeSkillToLevel(i,j,m_upgrades[i][j]);
 				}
@@ -421,9 +421,9 @@ namespace Game
 					m_levelRegisters[i,j]=SStorage.LoadInt(STRKEY_LEVELREGISTERS+"_"+i+"_"+j,0);
 				}
 			}
-			for (i=0;i<PlayerData.TOTAL_PLAYERS;i++)
+			for (i=0;i<Player.TYPES;i++)
 			{
-				for (j=0;j<PlayerData.SKILL_TOTAL;j++)
+				for (j=0;j<Player.SKILLS;j++)
 				{
 					// A missing key keeps the default from the constructor instead of 0.
 					m_upgrades[i][j]=SStorage.LoadInt(STRKEY_UPGRADES+"_"+i+"_"+j,m_upgrades[i][j]);

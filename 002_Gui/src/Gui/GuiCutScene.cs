@@ -1,5 +1,6 @@
 using Obnotia;
 using Game;
+using Gui.controls;
 using pumpkin.display;
 using pumpkin.events;
 using UnityEngine;

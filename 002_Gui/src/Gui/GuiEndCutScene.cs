@@ -40,7 +40,7 @@ internal class GuiEndCutScene : GuiCutScene
 
 	protected override void OnInit()
 	{
-		Game.AudioManager.instance.PlaySound( "lru_mus_endlevel_game", Game.AudioType.FEEDBACK );
+		Game.AudioManager.instance.PlaySound( "lru_mus_endlevel_game" );
 		GuiManager.instance.SetCurrentSceneCamera( "MainCamera" );
 		GuiManager.instance.PlaySceneCamera( "enterlevel_lab_cam01" );
 

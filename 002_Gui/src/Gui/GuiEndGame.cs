@@ -19,7 +19,7 @@ internal class GuiEndGame : GuiScreen
 
 	public GuiEndGame( string nameClip ) : base( nameClip )
 	{
-		Game.AudioManager.instance.PlaySound( "lru_mus_endlevel_game", Game.AudioType.FEEDBACK );
+		Game.AudioManager.instance.PlaySound( "lru_mus_endlevel_game" );
         AddControl("text", "mcTextTitle", "", "STR_ENDGAME_TITLE");
 		AddControl("text", "mcTextInfo1", "", "STR_EMPTY");
         AddControl("text", "mcTextInfo2", "", "STR_EMPTY");
@@ -68,7 +68,7 @@ internal class GuiEndGame : GuiScreen
 			GetControl("mcLblSubmit").visible = false;
 		}
 
-		if( Game.Stats.instance.GetRegister( (int)Game.Stats.Register.PVP, -1 ) == 1 )
+		if( Game.Stats.instance.GetRegister( (int)Game.Stats.REG_END_GAME, -1 ) == 1 )
 		{
 			mcTextInfo.SetText( "STR_ENDGAME_INFO_1", "", false );
 		}
@@ -77,7 +77,7 @@ internal class GuiEndGame : GuiScreen
 			bool	allTrophies = true;
 			// Stops early at the first level below Amethyst.
 			for( int i = 4; i >= 0 && allTrophies != false; --i )
-				allTrophies = ( Game.Achievements.instance.GetLevelAchievementEarned( i ) >= Game.Achievements.Level.Amethyst );
+				allTrophies = ( Game.Achievements.instance.GetLevelAchievementEarned( i ) >= 3 );
 
 			mcTextInfo.SetText( (allTrophies) ? "STR_ENDGAME_INFO_3" : "STR_ENDGAME_INFO_2", "", false );
 		}
@@ -127,13 +127,13 @@ internal class GuiEndGame : GuiScreen
 
 	protected override void OnOverControl( controls.GuiControl control )
 	{
-		Game.AudioManager.instance.PlaySound( "snd_lru_interface_over", Game.AudioType.FEEDBACK );
+		Game.AudioManager.instance.PlaySound( "snd_lru_interface_over" );
 	}
 
 
 	protected override void OnClickControl( controls.GuiControl control )
 	{
-		Game.AudioManager.instance.PlaySound( "snd_lru_interface_next", Game.AudioType.FEEDBACK );
+		Game.AudioManager.instance.PlaySound( "snd_lru_interface_next" );
 
 		if( control.name == "btnSubmit" )
 		{

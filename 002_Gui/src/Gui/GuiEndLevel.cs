@@ -21,7 +21,7 @@ internal class GuiEndLevel : GuiScreen
 
 	public GuiEndLevel( string nameClip ) : base( nameClip )
 	{
-		Game.AudioManager.instance.PlaySound( "lru_mus_endlevel_game", Game.AudioType.FEEDBACK );
+		Game.AudioManager.instance.PlaySound( "lru_mus_endlevel_game" );
 		SetMainFrame( 15 );
 		AddControl("text", "mcTextTitle", "", "STR_ENDLVL_TITLE");
 		AddControl("text", "mcTxtEnemies_label", "", "STR_ENDLVL_ENEMIES");
@@ -109,7 +109,7 @@ internal class GuiEndLevel : GuiScreen
 
 	protected override void OnOverControl( controls.GuiControl control )
 	{
-		Game.AudioManager.instance.PlaySound( "snd_lru_interface_over", Game.AudioType.FEEDBACK );
+		Game.AudioManager.instance.PlaySound( "snd_lru_interface_over" );
 	}
 
 
@@ -123,12 +123,12 @@ internal class GuiEndLevel : GuiScreen
 		{
 		case "btnNext":
 		case "btnHome":
-			Game.AudioManager.instance.PlaySound( "snd_lru_interface_next", Game.AudioType.FEEDBACK );
+			Game.AudioManager.instance.PlaySound( "snd_lru_interface_next" );
 			SetState( 4 );
 			break;
 
 		case "btnSubmit":
-			Game.AudioManager.instance.PlaySound( "snd_lru_interface_next", Game.AudioType.FEEDBACK );
+			Game.AudioManager.instance.PlaySound( "snd_lru_interface_next" );
 
 			// Stored states now equal the current ones, so submit stays hidden until trophies
 			// change.

@@ -114,10 +114,10 @@ namespace Gui
 			//Create generic transitions
 			m_transitionScene = new GuiTransitionFade(250, OnTransitionSceneIn, OnTransitionSceneOut, false);
 			// Both fades use 250, in the same millisecond units that Update passes.
-			m_genericTransitionFading = new GuiTransitionFade(250);
+			m_genericTransitionFading = new GuiTransitionFade(250, null, null, true, false);
 
 			//Load the settings data
-			m_loaderManager = new LoaderManager("games/labr_spl_act_virtualbattletrainer/settings");
+			m_loaderManager = new LoaderManager("games/labr_spl_act_virtualbattletrainer/settings", "json");
 			m_loaderManager.callbackComplete = OnConfigLoadCompleted;
 			m_loaderManager.callbackError = OnConfigLoadError;
 			m_loaderManager.Load();

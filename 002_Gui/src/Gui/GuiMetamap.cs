@@ -96,17 +96,17 @@ namespace Gui
                     // The level index is read from the clicked button's name in OnLastFrame, not
                     // set here.
                     m_nextScreen = 6;
-					SetState(GuiScreenStates.LAST);
+					SetState(ST_TRANSITION_END);
 					break;
 				case "btnBack":
 					AudioManager.instance.PlaySound("snd_lru_interface_next");
 					m_nextScreen = 3;
-					SetState(GuiScreenStates.LAST);
+					SetState(ST_TRANSITION_END);
 					break;
 				case "btnTrophies":
 					AudioManager.instance.PlaySound("snd_lru_interface_next");
 					m_nextScreen = 5;
-					SetState(GuiScreenStates.LAST);
+					SetState(ST_TRANSITION_END);
 					break;
 				case "btnHome":
 					AudioManager.instance.PlaySound("snd_lru_interface_next");
@@ -120,7 +120,7 @@ namespace Gui
 		protected void OnQuit()
 		{
 			m_nextScreen = 1;
-			SetState(GuiScreenStates.LAST);
+			SetState(ST_TRANSITION_END);
 		}
 
 		protected override void OnLastFrame()
@@ -149,7 +149,7 @@ namespace Gui
 		{
 			switch (m_state)
 			{
-				case GuiScreenStates.INIT:
+				case ST_INIT:
 					// When another animation has ended, the opening animation is queued. The
 					// screen becomes visible only after that one ends too.
 					if (!GuiManager.instance.sceneCamera.animation.isPlaying)
@@ -158,7 +158,7 @@ namespace Gui
 						{
 							SetVisible(true);
 							m_isInTransitionCamera = false;
-							SetState(GuiScreenStates.FIRST);
+							SetState(ST_TRANSITION_INIT);
 						}
 						else 
 						{
@@ -167,7 +167,7 @@ namespace Gui
 					}
 					break;
 
-				case GuiScreenStates.END:
+				case ST_END:
 					if (m_isInTransitionCamera)
 					{
 						// The level scene loads only after the second camera animation ends. While

@@ -38,7 +38,7 @@ namespace Gui
 		{
 			bool isCheck = base.HandleKeyboardEvents();
 
-			if (!isCheck && m_state == GuiScreenStates.UPDATE)
+			if (!isCheck && m_state == ST_MAINFRAME)
 			{
 				if (UnityEngine.Input.GetKeyDown(UnityEngine.KeyCode.Escape))
 				{
@@ -62,11 +62,11 @@ namespace Gui
 			{
 			case "btnOk":
 				AudioManager.instance.PlaySound("snd_lru_interface_next");
-				SetState(GuiScreenStates.LAST);
+				SetState(ST_TRANSITION_END);
 				break;
 			case "btnCancel":
 				AudioManager.instance.PlaySound("snd_lru_interface_resume");
-				SetState(GuiScreenStates.LAST);
+				SetState(ST_TRANSITION_END);
 				break;
 			}
 		}

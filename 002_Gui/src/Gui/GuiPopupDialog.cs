@@ -94,11 +94,11 @@ namespace Gui
 		{
 			bool isCheck = base.HandleKeyboardEvents();
 			
-			if (!isCheck && m_state == GuiScreenStates.UPDATE)
+			if (!isCheck && m_state == ST_MAINFRAME)
 			{
 				if (UnityEngine.Input.GetKeyDown(UnityEngine.KeyCode.Escape))
 				{
-				SetState(GuiScreenStates.LAST);
+				SetState(ST_TRANSITION_END);
 				isCheck = true;
 				}
 			}
@@ -108,7 +108,7 @@ namespace Gui
 		public override void OnPressSkipScreen()
 		{
 			base.OnPressSkipScreen();
-			SetState(GuiScreenStates.LAST);
+			SetState(ST_TRANSITION_END);
 		}
 
 		protected override void OnLastFrame()
@@ -125,14 +125,14 @@ namespace Gui
 		
 		public override void Update (float dt)
 		{
-			if (m_isTimerEnabled && m_state == GuiScreenStates.UPDATE)
+			if (m_isTimerEnabled && m_state == ST_MAINFRAME)
 			{
 				m_timerElapse += dt;
 				// m_timerElapse is never reset in this class. A second SetMessageData on the same
 				// instance counts on from the earlier elapsed time.
 				if (m_timerElapse > m_timeDialog)
 				{
-					SetState(GuiScreenStates.LAST);
+					SetState(ST_TRANSITION_END);
 				}
 			}
 			base.Update(dt);

@@ -26,7 +26,7 @@ namespace Gui
 		{
 			bool isCheck = base.HandleKeyboardEvents();
 			
-			if (!isCheck && m_state == GuiScreenStates.UPDATE)
+			if (!isCheck && m_state == ST_MAINFRAME)
 			{
 			if (UnityEngine.Input.GetKeyDown(UnityEngine.KeyCode.Escape))
 				{
@@ -63,7 +63,7 @@ namespace Gui
 			else
 			{
 				AudioManager.instance.PlaySound("snd_lru_interface_prev");
-				SetState(GuiScreenStates.LAST);
+				SetState(ST_TRANSITION_END);
 			}
 		}
 

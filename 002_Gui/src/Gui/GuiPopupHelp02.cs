@@ -31,7 +31,7 @@ namespace Gui
 		{
 			bool isCheck = base.HandleKeyboardEvents();
 			
-			if (!isCheck && m_state == GuiScreenStates.UPDATE)
+			if (!isCheck && m_state == ST_MAINFRAME)
 			{
 			if (UnityEngine.Input.GetKeyDown(UnityEngine.KeyCode.Escape))
 				{
@@ -66,7 +66,7 @@ namespace Gui
 			else
 			{
 				AudioManager.instance.PlaySound("snd_lru_interface_next");
-				SetState(GuiScreenStates.LAST);
+				SetState(ST_TRANSITION_END);
 			}
 		}
 		

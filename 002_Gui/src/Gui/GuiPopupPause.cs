@@ -38,7 +38,7 @@ namespace Gui
 		{
 			bool isCheck = base.HandleKeyboardEvents();
 			
-			if (!isCheck && m_state == GuiScreenStates.UPDATE)
+			if (!isCheck && m_state == ST_MAINFRAME)
 			{
 				if (UnityEngine.Input.GetKeyDown(UnityEngine.KeyCode.Escape))
 				{
@@ -62,7 +62,7 @@ namespace Gui
 			{
 			case "btnContinue":
 				AudioManager.instance.PlaySound("snd_lru_interface_resume");
-				SetState(GuiScreenStates.LAST);
+				SetState(ST_TRANSITION_END);
 				break;
 			case "btnReset":
 				AudioManager.instance.PlaySound("snd_lru_interface_next");
@@ -95,12 +95,12 @@ namespace Gui
 		
 		private void OnRestartLevel()
 		{
-			SetState(GuiScreenStates.LAST);
+			SetState(ST_TRANSITION_END);
 		}
 
 		private void OnQuitLevel()
 		{
-			SetState(GuiScreenStates.LAST);
+			SetState(ST_TRANSITION_END);
 		}
 		
 		protected override void OnLastFrame()
@@ -116,15 +116,15 @@ namespace Gui
 				GuiGame.enableFirstHelp = false;
 				if (GuiGame.instance.game.isLevelBonus)
 				{
-					GuiManager.instance.LoadScene("Labrats_bonus" + (GameDemo.indexLevel +1), GuiScreens.GAME_BONUS);
+					GuiManager.instance.LoadScene("Labrats_bonus" + (GameDemo.indexLevel +1), GuiManager.SC_GAME_BONUS);
 				}
 				else
 				{
-					GuiManager.instance.LoadScene("Labrats_Lv" + (GameDemo.indexLevel +1), GuiScreens.GAME_MISSION);				
+					GuiManager.instance.LoadScene("Labrats_Lv" + (GameDemo.indexLevel +1), GuiManager.SC_GAME);				
 				}
 				break;
 			case "btnQuit":
-				GuiManager.instance.LoadScene("SceneContent", GuiScreens.MAIN_MENU);
+				GuiManager.instance.LoadScene("SceneContent", GuiManager.SC_MAINMENU);
 				break;
 			}
 			GuiGame.instance.OnPause(false);

@@ -79,7 +79,7 @@ namespace Gui
 			
 			// Return and Tab are handled only while the form is in the UPDATE state and the base
 			// class has not used the key.
-			if (isCheck || m_state != GuiScreenStates.UPDATE) return isCheck;
+			if (isCheck || m_state != ST_MAINFRAME) return isCheck;
 
 			if (UnityEngine.Input.GetKeyDown(UnityEngine.KeyCode.Return))
 			{
@@ -180,13 +180,13 @@ namespace Gui
 				if (ValidateFields())
 				{
 					GameDemo.SaveWebServicesRegistration(true);
-					SetState(GuiScreenStates.LAST);
+					SetState(ST_TRANSITION_END);
 				}
 				break;
 			case "btnNo":
 				AudioManager.instance.PlaySound("snd_lru_interface_next");
 				GameDemo.SaveWebServicesRegistration(false);
-				SetState(GuiScreenStates.LAST);
+				SetState(ST_TRANSITION_END);
 				break;
 			case "btnStateCombo":
 				m_comboBox.visible = !m_comboBox.visible;
@@ -214,7 +214,7 @@ namespace Gui
 		public override void Update (float dt)
 		{
 			// Focus is set to the name field on every frame of the FIRST state, not only once.
-			if (m_state == GuiScreenStates.FIRST)
+			if (m_state == ST_TRANSITION_INIT)
 			{
 				m_textName.stage.focus = m_textName;
 			}
@@ -225,7 +225,7 @@ namespace Gui
 				// A click outside the combo box closes it. Clicks on the combo button itself are
 				// ignored here so its toggle is not undone.
 				if (UnityEngine.Input.GetMouseButtonDown(0) &&
-				    m_btnState.GetState() != GuiControlStates.DOWN &&
+				    m_btnState.GetState() != controls.GuiControl.STATE_DOWN &&
 				    !m_comboBox.HitTest(UnityEngine.Input.mousePosition.x, 683f - UnityEngine.Input.mousePosition.y))
 				{
 					m_comboBox.visible = false;

@@ -77,7 +77,7 @@ namespace Gui
 			bool processEvent = base.HandleKeyboardEvents();
 			// Return submits only when the base handler did not consume the key and the screen is
 			// fully running, so it cannot fire during opening or closing.
-			if( !processEvent && m_state == STATE_RUNNING && UnityEngine.Input.GetKeyDown(UnityEngine.KeyCode.Return) )
+			if( !processEvent && m_state == ST_MAINFRAME && UnityEngine.Input.GetKeyDown(UnityEngine.KeyCode.Return) )
 			{
 				OnClickControl( GetControl("btnEnter") );
 				processEvent = true;
@@ -88,7 +88,7 @@ namespace Gui
 
 		protected bool OnValidCodeEntered(int code)
 		{
-			Game.AudioManager.instance.PlaySound("snd_lru_scenario_code_right", Game.AudioManager.TYPE_INTERFACE);
+			Game.AudioManager.instance.PlaySound("snd_lru_scenario_code_right");
 			// choose a case
 			string message = "";
 			// Cheat ids passed on are the code index plus one, e.g. CODE_LEO (0) enables cheat 1.
@@ -140,7 +140,7 @@ namespace Gui
 			GetControl<GuiText>("mcTxtMessage3").SetText("STR_EMPTY", "");
 			// Focus is handed back on the next Update so the player can retype straight away.
 			m_returnTextFocus = true;
-			Game.AudioManager.instance.PlaySound("snd_lru_scenario_code_wrong", Game.AudioManager.TYPE_INTERFACE);
+			Game.AudioManager.instance.PlaySound("snd_lru_scenario_code_wrong");
 		}
 
 		public override void OnPressSkipScreen()
@@ -151,7 +151,7 @@ namespace Gui
 
 		protected override void OnOverControl(GuiControl control)
 		{
-			Game.AudioManager.instance.PlaySound("snd_lru_interface_over", Game.AudioManager.TYPE_INTERFACE);
+			Game.AudioManager.instance.PlaySound("snd_lru_interface_over");
 		}
 
 		protected override void OnClickControl(GuiControl control)
@@ -159,8 +159,8 @@ namespace Gui
 			switch( control.name )
 			{
 			case "btnCancel":
-				Game.AudioManager.instance.PlaySound("snd_lru_interface_resume", Game.AudioManager.TYPE_INTERFACE);
-				SetState(STATE_CLOSING);
+				Game.AudioManager.instance.PlaySound("snd_lru_interface_resume");
+				SetState(ST_TRANSITION_END);
 				break;
 
 			case "btnEnter":
@@ -190,7 +190,7 @@ namespace Gui
 		
 		public override void Update(float dt)
 		{
-			if( m_state == STATE_RUNNING )
+			if( m_state == ST_MAINFRAME )
 			{
 				if( m_returnTextFocus )
 				{

@@ -135,7 +135,7 @@ namespace Gui
 
 		protected void OnCharacterSelected(pumpkin.events.CEvent ev)
 		{
-			Game.AudioManager.instance.PlaySound("snd_lru_interface_next", AudioManager.TYPE_INTERFACE);
+			Game.AudioManager.instance.PlaySound("snd_lru_interface_next");
 			if( m_clipCharOver != null )
 			{
 				for( int i = m_btnCharacters.Length-1; i >= 0; --i ) 
@@ -152,15 +152,15 @@ namespace Gui
 
 		protected override void OnOverControl(GuiControl control)
 		{
-			Game.AudioManager.instance.PlaySound("snd_lru_interface_over", AudioManager.TYPE_INTERFACE);
+			Game.AudioManager.instance.PlaySound("snd_lru_interface_over");
 		}
 
 		protected override void OnClickControl(GuiControl control)
 		{
-			Game.AudioManager.instance.PlaySound("snd_lru_interface_next", AudioManager.TYPE_INTERFACE);
+			Game.AudioManager.instance.PlaySound("snd_lru_interface_next");
 			base.OnClickControl(control);
 
-			SetState(STATE_CLOSING);
+			SetState(ST_TRANSITION_END);
 		}
 		
 		protected override void OnLastFrame()
@@ -169,16 +169,16 @@ namespace Gui
 			switch (m_indexCharSelected)
 			{
 				case INDEX_CHAR_ADAM:
-					indexChar = Game.GameDemo.IDCHAR_ADAM;
+					indexChar = Game.Player.ADAM;
 					break;
 				case INDEX_CHAR_BREE:
-					indexChar = Game.GameDemo.IDCHAR_BREE;
+					indexChar = Game.Player.BREE;
 					break;
 				case INDEX_CHAR_CHASE:
-					indexChar = Game.GameDemo.IDCHAR_CHASE;
+					indexChar = Game.Player.CHASE;
 					break;
 				case INDEX_CHAR_LEO:
-					indexChar = Game.GameDemo.IDCHAR_LEO;
+					indexChar = Game.Player.LEO;
 					break;
 			}
 
@@ -212,7 +212,7 @@ namespace Gui
 				else if( UnityEngine.Input.GetKeyDown(UnityEngine.KeyCode.C) || UnityEngine.Input.GetKeyDown(UnityEngine.KeyCode.Escape) )
 				{
 					// close this popup
-					Game.AudioManager.instance.PlaySound("snd_lru_interface_next", AudioManager.TYPE_INTERFACE);
+					Game.AudioManager.instance.PlaySound("snd_lru_interface_next");
 					OnLastFrame();
 				}
 			}
@@ -233,7 +233,7 @@ namespace Gui
 				if( keySelected >= 0 && m_indexCharSelected == keySelected )
 				{		
 					// close this popup
-					Game.AudioManager.instance.PlaySound("snd_lru_interface_next", AudioManager.TYPE_INTERFACE);
+					Game.AudioManager.instance.PlaySound("snd_lru_interface_next");
 					OnLastFrame();
 				}
 			}

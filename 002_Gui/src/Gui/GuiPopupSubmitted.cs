@@ -47,7 +47,7 @@ namespace Gui {
 		
 		protected override void OnOverControl(GuiControl control)
 		{
-			Game.AudioManager.instance.PlaySound("snd_lru_interface_over", Game.AudioManager.TYPE_INTERFACE);
+			Game.AudioManager.instance.PlaySound("snd_lru_interface_over");
 		}
 
 		protected override void OnClickControl(GuiControl control)
@@ -57,8 +57,8 @@ namespace Gui {
 			switch( control.name )
 			{
 			case "btnNext":
-				Game.AudioManager.instance.PlaySound("snd_lru_interface_next", Game.AudioManager.TYPE_INTERFACE);
-				SetState(STATE_CLOSING);
+				Game.AudioManager.instance.PlaySound("snd_lru_interface_next");
+				SetState(ST_TRANSITION_END);
 				break;
 			}
 		}

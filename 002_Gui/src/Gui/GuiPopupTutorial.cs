@@ -18,7 +18,7 @@ namespace Gui
 		public bool isInMainFrame
 		{
 			get {
-				return m_state == GuiScreen.STATE_RUNNING;
+				return m_state == GuiScreen.ST_MAINFRAME;
 			}
 		}
 		
@@ -62,8 +62,8 @@ namespace Gui
 		public void SetCompleted()
 		{
 			// Guard keeps a repeated completion from restarting the ending animation.
-			if( m_state != STATE_ENDING && m_state != STATE_END )
-				SetState(STATE_ENDING);
+			if( m_state != ST_TRANSITION_END && m_state != ST_END )
+				SetState(ST_TRANSITION_END);
 		}
 
 		public override void SetPause(bool pause)
@@ -79,12 +79,12 @@ namespace Gui
 
 		public override void Update(float dt)
 		{
-			if( m_state == STATE_RUNNING && m_timer > 0 )
+			if( m_state == ST_MAINFRAME && m_timer > 0 )
 			{
 				m_timer -= dt;
 				if( m_timer <= 0 )
 				{
-					SetState(STATE_ENDING);
+					SetState(ST_TRANSITION_END);
 				}
 			}
 

@@ -341,7 +341,7 @@ namespace Gui {
 			 		break;
 			 	case "btnNext":
 			 	case "btnUpgrade":
-			 		SetState(STATE_FADE_OUT);
+			 		SetState(ST_TRANSITION_END);
 			 		break;
 			}
 		}
@@ -399,7 +399,7 @@ namespace Gui {
 			if (flag)
 				return true;
 			
-			if (m_state == STATE_IDDLE && Input.anyKeyDown) {
+			if (m_state == ST_MAINFRAME && Input.anyKeyDown) {
 				if (Input.GetKeyDown(KeyCode.RightArrow)) {
 					OnClickControl(GetControl("btnRight"));
 					flag = true;
@@ -416,7 +416,7 @@ namespace Gui {
 		
 		public override void Update(float dt) {
 			switch (m_state) {
-				case STATE_FADE_IN:
+				case ST_INIT:
 					// camera is not playing
 					if (!m_guiManager.sceneCamera.animation.isPlaying) {
 						SetVisible(true);

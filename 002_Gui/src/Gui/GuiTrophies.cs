@@ -110,7 +110,7 @@ namespace Gui {
 		public override bool HandleKeyboardEvents() {
 			bool flag = base.HandleKeyboardEvents();
 			if (!flag) {
-				if (m_state == STATE_IDDLE && UnityEngine.Input.anyKeyDown) {
+				if (m_state == ST_MAINFRAME && UnityEngine.Input.anyKeyDown) {
 					if (UnityEngine.Input.GetKeyDown(UnityEngine.KeyCode.RightArrow)) {
 						OnClickControl(GetControl("btnRight"));
 						flag = true;
@@ -140,7 +140,7 @@ namespace Gui {
 			switch (control.name) {
 				case "btnBack":
 					Game.AudioManager.instance.PlaySound("snd_lru_interface_prev", 2);
-					SetState(Gui.GuiScreen.STATE_FADE_OUT);
+					SetState(Gui.GuiScreen.ST_TRANSITION_END);
 					break;
 				case "btnRight":
 					Game.AudioManager.instance.PlaySound("snd_lru_interface_next", 2);

@@ -58,11 +58,11 @@ namespace Gui {
 			switch (control.name) {
 				case "btnHome":
 				 	Game.AudioManager.instance.PlaySound("snd_lru_interface_next", 2);
-					SetState(Gui.GuiScreen.STATE_FADE_OUT);
+					SetState(Gui.GuiScreen.ST_TRANSITION_END);
 					break;
 			 	case "btnRetry":
 			 		Game.AudioManager.instance.PlaySound("snd_lru_interface_resume", 2);
-			 		SetState(Gui.GuiScreen.STATE_FADE_OUT);
+			 		SetState(Gui.GuiScreen.ST_TRANSITION_END);
 					break;
 			}
 		}
@@ -82,7 +82,7 @@ namespace Gui {
 		
 		public override void Update(float dt) {
 			switch (m_state) {
-				case STATE_FADE_IN:
+				case ST_INIT:
 					// camera is not playing
 					if (!GuiManager.instance.sceneCamera.animation.isPlaying) {
 						SetVisible(true);

@@ -50,7 +50,7 @@ namespace Gui
 		public GuiUpgrade(string nameClip) : base(nameClip)
 		{
 			// Starts the looping menu music as soon as the screen is built.
-			AudioManager.instance.PlaySound("lru_mus_menu_loop", AudioManager.SoundType.LOOP);
+			AudioManager.instance.PlaySound("lru_mus_menu_loop");
 
 			//Text
 			AddControl("text"	, "mcTextSpeed"			, "", "STR_UPGRADE_SPEED");
@@ -151,7 +151,7 @@ namespace Gui
 			m_pendingPurchase = false;
 			// Points are read once here; later purchases spend from this local copy until they are
 			// saved.
-			m_totalPoints = Stats.instance.GetRegister(Stats.REGISTERS.POINTS_PERKS);
+			m_totalPoints = Stats.instance.GetRegister(Stats.REG_UPGRADE_POINTS);
 			(GetControl("mcTextAvailable_value") as GuiText).SetText("STR_EMPTY", m_totalPoints.ToString());
 			UpdateBuyButtons();
 		}
@@ -320,7 +320,7 @@ namespace Gui
 		//------------------- EVENTS HANDLING ------------------
 		protected override void OnOverControl(GuiControl control)
 		{
-			AudioManager.instance.PlaySound("snd_lru_interface_over", AudioManager.SoundType.INTERFACE);
+			AudioManager.instance.PlaySound("snd_lru_interface_over");
 		}
 
 
@@ -332,7 +332,7 @@ namespace Gui
 			{
 				//change screen
 				case "btnBack":
-					AudioManager.instance.PlaySound("snd_lru_interface_resume", AudioManager.SoundType.INTERFACE);
+					AudioManager.instance.PlaySound("snd_lru_interface_resume");
 					SetState(4);
 					break;
 				case "btnNext":
@@ -340,7 +340,7 @@ namespace Gui
 					// leaves like Back.
 					if(m_pendingPurchase)
 					{
-						AudioManager.instance.PlaySound("snd_lru_scenario_upgrade", AudioManager.SoundType.INTERFACE);
+						AudioManager.instance.PlaySound("snd_lru_scenario_upgrade");
 						// Input is shut off while the confirmation popup plays, so the purchase
 						// cannot be committed twice.
 						SetButtonsEventsEnabled(false);
@@ -350,7 +350,7 @@ namespace Gui
 					}
 					else
 					{
-						AudioManager.instance.PlaySound("snd_lru_interface_resume", AudioManager.SoundType.INTERFACE);
+						AudioManager.instance.PlaySound("snd_lru_interface_resume");
 						SetState(4);
 					}
 					break;
@@ -359,27 +359,27 @@ namespace Gui
 				//buy skills
 				case "btnMoreSpeed":
 				case "btnIconSpeed":
-					AudioManager.instance.PlaySound("snd_lru_interface_next", AudioManager.SoundType.INTERFACE);
+					AudioManager.instance.PlaySound("snd_lru_interface_next");
 					OnPreBuy((int)PlayerUpgrades.Skill.SPEED);
 					break;
 				case "btnMoreStrenght":
 				case "btnIconStrenght":
-					AudioManager.instance.PlaySound("snd_lru_interface_next", AudioManager.SoundType.INTERFACE);
+					AudioManager.instance.PlaySound("snd_lru_interface_next");
 					OnPreBuy((int)PlayerUpgrades.Skill.STRENGTH);					
 					break;
 				case "btnMorePerks":
 				case "btnIconPerks":
-					AudioManager.instance.PlaySound("snd_lru_interface_next", AudioManager.SoundType.INTERFACE);
+					AudioManager.instance.PlaySound("snd_lru_interface_next");
 					OnPreBuy((int)PlayerUpgrades.Skill.PERK);					
 					break;
 				case "btnMoreShield":
 				case "btnIconShield":
-					AudioManager.instance.PlaySound("snd_lru_interface_next", AudioManager.SoundType.INTERFACE);
+					AudioManager.instance.PlaySound("snd_lru_interface_next");
 					OnPreBuy((int)PlayerUpgrades.Skill.SHIELD);					
 					break;
 				case "btnMoreGlitch":
 				case "btnIconGlitch":
-					AudioManager.instance.PlaySound("snd_lru_interface_next", AudioManager.SoundType.INTERFACE);
+					AudioManager.instance.PlaySound("snd_lru_interface_next");
 					OnPreBuy((int)PlayerUpgrades.Skill.GLITCH);					
 					break;
 			}
@@ -453,19 +453,19 @@ namespace Gui
 		protected void OnCompletePruchase()
 		{
 			//savegame		
-			Stats.instance.SaveRegister(Stats.REGISTERS.POINTS_PERKS, m_totalPoints);
+			Stats.instance.SaveRegister(Stats.REG_UPGRADE_POINTS, m_totalPoints);
 
 			for(int i=4; i>=0; --i)
 			{
 				// Only skills whose level changed on this screen are written back.
 				if(m_currentSkillsLevels[i] != m_playerSkills.GetSkillLevel(i))
 				{
-					m_playerSkills.SetSkillToLevel((PlayerUpgrades.Skill)i, m_currentSkillsLevels[i]);
+					m_playerSkills.SetSkillToLevel(i, m_currentSkillsLevels[i]);
 					// With the cheat flag set, the level changes in memory but is not saved and no
 					// achievement is registered.
 					if(!GameDemo.someCheatCodeEnabled)
 					{
-						Stats.instance.SaveUpgradeLevel(m_idPlayer , (PlayerUpgrades.Skill)i , m_currentSkillsLevels[i]);
+						Stats.instance.SaveUpgradeLevel(m_idPlayer , i , m_currentSkillsLevels[i]);
 
 						// Reaching the final level (the cost count) raises achievement event 5 for
 						// this hero.

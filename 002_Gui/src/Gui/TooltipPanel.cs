@@ -46,7 +46,7 @@ namespace Gui {
 				else
 				{
 					SetState(ST_STARTING);
-					Game.AudioManager.instance.PlaySound("snd_lru_scenario_popup", Game.AudioManager.TYPE_INTERFACE);
+					Game.AudioManager.instance.PlaySound("snd_lru_scenario_popup");
 				}
 			}
 			else

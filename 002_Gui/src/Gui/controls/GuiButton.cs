@@ -33,7 +33,7 @@ namespace Gui.controls
 			if (RegisterButtonEvents(button))
 			{
 				m_child = button;
-				SetState(BT_STATE_NORMAL);
+				SetState(STATE_NORMAL);
 			}
 			else
 			{
@@ -65,7 +65,7 @@ namespace Gui.controls
 			{
 				base.enabled = value;
 				// Re-enabling sets the normal frame, so a selected button loses its selected look.
-				SetState(m_enabled ? BT_STATE_NORMAL : BT_STATE_DISABLED);
+				SetState(m_enabled ? STATE_NORMAL : STATE_DISABLED);
 			}
 		}
 
@@ -80,7 +80,7 @@ namespace Gui.controls
 			set
 			{
 				m_isSelected = value;
-				SetState(m_isSelected ? BT_STATE_SELECTED : BT_STATE_NORMAL);
+				SetState(m_isSelected ? STATE_SELECTED : STATE_NORMAL);
 			}
 		}
 
@@ -98,19 +98,19 @@ namespace Gui.controls
 
 			switch(m_state)
 			{
-				case BT_STATE_NORMAL:
+				case STATE_NORMAL:
 					(m_child as MovieClip).gotoAndStop(1);
 				break;
-				case BT_STATE_OVER:
+				case STATE_OVER:
 					(m_child as MovieClip).gotoAndStop(2);
 				break;
-				case BT_STATE_PRESSED:
+				case STATE_DOWN:
 					(m_child as MovieClip).gotoAndStop(3);
 				break;
-				case BT_STATE_DISABLED:
+				case STATE_DISABLED:
 					(m_child as MovieClip).gotoAndStop(4);
 				break;
-				case BT_STATE_SELECTED:
+				case STATE_SELECTED:
 					(m_child as MovieClip).gotoAndStop(5);
 				break;
 			}
@@ -155,7 +155,7 @@ namespace Gui.controls
 		{
 			if(m_enabled && m_eventsEnabled)
 			{
-				SetState(m_isSelected ? BT_STATE_SELECTED : BT_STATE_OVER );
+				SetState(m_isSelected ? STATE_SELECTED : STATE_OVER );
 				OnControlOver(this);
 			}
 
@@ -167,7 +167,7 @@ namespace Gui.controls
 		{
 			if(m_enabled && m_eventsEnabled)
 			{
-				SetState(m_isSelected ? BT_STATE_SELECTED : BT_STATE_PRESSED );
+				SetState(m_isSelected ? STATE_SELECTED : STATE_DOWN );
 			}
 		}
 
@@ -176,7 +176,7 @@ namespace Gui.controls
 		{
 			if(m_enabled && m_eventsEnabled)
 			{
-				SetState(m_isSelected ? BT_STATE_SELECTED : BT_STATE_NORMAL );	
+				SetState(m_isSelected ? STATE_SELECTED : STATE_NORMAL );	
 			}
 
 			m_isMouseOnButton = false;
@@ -186,9 +186,9 @@ namespace Gui.controls
 		protected void OnButtonClick	(CEvent e)
 		{
 			//Last state was pressed?
-			if(m_enabled && m_eventsEnabled && m_state == BT_STATE_PRESSED)
+			if(m_enabled && m_eventsEnabled && m_state == STATE_DOWN)
 			{
-				SetState(m_isSelected ? BT_STATE_SELECTED : BT_STATE_NORMAL );	
+				SetState(m_isSelected ? STATE_SELECTED : STATE_NORMAL );	
 			
 				//Only when the mouse is removed, the button action is executed
 				m_checkOver = true;
@@ -202,7 +202,7 @@ namespace Gui.controls
 		{
 			// After a click the state is reset to normal while the pointer is still on the button;
 			// the next move restores the over state once.
-			if(m_checkOver && m_isMouseOnButton && m_state != BT_STATE_OVER)
+			if(m_checkOver && m_isMouseOnButton && m_state != STATE_OVER)
 			{
 				m_checkOver = false;
 				OnButtonEnter(null);

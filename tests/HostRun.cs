@@ -1,0 +1,48 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+namespace Tests
+{
+	// Runs the host program as the README starts it: a script of commands on standard input, its own save
+	// file and a fixed seed, so each run starts clean and repeats.
+	internal static class HostRun
+	{
+		public static readonly string Root = FindRoot();
+
+		static string FindRoot()
+		{
+			string dir = AppContext.BaseDirectory;
+			while (!File.Exists(Path.Combine(dir, "Game.slnx")))
+				dir = Path.GetDirectoryName(dir);
+			return dir;
+		}
+
+		public static string NewSave()
+		{
+			return Path.Combine(Path.GetTempPath(), "save-" + Guid.NewGuid().ToString("N") + ".txt");
+		}
+
+		public static string Run(string script, string save = null, string options = "")
+		{
+			ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\" --data \"" + Path.Combine(Root, "002_Gui/Assets") + "\" --save \"" + (save ?? NewSave()) + "\" --seed 1 " + options);
+			start.RedirectStandardInput = true;
+			start.RedirectStandardOutput = true;
+			using (Process host = Process.Start(start))
+			{
+				host.StandardInput.Write(script.Replace(";", "\n") + "\nquit\n");
+				host.StandardInput.Close();
+				string output = host.StandardOutput.ReadToEnd();
+				host.WaitForExit();
+				return output;
+			}
+		}
+
+		// The screen and popups the last `show` printed, e.g. "GuiMainMenu GuiPopupRegister".
+		public static string LastScreen(string output)
+		{
+			int at = output.LastIndexOf("\nscreen ");
+			return output.Substring(at + 8, output.IndexOf('\n', at + 1) - at - 8);
+		}
+	}
+}
