@@ -23,6 +23,23 @@ namespace Tests
 			return Path.Combine(Path.GetTempPath(), "save-" + Guid.NewGuid().ToString("N") + ".txt");
 		}
 
+		// A copy of the shipped data folder with one text of the settings replaced, for runs that need
+		// another setting, e.g. DataWith("\"cheats\": 0", "\"cheats\": 1"); pass it as "--data " + path.
+		public static string DataWith(string from, string to)
+		{
+			string source = Path.Combine(Root, "002_Gui/Assets");
+			string copy = Path.Combine(Path.GetTempPath(), "data-" + Guid.NewGuid().ToString("N"));
+			foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+			{
+				string target = Path.Combine(copy, Path.GetRelativePath(source, file));
+				Directory.CreateDirectory(Path.GetDirectoryName(target));
+				File.Copy(file, target);
+			}
+			string settings = Path.Combine(copy, "games/labr_spl_act_virtualbattletrainer/settings.json");
+			File.WriteAllText(settings, File.ReadAllText(settings).Replace(from, to));
+			return copy;
+		}
+
 		public static string Run(string script, string save = null, string options = "")
 		{
 			ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\" --data \"" + Path.Combine(Root, "002_Gui/Assets") + "\" --save \"" + (save ?? NewSave()) + "\" --seed 1 " + options);

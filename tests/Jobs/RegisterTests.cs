@@ -47,5 +47,14 @@ namespace Tests
 			Assert.Equal("GuiCutScene", HostRun.LastScreen(output));
 			Assert.Contains("ws_registerenabled=0", File.ReadAllText(save));
 		}
+
+		[Fact]
+		public void TheLoaderScreenShowsWhileTheNextSceneStreamsIn()
+		{
+			string output = HostRun.Run("frames 100;click btnPlay;frames 5;click btnNo;frames 40;show;frames 300;show", null, "--stream 300");
+			Assert.Contains("screen GuiLoader", output);
+			Assert.Contains("mcBarLoading", output);
+			Assert.Equal("GuiCutScene", HostRun.LastScreen(output));
+		}
 	}
 }
