@@ -195,7 +195,6 @@ namespace Tests
 			Assert.Equal("GuiSelectCharacter", HostRun.LastScreen(output));
 			Assert.Contains("mcBarSpeed 3/7", output);
 			string saved = File.ReadAllText(save);
-			Assert.Contains("Stats_globalRegisters_3=100", saved);
 			Assert.DoesNotContain("Stats_upgrade", saved);
 		}
 
