@@ -452,9 +452,8 @@ namespace Gui
 
 		protected void OnCompletePruchase()
 		{
-			//savegame (not while a cheat is on, like the levels below)
-			if(!GameDemo.someCheatCodeEnabled)
-				Stats.instance.SaveRegister(Stats.REG_UPGRADE_POINTS, m_totalPoints);
+			//savegame		
+			Stats.instance.SaveRegister(Stats.REG_UPGRADE_POINTS, m_totalPoints);
 
 			for(int i=4; i>=0; --i)
 			{
