@@ -233,9 +233,9 @@ namespace Game
 							SaveAchievement (INDEX_COLLECTING_BRONZE + level, level + 1);
 							// The call repeats after each earned tier, so one collection can award
 							// several tiers in a row. It stops when a requirement fails or gold is
-							// reached. If saving is blocked, the level does not rise and the call
-							// repeats with no limit.
-							RegisterEvent (EVENT_COLLECT_BONUS, value);
+							// reached, or when saving is blocked and the level did not rise.
+							if (GetCurrentLevel (INDEX_COLLECTING_BRONZE) > level)
+								RegisterEvent (EVENT_COLLECT_BONUS, value);
 						}
 					}
 				}
