@@ -42,6 +42,7 @@ namespace UnityEngine
 		private string m_error;
 		private byte[] m_bytes;
 		private string m_url;
+		private Task m_task;
 
 		public WWW(string url) : this(url, null, null)
 		{
@@ -52,7 +53,7 @@ namespace UnityEngine
 			m_url = url;
 			if (url.StartsWith("http://") || url.StartsWith("https://"))
 			{
-				Task.Run(() => Send(postData, headers));
+				m_task = Task.Run(() => Send(postData, headers));
 				return;
 			}
 			if (File.Exists(url))
@@ -104,9 +105,18 @@ namespace UnityEngine
 			m_done = true;
 		}
 
+		// The host's frames take no real time: each poll lets the request run for at most one engine
+		// frame (1/30 s) of real time, as it would between two polls in the engine.
 		public bool isDone
 		{
-			get { return m_done; }
+			get
+			{
+				if (!m_done && m_task != null)
+				{
+					m_task.Wait(33);
+				}
+				return m_done;
+			}
 		}
 
 		public float progress
