@@ -35,6 +35,15 @@ namespace Tests
 			return save;
 		}
 
+		// Save keys: every tutorial shown as often as the data allows.
+		public static string[] NoTutorials()
+		{
+			string[] keys = new string[16];
+			for (int i = 0; i < 16; ++i)
+				keys[i] = "TUTOR_repetitions_" + i + "=1";
+			return keys;
+		}
+
 		// What each `show` printed, from [1] on, each starting with its scene name.
 		public static string[] Shows(string output)
 		{
@@ -119,23 +128,36 @@ namespace Tests
 		}
 
 		[Fact]
-		public void EndLevelNextGoesToHeroSelectionAndHomeToTheUpgradeScreen()
+		public void EndLevelShowsBothScoresAndTheirTotalAndHomeOpensTheUpgradeScreen()
+		{
+			// the first enemy beaten for real (25), the rest of level 1 by the cheat, then the middle lane of B_1 (20)
+			string fight = "";
+			for (int i = 0; i < 15; ++i)
+				fight += ";key X;frames 5;key X;frames 5;key X;frames 5";
+			string save = Save(NoTutorials());
+			string output = HostRun.Run(Level1 + fight + ";frames 200;key Space;frames 30;key Space;frames 30;key Space;frames 30;key Alpha9;frames 200;key Space;frames 300;show;click btnHome;frames 300;show", save, Cheats());
+			string[] shows = Shows(output);
+			Assert.StartsWith("GuiLabScene\nscreen GuiEndLevel", shows[1]);
+			Assert.Equal("25", Text(shows[1], "mcTxtEnemies_value"));
+			Assert.Equal("20", Text(shows[1], "mcTextBonus_value"));
+			Assert.Equal("45", Text(shows[1], "mcTextScore_value"));
+			Assert.Equal("GuiUpgrade", HostRun.LastScreen(output));
+			Assert.Equal("45", Text(shows[2], "mcTextAvailable_value"));
+			Assert.Contains("Stats_globalRegisters_3=45", File.ReadAllText(save));
+		}
+
+		[Fact]
+		public void EndLevelNextGoesToHeroSelection()
 		{
 			string output = HostRun.Run(Level1 + ";key Alpha9;frames 200;key Space;frames 30;key LeftArrow;frames 300;click btnNext;frames 60;show", null, Cheats());
 			Assert.Equal("GuiSelectCharacter", HostRun.LastScreen(output));
-			output = HostRun.Run(Level1 + ";key Alpha9;frames 200;key Space;frames 30;key LeftArrow;frames 300;click btnHome;frames 300;show", null, Cheats());
-			Assert.Equal("GuiUpgrade", HostRun.LastScreen(output));
-			Assert.Equal("20", Text(output, "mcTextAvailable_value"));
 		}
 
 		[Fact]
 		public void TryAgainAfterALostFightRetriesTheLevelOrGoesHome()
 		{
 			// with the tutorials done the enemy is not held, and a hero who does nothing is beaten
-			string[] tutorials = new string[16];
-			for (int i = 0; i < 16; ++i)
-				tutorials[i] = "TUTOR_repetitions_" + i + "=1";
-			string output = HostRun.Run(Level1 + ";frames 800;show;click btnRetry;frames 200;show", Save(tutorials));
+			string output = HostRun.Run(Level1 + ";frames 800;show;click btnRetry;frames 200;show", Save(NoTutorials()));
 			string[] shows = Shows(output);
 			Assert.StartsWith("GuiLabScene\nscreen GuiTryAgain", shows[1]);
 			Assert.Contains("\"Your hero was beaten.\"", shows[1]);
