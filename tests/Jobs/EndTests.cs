@@ -200,12 +200,12 @@ namespace Tests
 			string output = HostRun.Run(Level3 + ";key Alpha9;frames 200;show;click btnHome;frames 100;show", Save("Stats_globalRegisters_0=2", "Stats_globalRegisters_1=2", "Stats_globalRegisters_2=1"), Cheats());
 			string[] shows = Shows(output);
 			Assert.StartsWith("GuiLabScene\nscreen GuiEndGame", shows[1]);
-			Assert.Equal("Leo is now unlocked.", Text(shows[1], "mcTextInfo1"));
+			Assert.Equal("Play again to earn more trophies.", Text(shows[1], "mcTextInfo1"));
 			Assert.StartsWith("SceneContent\nscreen GuiMainMenu", shows[2]);
 
 			// every trophy gold
 			output = HostRun.Run(Level3 + ";key Alpha9;frames 200;show", Save("Stats_globalRegisters_0=2", "Stats_globalRegisters_1=2", "Stats_globalRegisters_2=1", "ACH_GLITCH_3=3", "ACH_FIGHT_3=3", "ACH_COLLECT_3=3", "ACH_PERK_3=3", "ACH_UPGRADE_3=3"), Cheats());
-			Assert.Equal("Play again to earn more trophies.", Text(output, "mcTextInfo1"));
+			Assert.Equal("Every trophy is gold.", Text(output, "mcTextInfo1"));
 		}
 	}
 
