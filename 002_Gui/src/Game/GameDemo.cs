@@ -623,6 +623,10 @@ namespace Game
         /// </summary>
         public void Free()
         {
+            // The tutorials go first, so the prompt the HUD drops below touches no torn-down enemy.
+            m_tutorialManager.Free();
+            m_tutorialManager = null;
+
             // Unhooks the clip while m_canvasHud is still set; the session cannot be used after
             // Free.
             m_canvasHud.removeChild(m_hud.clip);
@@ -635,9 +639,6 @@ namespace Game
 
             m_dialogManager.Free();
             m_dialogManager = null;
-
-            m_tutorialManager.Free();
-            m_tutorialManager = null;
 
             m_clipEfxCenter = null;
             m_clipEfxLeft = null;

@@ -196,6 +196,9 @@ namespace Game {
 					m_currentRepetitions[m_idTutorial]--;
 				}
 				m_timerToFreeze = -1.0f;
+				// No prompt is pending any more, so CheckPlayerState must stop refusing moves.
+				m_idTutorial = -1;
+				m_statesEnabled = 0;
 			}
 		}
 
@@ -348,6 +351,12 @@ namespace Game {
 			if(m_currentTutorial == tutorial) {
 				m_currentTutorial = null;
 				m_idTutorial = -1;
+				// A prompt dropped before its move was made (the win dialog takes the HUD popup when
+				// a hit kills the frozen enemy) lets go of the enemy and the moves, as OnPlayerAction.
+				if(m_statesEnabled != 0 && m_game.level.typeLevel == 1) {
+					m_game.level.enemy.SetFreeze(false);
+				}
+				m_statesEnabled = 0;
 			}
 		}
 		
