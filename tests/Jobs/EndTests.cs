@@ -7,11 +7,6 @@ using Xunit;
 
 namespace Tests
 {
-	[CollectionDefinition("Game statics", DisableParallelization = true)]
-	public class GameStaticsCollection
-	{
-	}
-
 	// Issue 12: the bonus levels, end of level, try again, end cut-scene and end game, driven through the host.
 	public class EndTests
 	{
