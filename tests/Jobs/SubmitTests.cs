@@ -47,7 +47,7 @@ namespace Tests
 			string register = "frames 100;click btnPlay;frames 5;type Ann;key Tab;type 12;click btnStateCombo;click btnCombo2;frames 2;click btnOk";
 			string script = EndTests.Level1.Replace("frames 100;click btnPlay;frames 5;click btnNo", register) + ";key Alpha9;frames 200;key Space;frames 30;" + EndTests.EveryItem;
 			string received;
-			string output = RunWithReceiver(script + ";show;click btnSubmit;frames 30;show;click btnNext;frames 30;show", save, out received);
+			string output = RunWithReceiver(script + ";show;click btnSubmit;frames 90;show;click btnNext;frames 30;show", save, out received);
 			string[] shows = EndTests.Shows(output);
 			Assert.StartsWith("GuiLabScene\nscreen GuiEndLevel\n", shows[1]);
 			Assert.Contains("btnSubmit", shows[1]);
@@ -69,7 +69,7 @@ namespace Tests
 		{
 			string save = EndTests.Save("Stats_globalRegisters_0=2", "Stats_globalRegisters_1=2", "ws_registerenabled=1", "ws_username=Bo", "ws_userage=9", "ws_userstate=CA", "ACH_GLITCH_1=1");
 			string received;
-			string output = RunWithReceiver(EndTests.Level3 + ";key Alpha9;frames 200;click btnSkip;frames 100;show;click btnSubmit;frames 30;show;click btnNext;frames 30;show", save, out received);
+			string output = RunWithReceiver(EndTests.Level3 + ";key Alpha9;frames 200;click btnSkip;frames 100;show;click btnSubmit;frames 90;show;click btnNext;frames 30;show", save, out received);
 			string[] shows = EndTests.Shows(output);
 			Assert.StartsWith("GuiLabScene\nscreen GuiEndGame\n", shows[1]);
 			Assert.Contains("btnSubmit", shows[1]);

@@ -278,7 +278,7 @@ namespace Game {
 				m_timerToFreeze = -1.0f;
 				// Level type 1 is the fight, where the enemy was frozen; otherwise the level is a
 				// bonus run and the player stopped advancing.
-				if(m_game.level.typeLevel == 1) {
+				if(m_game.level.typeLevel == Level.LEVEL_FIGHT) {
 					m_game.level.enemy.SetFreeze(false);
 				}
 				else {
@@ -353,7 +353,7 @@ namespace Game {
 				m_idTutorial = -1;
 				// A prompt dropped before its move was made (the win dialog takes the HUD popup when
 				// a hit kills the frozen enemy) lets go of the enemy and the moves, as OnPlayerAction.
-				if(m_statesEnabled != 0 && m_game.level.typeLevel == 1) {
+				if(m_statesEnabled != 0 && m_game.level.typeLevel == Level.LEVEL_FIGHT) {
 					m_game.level.enemy.SetFreeze(false);
 				}
 				m_statesEnabled = 0;
@@ -374,7 +374,7 @@ namespace Game {
 						CreateTutorial(m_idTutorial, m_timeTutorial);
 					}
 					
-					if(m_game.level.typeLevel == 1) {
+					if(m_game.level.typeLevel == Level.LEVEL_FIGHT) {
 						m_game.level.enemy.SetFreeze(true);
 					}
 					else {
