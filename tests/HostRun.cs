@@ -23,6 +23,30 @@ namespace Tests
 			return Path.Combine(Path.GetTempPath(), "save-" + Guid.NewGuid().ToString("N") + ".txt");
 		}
 
+		// A save written beforehand with keys the game stores itself; without the two versions the game wipes it.
+		public static string Save(params string[] keys)
+		{
+			string save = NewSave();
+			File.WriteAllLines(save, new[] { "Stats_data=4", "Achieve_data=201" });
+			File.AppendAllLines(save, keys);
+			return save;
+		}
+
+		// Save keys: every tutorial shown as often as the data allows.
+		public static string[] NoTutorials()
+		{
+			string[] keys = new string[16];
+			for (int i = 0; i < 16; ++i)
+				keys[i] = "TUTOR_repetitions_" + i + "=1";
+			return keys;
+		}
+
+		// What each `show` printed, from [1] on, each starting with its scene name.
+		public static string[] Shows(string output)
+		{
+			return ("\n" + output).Split("\nscene ");
+		}
+
 		// A copy of the shipped data folder with one text of the settings replaced, for runs that need
 		// another setting, e.g. DataWith("\"cheats\": 0", "\"cheats\": 1"); pass it as "--data " + path.
 		public static string DataWith(string from, string to)

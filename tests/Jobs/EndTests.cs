@@ -22,29 +22,6 @@ namespace Tests
 			return " --data " + HostRun.DataWith("\"cheats\": 0", "\"cheats\": 1");
 		}
 
-		public static string Save(params string[] keys)
-		{
-			string save = HostRun.NewSave();
-			File.WriteAllLines(save, new[] { "Stats_data=4", "Achieve_data=201" });
-			File.AppendAllLines(save, keys);
-			return save;
-		}
-
-		// Save keys: every tutorial shown as often as the data allows.
-		public static string[] NoTutorials()
-		{
-			string[] keys = new string[16];
-			for (int i = 0; i < 16; ++i)
-				keys[i] = "TUTOR_repetitions_" + i + "=1";
-			return keys;
-		}
-
-		// What each `show` printed, from [1] on, each starting with its scene name.
-		public static string[] Shows(string output)
-		{
-			return ("\n" + output).Split("\nscene ");
-		}
-
 		// The text of the first text field under the last shown clip of that name.
 		public static string Text(string output, string clip)
 		{
@@ -57,7 +34,7 @@ namespace Tests
 		{
 			string save = HostRun.NewSave();
 			string output = HostRun.Run(Level1 + ";key Alpha9;frames 200;show;key Space;frames 30;show;frames 100;show;key LeftArrow;frames 130;show;frames 170;show", save, Cheats());
-			string[] shows = Shows(output);
+			string[] shows = HostRun.Shows(output);
 			Assert.StartsWith("Labrats_bonus1", shows[1]);
 			Assert.Contains("\"Collect points and avoid blocks.\"", shows[1]);
 			Assert.Contains("\"Change lanes to collect items.\"", shows[2]);
@@ -82,9 +59,9 @@ namespace Tests
 		public void LanesAndItemsFollowTheWavesOfTheData()
 		{
 			// the middle lane of B_1: xp, block, health, block (ox=5), block; the dialog is not shown again
-			string save = Save("key_bonus_1=1");
+			string save = HostRun.Save("key_bonus_1=1");
 			string output = HostRun.Run(Level1 + ";key Alpha9;frames 200;show;key LeftArrow;frames 1;key RightArrow;frames 45;show;frames 30;show;frames 25;show;frames 30;show;frames 25;show", save, Cheats());
-			string[] shows = Shows(output);
+			string[] shows = HostRun.Shows(output);
 			Assert.DoesNotContain("Collect points and avoid blocks.", shows[1]);
 			Assert.Contains("mcPlayerEnergyBar 100/100", shows[2]);
 			Assert.Equal("20", Text(shows[2], "mcTextBonusPoints"));
@@ -110,9 +87,9 @@ namespace Tests
 		public void LosingAllHealthInTheBonusLevelAfterLevel2EndsItWithoutPoints()
 		{
 			// the middle lane of B_2: xp, block, xp, block, block
-			string save = Save("Stats_globalRegisters_0=1", "Stats_globalRegisters_1=1", "Stats_globalRegisters_3=7");
+			string save = HostRun.Save("Stats_globalRegisters_0=1", "Stats_globalRegisters_1=1", "Stats_globalRegisters_3=7");
 			string output = HostRun.Run("frames 100;click btnContinue;frames 100;click btnNext;frames 60;click btnLevel2;frames 200;key Space;frames 100;key Space;frames 30;key Space;frames 30;key Space;frames 30;key Alpha9;frames 60;show;frames 60;key LeftArrow;frames 1;key RightArrow;frames 140;show;frames 100;show", save, Cheats());
-			string[] shows = Shows(output);
+			string[] shows = HostRun.Shows(output);
 			Assert.StartsWith("Labrats_bonus2", shows[1]);
 			Assert.Contains("\"Bonus run again.\"", shows[1]);
 			Assert.Equal("40", Text(shows[2], "mcTextBonusPoints"));
@@ -129,9 +106,9 @@ namespace Tests
 			string fight = "";
 			for (int i = 0; i < 15; ++i)
 				fight += ";key X;frames 5;key X;frames 5;key X;frames 5";
-			string save = Save(NoTutorials());
+			string save = HostRun.Save(HostRun.NoTutorials());
 			string output = HostRun.Run(Level1 + fight + ";frames 200;key Space;frames 30;key Space;frames 30;key Space;frames 30;key Alpha9;frames 200;key Space;frames 300;show;click btnHome;frames 300;show", save, Cheats());
-			string[] shows = Shows(output);
+			string[] shows = HostRun.Shows(output);
 			Assert.StartsWith("GuiLabScene\nscreen GuiEndLevel", shows[1]);
 			Assert.Equal("25", Text(shows[1], "mcTxtEnemies_value"));
 			Assert.Equal("20", Text(shows[1], "mcTextBonus_value"));
@@ -152,8 +129,8 @@ namespace Tests
 		public void TryAgainAfterALostFightRetriesTheLevelOrGoesHome()
 		{
 			// with the tutorials done the enemy is not held, and a hero who does nothing is beaten
-			string output = HostRun.Run(Level1 + ";frames 800;show;click btnRetry;frames 200;show", Save(NoTutorials()));
-			string[] shows = Shows(output);
+			string output = HostRun.Run(Level1 + ";frames 800;show;click btnRetry;frames 200;show", HostRun.Save(HostRun.NoTutorials()));
+			string[] shows = HostRun.Shows(output);
 			Assert.StartsWith("GuiLabScene\nscreen GuiTryAgain", shows[1]);
 			Assert.Contains("\"Your hero was beaten.\"", shows[1]);
 			Assert.StartsWith("Labrats_Lv1\nscreen GuiGame", shows[2]);
@@ -169,8 +146,8 @@ namespace Tests
 			string next = "";
 			for (int i = 0; i < 7; ++i)
 				next += ";click mcBtnNext;frames 30";
-			string output = HostRun.Run(Level3 + ";key Alpha9;frames 200;show;click mcBtnNext;frames 30;show;click mcBtnBack;frames 30;show" + next + ";show;click mcBtnNext;frames 100;show;key Space;frames 100;show", Save("Stats_globalRegisters_0=2", "Stats_globalRegisters_1=2"), Cheats());
-			string[] shows = Shows(output);
+			string output = HostRun.Run(Level3 + ";key Alpha9;frames 200;show;click mcBtnNext;frames 30;show;click mcBtnBack;frames 30;show" + next + ";show;click mcBtnNext;frames 100;show;key Space;frames 100;show", HostRun.Save("Stats_globalRegisters_0=2", "Stats_globalRegisters_1=2"), Cheats());
+			string[] shows = HostRun.Shows(output);
 			Assert.StartsWith("GuiLabScene\nscreen GuiEndCutScene", shows[1]);
 			Assert.Equal("Ending panel 1", Text(shows[1], "mcTextDescription"));
 			Assert.Equal("Ending panel 2", Text(shows[2], "mcTextDescription"));
@@ -184,7 +161,7 @@ namespace Tests
 			Assert.Equal("All levels beaten.", Text(shows[5], "mcTextInfo1"));
 			Assert.StartsWith("SceneContent\nscreen GuiMainMenu", shows[6]);
 
-			output = HostRun.Run(Level3 + ";key Alpha9;frames 200;click btnSkip;frames 100;show", Save("Stats_globalRegisters_0=2", "Stats_globalRegisters_1=2"), Cheats());
+			output = HostRun.Run(Level3 + ";key Alpha9;frames 200;click btnSkip;frames 100;show", HostRun.Save("Stats_globalRegisters_0=2", "Stats_globalRegisters_1=2"), Cheats());
 			Assert.Equal("GuiEndGame", HostRun.LastScreen(output));
 		}
 
@@ -192,14 +169,14 @@ namespace Tests
 		public void EndGameTextFollowsTheOutcomeAndHomeGoesToTheMainMenu()
 		{
 			// beaten before: straight to the end game screen
-			string output = HostRun.Run(Level3 + ";key Alpha9;frames 200;show;click btnHome;frames 100;show", Save("Stats_globalRegisters_0=2", "Stats_globalRegisters_1=2", "Stats_globalRegisters_2=1"), Cheats());
-			string[] shows = Shows(output);
+			string output = HostRun.Run(Level3 + ";key Alpha9;frames 200;show;click btnHome;frames 100;show", HostRun.Save("Stats_globalRegisters_0=2", "Stats_globalRegisters_1=2", "Stats_globalRegisters_2=1"), Cheats());
+			string[] shows = HostRun.Shows(output);
 			Assert.StartsWith("GuiLabScene\nscreen GuiEndGame", shows[1]);
 			Assert.Equal("Play again to earn more trophies.", Text(shows[1], "mcTextInfo1"));
 			Assert.StartsWith("SceneContent\nscreen GuiMainMenu", shows[2]);
 
 			// every trophy gold
-			output = HostRun.Run(Level3 + ";key Alpha9;frames 200;show", Save("Stats_globalRegisters_0=2", "Stats_globalRegisters_1=2", "Stats_globalRegisters_2=1", "ACH_GLITCH_3=3", "ACH_FIGHT_3=3", "ACH_COLLECT_3=3", "ACH_PERK_3=3", "ACH_UPGRADE_3=3"), Cheats());
+			output = HostRun.Run(Level3 + ";key Alpha9;frames 200;show", HostRun.Save("Stats_globalRegisters_0=2", "Stats_globalRegisters_1=2", "Stats_globalRegisters_2=1", "ACH_GLITCH_3=3", "ACH_FIGHT_3=3", "ACH_COLLECT_3=3", "ACH_PERK_3=3", "ACH_UPGRADE_3=3"), Cheats());
 			Assert.Equal("Every trophy is gold.", Text(output, "mcTextInfo1"));
 		}
 	}
@@ -214,7 +191,7 @@ namespace Tests
 			string folder = Path.Combine(HostRun.Root, "002_Gui/Assets/games/labr_spl_act_virtualbattletrainer/");
 			Hashtable settings = (Hashtable)((Hashtable)MiniJSON.JsonDecode(File.ReadAllText(folder + "settings.json")))["settings"];
 			GameDemo.ReadData(File.ReadAllText(folder + "config.json"), settings);
-			SStorage.filePath = EndTests.Save();
+			SStorage.filePath = HostRun.Save();
 			if (Achievements.instance != null)
 				Achievements.instance.Free();
 			Achievements.Create(GameDemo.settings.achievementsData);

@@ -27,11 +27,8 @@ namespace Tests
 				Frames(60);
 				return s_level;
 			}
-			string save = HostRun.NewSave();
-			string text = "Stats_data=4\nAchieve_data=201\nws_registerenabled=0\nStats_globalRegisters_1=1\n";
-			for (int i = 0; i < 16; ++i)
-				text += "TUTOR_repetitions_" + i + "=1\n";
-			File.WriteAllText(save, text);
+			string save = HostRun.Save("ws_registerenabled=0", "Stats_globalRegisters_1=1");
+			File.AppendAllLines(save, HostRun.NoTutorials());
 			Obnotia.Modules.SStorage.filePath = save;
 			UnityEngine.Random.seed = 1;
 			GuiGame.enableFirstHelp = false;

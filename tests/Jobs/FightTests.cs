@@ -17,11 +17,9 @@ namespace Tests
 		// shown unless `tutorials`.
 		static string Save(int levels = 1, bool tutorials = false)
 		{
-			string save = HostRun.NewSave();
-			string text = "Stats_data=4\nAchieve_data=201\nws_registerenabled=0\nkey_change_char=1\nStats_globalRegisters_1=1\nStats_globalRegisters_0=" + (levels - 1) + "\n";
-			for (int i = 0; i < 16 && !tutorials; ++i)
-				text += "TUTOR_repetitions_" + i + "=1\n";
-			File.WriteAllText(save, text);
+			string save = HostRun.Save("ws_registerenabled=0", "key_change_char=1", "Stats_globalRegisters_1=1", "Stats_globalRegisters_0=" + (levels - 1));
+			if (!tutorials)
+				File.AppendAllLines(save, HostRun.NoTutorials());
 			return save;
 		}
 
@@ -33,7 +31,7 @@ namespace Tests
 		// The output of each `show`, in order.
 		static string[] Shows(string output)
 		{
-			return ("\n" + output).Split("\nscene ").Skip(1).ToArray();
+			return HostRun.Shows(output).Skip(1).ToArray();
 		}
 
 		// Job 1: help popup pages, intro cut-scene, the spot's dialog, READY/FIGHT.

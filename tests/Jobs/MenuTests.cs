@@ -15,28 +15,16 @@ namespace Tests
 		const string ToSelect = "frames 100;" + Continue;
 		const string ToIntro = "frames 100;click btnPlay;frames 5;click btnNo;frames 150";
 
-		static string Save(params string[] keys)
-		{
-			string save = HostRun.NewSave();
-			File.WriteAllLines(save, new[] { "Stats_data=4", "Achieve_data=201" }.Concat(keys));
-			return save;
-		}
-
-		// What each `show` printed, from [1] on, and what the last one printed.
-		static string[] Shows(string output)
-		{
-			return ("\n" + output).Split("\nscene ");
-		}
-
+		// What the last `show` printed.
 		static string Last(string output)
 		{
-			return Shows(output).Last();
+			return HostRun.Shows(output).Last();
 		}
 
 		[Fact]
 		public void ContinueLeadsToHeroSelectionAndCancellingANewGameKeepsTheProgress()
 		{
-			string save = Save("Stats_globalRegisters_1=1", "ACH_FIGHT_1=1");
+			string save = HostRun.Save("Stats_globalRegisters_1=1", "ACH_FIGHT_1=1");
 			string output = HostRun.Run("frames 100;show;click btnNew;frames 5;show;click btnCancel;frames 5;" + Continue + ";show", save);
 			Assert.DoesNotContain("[error]", output);
 			Assert.Contains("txtInfo \"New game\"", output);
@@ -51,7 +39,7 @@ namespace Tests
 		[Fact]
 		public void ANewGameWipesProgressTrophiesAndTutorialCountsThenPlaysTheIntro()
 		{
-			string save = Save("Stats_globalRegisters_1=1", "Stats_globalRegisters_3=100", "Stats_upgrade_0_1=3", "ACH_FIGHT_1=1", "TUTOR_repetitions_5=1");
+			string save = HostRun.Save("Stats_globalRegisters_1=1", "Stats_globalRegisters_3=100", "Stats_upgrade_0_1=3", "ACH_FIGHT_1=1", "TUTOR_repetitions_5=1");
 			string output = HostRun.Run("frames 100;click btnNew;frames 5;click btnOk;frames 5;show;click btnNo;frames 150;show", save);
 			Assert.Contains("screen GuiMainMenu GuiPopupRegister", output);
 			Assert.Equal("GuiCutScene", HostRun.LastScreen(output));
@@ -79,7 +67,7 @@ namespace Tests
 			string script = "frames 100;click btnCode;frames 3;show;type nope;frames 1;key Return;frames 1;show;key Escape;frames 3";
 			foreach (string code in new[] { "NewHero", "IRONSKIN", "bigshield", "LuckyBug", "topSTATS", "fullpower" })
 				script += ";click btnCode;frames 3;type " + code + ";frames 1;click btnEnter;frames 1;show;click btnCancel;frames 3";
-			string output = HostRun.Run(script + ";show;" + Continue + ";key LeftArrow;frames 2;show", Save("Stats_globalRegisters_1=1"));
+			string output = HostRun.Run(script + ";show;" + Continue + ";key LeftArrow;frames 2;show", HostRun.Save("Stats_globalRegisters_1=1"));
 			int typed = output.IndexOf("txtCode \"nope\"");
 			Assert.DoesNotContain("btnEnter", output.Substring(0, output.IndexOf("txtCode \"\"")));
 			Assert.Contains("btnEnter", output.Substring(typed - 200, 200));
@@ -100,7 +88,7 @@ namespace Tests
 			// The caption types out from about frame 126 to 145 after the register popup closes.
 			string output = HostRun.Run(ToIntro.Replace("frames 150", "frames 134") + ";show;frames 60;show;click mcBtnNext;frames 2;show;click mcBtnBack;frames 2;show;"
 				+ "key Space;frames 2;key Space;frames 2;key Space;frames 20;show;key Space;frames 20;key Space;frames 20;show;key Space;frames 20;show");
-			string[] shows = Shows(output);
+			string[] shows = HostRun.Shows(output);
 			Assert.Contains("txtInfo \"Intro panel 1\"", shows[1]);
 			Assert.Contains("mcGuiCutsceneImages 1/61", shows[1]);
 			Assert.DoesNotContain("mcBtnBack", shows[1]);
@@ -122,10 +110,10 @@ namespace Tests
 		[Fact]
 		public void HeroSelectionFollowsTheHeroAndLeavesForTheMapOrTheUpgrades()
 		{
-			string save = Save("Stats_globalRegisters_1=1", "Stats_globalRegisters_3=40");
+			string save = HostRun.Save("Stats_globalRegisters_1=1", "Stats_globalRegisters_3=40");
 			string output = HostRun.Run(ToSelect + ";show;click btnCharBree;show;key RightArrow;frames 1;show;click btnRight;show;key LeftArrow;frames 1;show;"
 				+ "click btnCharLeoLocked;show;click btnNext;frames 100;show;click btnBack;frames 100;key UpArrow;frames 100;show", save);
-			string[] shows = Shows(output);
+			string[] shows = HostRun.Shows(output);
 			Assert.Contains("txtInfo \"Adam\"", shows[1]);
 			Assert.Contains("mcBarStrength 3/7", shows[1]);
 			Assert.Contains("mcUpgradeEffect", shows[1]);
@@ -145,10 +133,10 @@ namespace Tests
 		public void UpgradeAvailableAndLeoFollowThePointsAndTheGameBeaten()
 		{
 			// Adam's next levels cost 40 (speed, shield, perk, glitch) and 60 (strength).
-			string output = HostRun.Run(ToSelect + ";show", Save("Stats_globalRegisters_1=1", "Stats_globalRegisters_3=39"));
+			string output = HostRun.Run(ToSelect + ";show", HostRun.Save("Stats_globalRegisters_1=1", "Stats_globalRegisters_3=39"));
 			Assert.DoesNotContain("mcUpgradeEffect", output);
 			Assert.Contains("btnCharLeoLocked", output);
-			output = HostRun.Run(ToSelect + ";key LeftArrow;frames 1;show", Save("Stats_globalRegisters_1=1", "Stats_globalRegisters_2=1"));
+			output = HostRun.Run(ToSelect + ";key LeftArrow;frames 1;show", HostRun.Save("Stats_globalRegisters_1=1", "Stats_globalRegisters_2=1"));
 			Assert.Contains("txtInfo \"Leo\"", output);
 			Assert.DoesNotContain("btnCharLeoLocked", output);
 		}
@@ -156,10 +144,10 @@ namespace Tests
 		[Fact]
 		public void UpgradesSpendPointsWithinTheLevelsAndNextSavesThemAfterTheConfirmation()
 		{
-			string save = Save("Stats_globalRegisters_1=1", "Stats_globalRegisters_3=160");
+			string save = HostRun.Save("Stats_globalRegisters_1=1", "Stats_globalRegisters_3=160");
 			string output = HostRun.Run(ToSelect + ";key UpArrow;frames 100;show;click btnMoreSpeed;show;click btnIconSpeed;show;click btnMoreSpeed;"
 				+ "click btnMoreStrenght;show;click btnNext;frames 3;show;frames 30;show", save);
-			string[] shows = Shows(output);
+			string[] shows = HostRun.Shows(output);
 			Assert.Contains("mcTextAvailable_value 1/1\n      txtInfo \"160\"", shows[1]);
 			Assert.Contains("mcTextCost_1 1/1\n      txtInfo \"60\"", shows[1]);
 			Assert.Contains("mcTextCost_2 1/1\n      txtInfo \"40\"", shows[1]);
@@ -186,7 +174,7 @@ namespace Tests
 		[Fact]
 		public void BackDiscardsUpgradesAndACheatKeepsThemFromTheSave()
 		{
-			string save = Save("Stats_globalRegisters_1=1", "Stats_globalRegisters_3=100");
+			string save = HostRun.Save("Stats_globalRegisters_1=1", "Stats_globalRegisters_3=100");
 			string output = HostRun.Run(ToSelect + ";key UpArrow;frames 100;click btnMoreSpeed;click btnBack;frames 100;show", save);
 			Assert.Equal("GuiSelectCharacter", HostRun.LastScreen(output));
 			Assert.Contains("mcBarSpeed 2/7", output);
@@ -201,10 +189,10 @@ namespace Tests
 		[Fact]
 		public void TheLevelMapLeadsToLevelsTrophiesHeroSelectionAndHome()
 		{
-			string save = Save("Stats_globalRegisters_1=1", "Stats_globalRegisters_0=1");
+			string save = HostRun.Save("Stats_globalRegisters_1=1", "Stats_globalRegisters_0=1");
 			string output = HostRun.Run(ToSelect + ";click btnNext;frames 100;show;click btnLevel3;frames 30;click btnTrophies;frames 30;show;click btnBack;frames 30;"
 				+ "click btnBack;frames 100;show;click btnNext;frames 100;click btnHome;frames 5;show;click btnCancel;frames 5;click btnHome;frames 5;click btnOk;frames 100;show", save);
-			string[] shows = Shows(output);
+			string[] shows = HostRun.Shows(output);
 			Assert.Contains("btnLevel1 1/5", shows[1]);
 			Assert.Contains("btnLevel2 1/5", shows[1]);
 			Assert.Contains("btnLevel3 4/5", shows[1]);
@@ -222,21 +210,21 @@ namespace Tests
 		[Fact]
 		public void LevelsUnlockWithTheHighestLevelReached()
 		{
-			string output = HostRun.Run(ToSelect + ";click btnNext;frames 100;show", Save("Stats_globalRegisters_1=1"));
+			string output = HostRun.Run(ToSelect + ";click btnNext;frames 100;show", HostRun.Save("Stats_globalRegisters_1=1"));
 			Assert.Contains("btnLevel1 1/5", output);
 			Assert.Contains("btnLevel2 4/5", output);
 			Assert.Contains("btnLevel3 4/5", output);
-			output = HostRun.Run(ToSelect + ";click btnNext;frames 100;show", Save("Stats_globalRegisters_1=1", "Stats_globalRegisters_0=2"));
+			output = HostRun.Run(ToSelect + ";click btnNext;frames 100;show", HostRun.Save("Stats_globalRegisters_1=1", "Stats_globalRegisters_0=2"));
 			Assert.Contains("btnLevel3 1/5", output);
 		}
 
 		[Fact]
 		public void TheTrophyScreenLightsTheEarnedTiersAndBrowses()
 		{
-			string save = Save("Stats_globalRegisters_1=1", "ACH_FIGHT_1=1", "ACH_FIGHT_2=2", "ACH_PERK_1=1");
+			string save = HostRun.Save("Stats_globalRegisters_1=1", "ACH_FIGHT_1=1", "ACH_FIGHT_2=2", "ACH_PERK_1=1");
 			string output = HostRun.Run(ToSelect + ";click btnNext;frames 100;click btnTrophies;frames 30;show;key RightArrow;frames 1;show;"
 				+ "click btnTrophy4;show;click btnRight;click btnRight;show;click btnLeft;show;click btnBack;frames 30;show", save);
-			string[] shows = Shows(output);
+			string[] shows = HostRun.Shows(output);
 			Assert.Contains("txtInfo \"Fighting silver\"", shows[1]);
 			Assert.Contains("txtInfo \"3 counter-punches by one hero\"", shows[1]);
 			Assert.Contains("btnTrophy2 5/5", shows[1]);
@@ -257,12 +245,12 @@ namespace Tests
 		[Fact]
 		public void ProgressSurvivesARestartOfTheProgram()
 		{
-			string save = Save("Stats_globalRegisters_3=100");
+			string save = HostRun.Save("Stats_globalRegisters_3=100");
 			HostRun.Run(ToIntro.Replace("click btnNo", "type Ann;key Tab;type 12;click btnStateCombo;click btnCombo2;frames 2;click btnOk") + ";click btnSkip;frames 100;"
 				+ "key UpArrow;frames 100;click btnMoreSpeed;click btnMoreSpeed;click btnNext;frames 30;click btnNext;frames 100;click btnLevel1;frames 200;"
 				+ "click btnNext;frames 5;click btnNext;frames 300;key Space;frames 100;key Space;frames 100;click btnPause;frames 10;click btnQuit;frames 5;click btnOk;frames 100", save);
 			string output = HostRun.Run(ToSelect + ";show;click btnNext;frames 100;click btnTrophies;frames 30;show", save);
-			string[] shows = Shows(output);
+			string[] shows = HostRun.Shows(output);
 			Assert.Contains("screen GuiSelectCharacter", shows[1]);
 			Assert.Contains("mcBarSpeed 4/7", shows[1]);
 			Assert.Contains("txtInfo \"Upgrade bronze\"", shows[2]);

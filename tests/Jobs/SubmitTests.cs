@@ -48,7 +48,7 @@ namespace Tests
 			string script = EndTests.Level1.Replace("frames 100;click btnPlay;frames 5;click btnNo", register) + ";key Alpha9;frames 200;key Space;frames 30;" + EndTests.EveryItem;
 			string received;
 			string output = RunWithReceiver(script + ";show;click btnSubmit;frames 90;show;click btnNext;frames 30;show", save, out received);
-			string[] shows = EndTests.Shows(output);
+			string[] shows = HostRun.Shows(output);
 			Assert.StartsWith("GuiLabScene\nscreen GuiEndLevel\n", shows[1]);
 			Assert.Contains("btnSubmit", shows[1]);
 			Assert.StartsWith("GuiLabScene\nscreen GuiEndLevel GuiPopupSubmitted", shows[2]);
@@ -67,10 +67,10 @@ namespace Tests
 		[Fact]
 		public void EndGameSubmitPostsTheTiersAndKeepsTheScreen()
 		{
-			string save = EndTests.Save("Stats_globalRegisters_0=2", "Stats_globalRegisters_1=2", "ws_registerenabled=1", "ws_username=Bo", "ws_userage=9", "ws_userstate=CA", "ACH_GLITCH_1=1");
+			string save = HostRun.Save("Stats_globalRegisters_0=2", "Stats_globalRegisters_1=2", "ws_registerenabled=1", "ws_username=Bo", "ws_userage=9", "ws_userstate=CA", "ACH_GLITCH_1=1");
 			string received;
 			string output = RunWithReceiver(EndTests.Level3 + ";key Alpha9;frames 200;click btnSkip;frames 100;show;click btnSubmit;frames 90;show;click btnNext;frames 30;show", save, out received);
-			string[] shows = EndTests.Shows(output);
+			string[] shows = HostRun.Shows(output);
 			Assert.StartsWith("GuiLabScene\nscreen GuiEndGame\n", shows[1]);
 			Assert.Contains("btnSubmit", shows[1]);
 			Assert.Equal("All levels beaten.", EndTests.Text(shows[1], "mcTextInfo2"));
