@@ -142,7 +142,7 @@ namespace Host
 				else if (child is MovieClip)
 				{
 					MovieClip clip = (MovieClip)child;
-					Console.WriteLine(indent + (string.IsNullOrEmpty(clip.name) ? clip.getSymbolName() : clip.name) + " " + clip.currentFrame + "/" + clip.totalFrames);
+					Console.WriteLine(indent + clip.name + " " + clip.currentFrame + "/" + clip.totalFrames);
 				}
 				if (child is DisplayObjectContainer)
 					Print((DisplayObjectContainer)child, indent + "  ");

@@ -64,11 +64,7 @@ namespace StandIn
 			{
 				if (!b.m_started && Live(b))
 				{
-					if (!b.m_awoken)
-					{
-						b.m_awoken = true;
-						Send(b, "Awake");
-					}
+					Awake(b);
 					b.m_started = true;
 					Send(b, "Start");
 				}
@@ -274,16 +270,23 @@ namespace StandIn
 			}
 			foreach (Component c in go.m_components.ToArray())
 			{
-				MonoBehaviour b = c as MonoBehaviour;
-				if (b != null && !b.m_awoken)
+				if (c is MonoBehaviour)
 				{
-					b.m_awoken = true;
-					Send(b, "Awake");
+					Awake((MonoBehaviour)c);
 				}
 			}
 			foreach (Transform child in go.transform.m_children.ToArray())
 			{
 				AwakeTree(child.gameObject);
+			}
+		}
+
+		private static void Awake(MonoBehaviour b)
+		{
+			if (!b.m_awoken)
+			{
+				b.m_awoken = true;
+				Send(b, "Awake");
 			}
 		}
 
@@ -416,11 +419,11 @@ namespace StandIn
 			}
 			foreach (JsonProperty p in e.EnumerateObject())
 			{
-				MemberInfo[] members = c.GetType().GetMember(p.Name, MemberTypes.Field | MemberTypes.Property, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
 				if (p.Name == "type" || p.Name.StartsWith("_"))
 				{
 					continue;
 				}
+				MemberInfo[] members = c.GetType().GetMember(p.Name, MemberTypes.Field | MemberTypes.Property, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
 				if (members.Length == 0)
 				{
 					UnityEngine.Debug.LogWarning("placeholder: " + c.GetType().Name + " has no member " + p.Name);
@@ -456,10 +459,8 @@ namespace StandIn
 				UnityEngine.Debug.LogWarning("placeholder: unknown component type " + typeName + " on " + go.name);
 				return null;
 			}
-			Component c = (Component)Activator.CreateInstance(type, true);
-			c.m_gameObject = go;
-			go.m_components.Add(c);
-			return c;
+			// Not in the scene yet while it is built, so nothing is awoken here.
+			return go.AddComponent(type);
 		}
 
 		// Only the size, from the PNG's IHDR chunk.
