@@ -14,7 +14,7 @@ namespace Host
 	{
 		static int Main(string[] args)
 		{
-			// Options: --data DIR (Application.dataPath), --save FILE (the save data), --seed N, --stream N (frames a scene takes to stream in)
+			// Options: --data DIR (Application.dataPath), --save FILE (the save data), --seed N, --stream N (scenes but the first stream in over the run's first N frames)
 			string dataPath = Path.Combine(AppContext.BaseDirectory, "../../../../002_Gui/Assets");
 			for (int i = 0; i + 1 < args.Length; i += 2)
 			{
@@ -57,6 +57,12 @@ namespace Host
 						Engine.KeyDown(ParseKey(hold[0]));
 						RunFrames(int.Parse(hold[1]));
 						Engine.KeyUp(ParseKey(hold[0]));
+						break;
+					case "down":
+						Engine.KeyDown(ParseKey(arg));
+						break;
+					case "up":
+						Engine.KeyUp(ParseKey(arg));
 						break;
 					case "type":
 						Engine.Type(arg);

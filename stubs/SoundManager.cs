@@ -1,4 +1,4 @@
-// Stand-in for the uniSWF plug-in: SoundManager and SoundBehaivour, one music channel and the sound effects over AudioSource
+// Stand-in for the game's sound helper: SoundManager and SoundBehaivour, one music channel and the sound effects over AudioSource
 using System.Collections;
 using UnityEngine;
 

@@ -27,8 +27,6 @@ namespace StandIn
 		public static float frameTime = 1f / 30f;
 		public static int streamFrames = 0;
 		public static TextWriter log = Console.Out;
-		public static int errorCount;
-		public static int warningCount;
 
 		internal static List<GameObject> m_objects = new List<GameObject>();
 		internal static List<UnityEngine.Object> m_destroyQueue = new List<UnityEngine.Object>();
@@ -151,31 +149,6 @@ namespace StandIn
 		public static void Type(string text)
 		{
 			m_inputQueue.Add(() => Input.m_inputString += text);
-		}
-
-		public static void SetMousePosition(float x, float y)
-		{
-			m_inputQueue.Add(() => Input.m_mousePosition = new Vector3(x, y, 0));
-		}
-
-		public static void MouseButton(int button, bool down)
-		{
-			m_inputQueue.Add(() =>
-			{
-				(down ? Input.m_buttonDown : Input.m_buttonUp)[button] = true;
-				Input.m_buttonHeld[button] = down;
-			});
-		}
-
-		public static IEnumerable<GameObject> Roots()
-		{
-			foreach (GameObject go in m_objects.ToArray())
-			{
-				if (go.transform.m_parent == null && !go.m_destroyed)
-				{
-					yield return go;
-				}
-			}
 		}
 
 		private static void ApplyInput()

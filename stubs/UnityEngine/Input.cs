@@ -58,7 +58,6 @@ namespace UnityEngine
 		internal static HashSet<KeyCode> m_held = new HashSet<KeyCode>();
 		internal static HashSet<KeyCode> m_down = new HashSet<KeyCode>();
 		internal static HashSet<KeyCode> m_up = new HashSet<KeyCode>();
-		internal static bool[] m_buttonHeld = new bool[3];
 		internal static bool[] m_buttonDown = new bool[3];
 		internal static bool[] m_buttonUp = new bool[3];
 		internal static string m_inputString = "";
@@ -93,11 +92,6 @@ namespace UnityEngine
 		public static bool GetKeyUp(KeyCode key)
 		{
 			return m_up.Contains(key);
-		}
-
-		public static bool GetMouseButton(int button)
-		{
-			return m_buttonHeld[button];
 		}
 
 		public static bool GetMouseButtonDown(int button)

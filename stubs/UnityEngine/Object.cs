@@ -108,10 +108,6 @@ namespace UnityEngine
 
 		public string tag = "Untagged";
 
-		public GameObject() : this("New Game Object")
-		{
-		}
-
 		public GameObject(string name) : this(name, true)
 		{
 		}
@@ -131,11 +127,6 @@ namespace UnityEngine
 		public Transform transform
 		{
 			get { return m_transform; }
-		}
-
-		public bool activeSelf
-		{
-			get { return m_active; }
 		}
 
 		public bool activeInHierarchy

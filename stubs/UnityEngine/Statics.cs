@@ -54,20 +54,13 @@ namespace UnityEngine
 
 	public static class Debug
 	{
-		public static void Log(object message)
-		{
-			Engine.log.WriteLine(message);
-		}
-
 		public static void LogWarning(object message)
 		{
-			Engine.warningCount++;
 			Engine.log.WriteLine("[warning] " + message);
 		}
 
 		public static void LogError(object message)
 		{
-			Engine.errorCount++;
 			Engine.log.WriteLine("[error] " + message);
 		}
 	}

@@ -56,16 +56,6 @@ namespace UnityEngine
 			set { m_localScale = value; }
 		}
 
-		public int childCount
-		{
-			get { return m_children.Count; }
-		}
-
-		public Transform GetChild(int index)
-		{
-			return m_children[index];
-		}
-
 		// A relative path "a/b c/d" of child names; finds inactive children too, as Unity does.
 		public Transform Find(string path)
 		{

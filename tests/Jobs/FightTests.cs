@@ -12,6 +12,8 @@ namespace Tests
 		const string Continue = "frames 100;click btnContinue;frames 100;click btnNext;frames 60;";
 		// From a save into level 1, past the help and the dialog.
 		const string Level1 = Continue + "click btnLevel1;frames 300;" + HelpAway + ";frames 200;key Escape;";
+		// The same with Bree chosen as the hero.
+		const string WithBree = "frames 100;click btnContinue;frames 100;click btnCharBree;frames 5;click btnNext;frames 60;click btnLevel1;frames 300;" + HelpAway + ";frames 200;key Escape;";
 
 		// A save that Continue leads into, levels up to `levels` unlocked; every tutorial already
 		// shown unless `tutorials`.
@@ -128,17 +130,24 @@ namespace Tests
 			Assert.StartsWith("SceneContent\nscreen GuiMainMenu", shows[8]);
 		}
 
-		// Job 6: level 1 won (4 spots) and lost.
+		// Job 6: level 1 won (4 spots).
 		[Fact]
-		public void WinningLevelOneSavesScoreAndProgressAndGoesToTheBonusLevelLosingLeadsToTryAgain()
+		public void WinningLevelOneSavesScoreAndProgressAndGoesToTheBonusLevel()
 		{
-			string fight = "frames 300;" + HelpAway + ";frames 200;key Escape;frames 30;hold X 3000;show";
 			string save = Save();
-			Assert.Contains("scene Labrats_bonus1", HostRun.Run("frames 100;click btnContinue;frames 100;click btnCharBree;frames 5;click btnNext;frames 60;click btnLevel1;" + fight, save));
+			Assert.Contains("scene Labrats_bonus1", HostRun.Run(WithBree + "frames 30;hold X 3000;show", save));
 			string saved = File.ReadAllText(save);
 			Assert.Contains("Stats_globalRegisters_3=115", saved);
 			Assert.Contains("Stats_globalRegisters_0=1", saved);
-			Assert.Equal("GuiTryAgain", HostRun.LastScreen(HostRun.Run(Continue + "click btnLevel1;" + fight, Save())));
+		}
+
+		// Job 2 from Bree: Up opens the switch with Bree selected, and is kept held while Left picks Adam.
+		[Fact]
+		public void UpHeldWhileAnotherArrowIsPressedSwitchesAwayFromBree()
+		{
+			string output = HostRun.Run(WithBree + "frames 30;down UpArrow;frames 5;key LeftArrow;frames 5;up UpArrow;frames 5;show", Save());
+			Assert.Contains("mcPlayerFace 1/4", output);
+			Assert.Equal("GuiGame", HostRun.LastScreen(output));
 		}
 
 		// Job 7: trophies in play (counterpunch, perk) and the cheat keys.

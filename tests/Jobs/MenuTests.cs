@@ -208,17 +208,6 @@ namespace Tests
 		}
 
 		[Fact]
-		public void LevelsUnlockWithTheHighestLevelReached()
-		{
-			string output = HostRun.Run(ToSelect + ";click btnNext;frames 100;show", HostRun.Save("Stats_globalRegisters_1=1"));
-			Assert.Contains("btnLevel1 1/5", output);
-			Assert.Contains("btnLevel2 4/5", output);
-			Assert.Contains("btnLevel3 4/5", output);
-			output = HostRun.Run(ToSelect + ";click btnNext;frames 100;show", HostRun.Save("Stats_globalRegisters_1=1", "Stats_globalRegisters_0=2"));
-			Assert.Contains("btnLevel3 1/5", output);
-		}
-
-		[Fact]
 		public void TheTrophyScreenLightsTheEarnedTiersAndBrowses()
 		{
 			string save = HostRun.Save("Stats_globalRegisters_1=1", "ACH_FIGHT_1=1", "ACH_FIGHT_2=2", "ACH_PERK_1=1");

@@ -278,7 +278,7 @@ namespace Game {
 				m_timerToFreeze = -1.0f;
 				// Level type 1 is the fight, where the enemy was frozen; otherwise the level is a
 				// bonus run and the player stopped advancing.
-				if(m_game.level.typeLevel == Level.LEVEL_FIGHT) {
+				if(m_game.level.typeLevel == 1) {
 					m_game.level.enemy.SetFreeze(false);
 				}
 				else {
@@ -374,7 +374,7 @@ namespace Game {
 						CreateTutorial(m_idTutorial, m_timeTutorial);
 					}
 					
-					if(m_game.level.typeLevel == Level.LEVEL_FIGHT) {
+					if(m_game.level.typeLevel == 1) {
 						m_game.level.enemy.SetFreeze(true);
 					}
 					else {

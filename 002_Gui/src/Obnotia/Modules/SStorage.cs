@@ -13,11 +13,10 @@ namespace Obnotia.Modules
 
 		static SStorage()
 		{
-			string path = Environment.GetEnvironmentVariable("SSTORAGE_FILE");
-			filePath = string.IsNullOrEmpty(path) ? "save.txt" : path;
+			filePath = "save.txt";
 		}
 
-		// The save file ($SSTORAGE_FILE, else save.txt in the working directory). Setting it reads
+		// The save file (save.txt in the working directory unless the host's --save names another). Setting it reads
 		// the keys kept there.
 		public static string filePath
 		{
