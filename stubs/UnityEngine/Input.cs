@@ -58,14 +58,13 @@ namespace UnityEngine
 		internal static HashSet<KeyCode> m_held = new HashSet<KeyCode>();
 		internal static HashSet<KeyCode> m_down = new HashSet<KeyCode>();
 		internal static HashSet<KeyCode> m_up = new HashSet<KeyCode>();
-		internal static bool[] m_buttonDown = new bool[3];
-		internal static bool[] m_buttonUp = new bool[3];
 		internal static string m_inputString = "";
-		internal static Vector3 m_mousePosition;
 
+		// The host's clicks go to the stage's clips, never through the engine's mouse: no button is
+		// ever pressed and the pointer stays at the corner.
 		public static bool anyKeyDown
 		{
-			get { return m_down.Count > 0 || m_buttonDown[0] || m_buttonDown[1] || m_buttonDown[2]; }
+			get { return m_down.Count > 0; }
 		}
 
 		public static string inputString
@@ -76,7 +75,7 @@ namespace UnityEngine
 		// Pixels from the bottom-left corner, as in Unity.
 		public static Vector3 mousePosition
 		{
-			get { return m_mousePosition; }
+			get { return new Vector3(); }
 		}
 
 		public static bool GetKey(KeyCode key)
@@ -96,12 +95,12 @@ namespace UnityEngine
 
 		public static bool GetMouseButtonDown(int button)
 		{
-			return m_buttonDown[button];
+			return false;
 		}
 
 		public static bool GetMouseButtonUp(int button)
 		{
-			return m_buttonUp[button];
+			return false;
 		}
 
 		public static float GetAxis(string axisName)
@@ -109,13 +108,11 @@ namespace UnityEngine
 			return 0;
 		}
 
-		// Clears this frame's key and button presses.
+		// Clears this frame's key presses.
 		public static void ResetInputAxes()
 		{
 			m_down.Clear();
 			m_up.Clear();
-			m_buttonDown = new bool[3];
-			m_buttonUp = new bool[3];
 			m_inputString = "";
 		}
 	}

@@ -10,10 +10,12 @@ namespace Tests
 		const string ToLevel1 = "frames 100;click btnPlay;frames 5;click btnNo;frames 200;click btnSkip;frames 60;click btnNext;frames 60;click btnLevel1;frames 300";
 		const string HelpAway = "click btnNext;frames 30;click btnNext;frames 30";
 		const string Continue = "frames 100;click btnContinue;frames 100;click btnNext;frames 60;";
-		// From a save into level 1, past the help and the dialog.
-		const string Level1 = Continue + "click btnLevel1;frames 300;" + HelpAway + ";frames 200;key Escape;";
+		// From the level map into level 1, past the help and the dialog.
+		const string EnterLevel1 = "click btnLevel1;frames 300;" + HelpAway + ";frames 200;key Escape;";
+		// From a save into level 1.
+		const string Level1 = Continue + EnterLevel1;
 		// The same with Bree chosen as the hero.
-		const string WithBree = "frames 100;click btnContinue;frames 100;click btnCharBree;frames 5;click btnNext;frames 60;click btnLevel1;frames 300;" + HelpAway + ";frames 200;key Escape;";
+		const string WithBree = "frames 100;click btnContinue;frames 100;click btnCharBree;frames 5;click btnNext;frames 60;" + EnterLevel1;
 
 		// A save that Continue leads into, levels up to `levels` unlocked; every tutorial already
 		// shown unless `tutorials`.
