@@ -26,13 +26,11 @@ namespace StandIn
 	{
 		public static float frameTime = 1f / 30f;
 		public static int streamFrames = 0;
-		public static TextWriter log = Console.Out;
 
 		internal static List<GameObject> m_objects = new List<GameObject>();
 		internal static List<UnityEngine.Object> m_destroyQueue = new List<UnityEngine.Object>();
 		internal static string m_levelToLoad;
 		internal static string m_firstScene;
-		internal static int m_startFrame;
 		internal static HttpClient m_http = new HttpClient();
 		private static List<Action> m_inputQueue = new List<Action>();
 		private static Dictionary<string, MethodInfo> m_messages = new Dictionary<string, MethodInfo>();
@@ -48,7 +46,6 @@ namespace StandIn
 			Time.timeScale = 1;
 			Application.dataPath = dataPath;
 			m_firstScene = firstScene;
-			m_startFrame = Time.frameCount;
 			m_levelToLoad = null;
 			LoadScene(firstScene);
 		}

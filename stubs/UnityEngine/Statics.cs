@@ -48,7 +48,7 @@ namespace UnityEngine
 			{
 				return 1;
 			}
-			return Mathf.Min(1, (float)(Time.frameCount - Engine.m_startFrame) / Engine.streamFrames);
+			return Mathf.Min(1, (float)Time.frameCount / Engine.streamFrames);
 		}
 	}
 
@@ -56,12 +56,12 @@ namespace UnityEngine
 	{
 		public static void LogWarning(object message)
 		{
-			Engine.log.WriteLine("[warning] " + message);
+			System.Console.WriteLine("[warning] " + message);
 		}
 
 		public static void LogError(object message)
 		{
-			Engine.log.WriteLine("[error] " + message);
+			System.Console.WriteLine("[error] " + message);
 		}
 	}
 
