@@ -122,6 +122,22 @@ namespace Tests
 		}
 
 		[Fact]
+		public void TwoHitsInQuickSuccessionShakeTheCameraBackToItsRest()
+		{
+			Enemy enemy = NewEnemy();
+			Transform camera = GameObject.Find("mainCamera(Clone)").transform;
+			Vector3 rest = camera.localPosition;
+			enemy.DoTaunt();
+			enemy.OnPlayerHitCenter(5, 1);
+			Frames(2);
+			Assert.NotEqual(rest, camera.localPosition);
+			enemy.OnPlayerHitCenter(5, 1);
+			Frames(30);
+			Assert.Equal(rest, camera.localPosition);
+			enemy.Free();
+		}
+
+		[Fact]
 		public void DodgesOnTheRightSideFillThePerkAndTwoInARowBreakTheEnemysDodge()
 		{
 			Level level = Fight();

@@ -75,6 +75,8 @@ namespace Tests
 			foreach (string info in new[] { "Leo unlocked", "Invincible", "Shields never run out", "Good glitches only", "Maximum stats", "Unlimited perk" })
 				Assert.Contains("txtInfo \"" + info + "\"", output);
 			Assert.Equal(6, output.Split("Code accepted").Length - 1);
+			// an accepted code leaves the enter button hidden
+			Assert.DoesNotContain("btnEnter", output.Substring(output.IndexOf("Code accepted")));
 			Assert.Contains("screen GuiMainMenu\n", output);
 			string select = Last(output);
 			Assert.Contains("txtInfo \"Leo\"", select);
@@ -247,6 +249,12 @@ namespace Tests
 			Assert.Contains("ws_username=Ann", saved);
 			Assert.Contains("Stats_globalRegisters_3=0", saved);
 			Assert.Matches(@"TUTOR_repetitions_\d+=[1-9]", saved);
+
+			// trophies saved under another data version are gone from the next start on, not only from the first
+			save = HostRun.Save("Stats_globalRegisters_1=1", "Achieve_data=200", "ACH_FIGHT_1=1");
+			HostRun.Run("frames 100", save);
+			output = HostRun.Run(ToSelect + ";click btnNext;frames 100;click btnTrophies;frames 30;show", save);
+			Assert.Contains("txtInfo \"Glitch (not earned)\"", output);
 		}
 	}
 }

@@ -57,7 +57,7 @@ namespace Tests
 			Assert.Contains("mcAchieve3_2 1/2", shows[2]);
 			Assert.Contains("mcAchieve3_3 2/2", shows[2]);
 			Assert.Contains("mcAchieve1_1 2/2", shows[2]);
-			Assert.Equal("battletrainer_results\tvirtualbattletrainer\tAnn\t12\tAK\t0\t00200\t0\t0\n", received);
+			Assert.Equal("battletrainer_results\tvirtualbattletrainer\tAnn\t12\tAK\t0\t00200\t0\t0\t0\n", received);
 			// submitted tiers are kept, so Submit is gone until they change
 			Assert.Equal("GuiEndLevel", HostRun.LastScreen(output));
 			Assert.DoesNotContain("btnSubmit", shows[3]);
@@ -76,7 +76,7 @@ namespace Tests
 			Assert.Equal("All levels beaten.", EndTests.Text(shows[1], "mcTextInfo2"));
 			Assert.Equal("Name: Bo  Age: 9  State: CA", EndTests.Text(shows[2], "mcTextUserInfo"));
 			Assert.Contains("mcAchieve1_1 1/2", shows[2]);
-			Assert.Equal("battletrainer_results\tvirtualbattletrainer\tBo\t9\tCA\t0\t10000\t0\t0\n", received);
+			Assert.Equal("battletrainer_results\tvirtualbattletrainer\tBo\t9\tCA\t0\t10000\t0\t0\t0\n", received);
 			Assert.Equal("GuiEndGame", HostRun.LastScreen(output));
 			Assert.DoesNotContain("btnSubmit", shows[3]);
 			Assert.Equal("All levels beaten.", EndTests.Text(shows[3], "mcTextInfo1"));

@@ -490,6 +490,24 @@ namespace Game
 			if (version != DATA_VERSION)
 			{
 				SApplication.Warn ("Achievements::LoadData() - incomplatible version: '" + version + "'");
+				// The old version's keys are written over with the zeroed values, so a later start
+				// does not load them as valid progress.
+				for (int i = TOTAL_REGISTERS - 1; i >= 0; i--)
+				{
+					SetRegister (i, 0);
+					for (int j = TOTAL_REGISTERPLAYER - 1; j >= 0; j--)
+					{
+						SetPlayerRegister (i, j, 0);
+					}
+				}
+				for (int i = m_levelsBonusRegisters.Length; i > 0; i--)
+				{
+					SetBonusRegister (i, 0);
+				}
+				for (int i = INDEX_UPGRADE_GOLD; i >= 0; i--)
+				{
+					SStorage.SaveInt (m_data [i].strKey, 0);
+				}
 				SStorage.SaveInt (STRKEY_ACHIEVEMENTS, DATA_VERSION);
 				return;
 			}

@@ -122,8 +122,6 @@ namespace Game
 			{
 				if ( decrease && !m_musicIsDimmed ) 
 				{
-					// If the music track changes while dimmed, the flag stays set and undimming
-					// multiplies the new track's volume by 3.
 					m_soundManager.music.audio.volume /= 3f;
 					m_musicIsDimmed = true;
 				}
@@ -188,6 +186,9 @@ namespace Game
 					// New sources take the current static mute flag, so sounds started while muted
 					// stay silent.
 					m_soundManager.music.audio.mute = m_isMusicMuted;
+					// A new track starts at its own volume, so neither change applies to it.
+					m_musicIsDimmed = false;
+					m_musicIsLouder = false;
 				}
 			}
 			else
@@ -262,15 +263,15 @@ namespace Game
 			{
 				m_soundManager.fadeOutAllMusic();
 			}
-			else
+			else if ( m_dataSounds[idSound].audioClip != null )
 			{
 				int croID = m_soundManager.sounds.Count;
 				
 				for ( int index = croID - 1; index >= 0; index-- ) 
 				{
 					// A looping effect is not cut off. It stops looping and ends after the current
-					// pass. Only the newest match is affected. An unregistered id throws, and a
-					// never-played id has a null clip.
+					// pass. Only the newest match is affected. An unregistered id throws; a
+					// never-played id has no clip and does not get here.
 					if( ((SoundBehaivour) m_soundManager.sounds[index]).clip.name == m_dataSounds[idSound].audioClip.name )
 					{
 						((SoundBehaivour) m_soundManager.sounds[index]).audio.loop = false;
@@ -305,6 +306,7 @@ namespace Game
 		{
 			m_dataSounds = null;
 			m_soundManager = null;
+			m_instance = null;
 		}
     }
 }

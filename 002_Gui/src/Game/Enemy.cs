@@ -712,6 +712,8 @@ namespace Game
 				m_action.FinishBreak(false);
 				break;
 			}
+			// The parry recoil's speed is restored by its end event, which is cancelled below.
+			if(m_state == ST_HIT_PARRY) { animationSpeed = 1f; }
 
 			m_events.CancelAllEvents();
 			m_attackForParry = null;
@@ -885,8 +887,9 @@ namespace Game
 			
 			m_events.ScheduleEvent(EV_END_PARRY_HIT, m_action.breakParryTime);
 			// Same stretch as the block break: the parry recoil animation spans breakParryTime,
-			// and OnEndPlayerParryHit restores speed 1.
-			animationSpeed = animationTotalTime / m_action.breakParryTime;
+			// and OnEndPlayerParryHit restores speed 1. A hit that defeats the enemy has already
+			// left the recoil, and its defeat keeps its own speed.
+			if(m_state == ST_HIT_PARRY) { animationSpeed = animationTotalTime / m_action.breakParryTime; }
 
 			m_game.PlayFx(FX_HIT_CENTER, m_level.spot.GetMarker(3), m_level.spot.rotation);
 		}
@@ -963,7 +966,7 @@ namespace Game
 			m_level.player.OnParry();
 			
 			m_events.ScheduleEvent(EV_END_PARRY_HIT, m_action.breakParryTime);
-			animationSpeed = animationTotalTime / m_action.breakParryTime;
+			if(m_state == ST_HIT_PARRY) { animationSpeed = animationTotalTime / m_action.breakParryTime; }
 
 			SApplication.DestroyAndNull(ref m_fxParry);
 

@@ -47,7 +47,7 @@ namespace Game
 		public int breakParryDamage { get { return m_breakParryDamage; } }
 		public int breakDodgeTime { get { return m_breakDodge.time; } }
 		public int breakDodgeVulnerableTime { get { return m_breakDodge.vulnerableTime; } }
-		public bool isMiniBreak { get { return m_activeBreak == m_miniBreak; } }
+		public bool isMiniBreak { get { return m_activeBreak != null && m_activeBreak == m_miniBreak; } }
 		public int hits { get { return m_counterHits; } }
 
 		// ------------------------------------------------------------------------------
@@ -355,7 +355,8 @@ namespace Game
 		public void FinishBreak(bool doBlock = true)
 		{
 			m_activeBreak = null;
-			m_host.DoBlock(GameDemo.settings.enemyStandBlockTime);
+			if (doBlock)
+				m_host.DoBlock(GameDemo.settings.enemyStandBlockTime);
 		}
 		// ------------------------------------------------------------------
 		public void Update( float dt )

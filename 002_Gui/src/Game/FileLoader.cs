@@ -25,8 +25,8 @@ namespace Game {
 
 		// --------------------------------------------------------
 		public string resourcePath { get {
-			// Unlike Load, this path omits the dot before the extension.
-			return Application.dataPath + "/"+m_url + m_extension;
+			// The file that Load reads.
+			return Application.dataPath + "/"+m_url + "." + m_extension;
 		} }
 		
 		// --------------

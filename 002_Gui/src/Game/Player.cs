@@ -1292,8 +1292,10 @@ namespace Game
         
         public void OnEnemyDefeated()
         {
-            // cancel perk
+            // cancel perk; its timer goes too, and the power bar shows the counter again
+            m_events.CancelEvent(EV_END_PERK);
             OnEndPerk();
+            m_game.hud.SetPlayerPower(m_currentState.perkCounter / PERK_MAX);
             
             // clear glitch
             m_events.CancelEvent(EV_END_GLITCH);

@@ -303,13 +303,16 @@ namespace Game
 //--------------------------------------------------------------------------
 		public void DoCameraShake(int level)
 		{
+			// Rest position is captured here and restored when the shake ends; a second shake
+			// mid-shake keeps the rest position of the first.
+			if (m_shakeTime<=0)
+			{
+				m_cameraPosition=m_camera.transform.localPosition;
+			}
 			// Level 1 or lower shakes by 6 units for 200 ms, level 2 by 12 and higher by 18, both
 			// for 400 ms.
 			m_shakeFactor=level<=1?6:level==2?12:18;
 			m_shakeTime=level<=1?200:SHAKE_TIME;
-			// Rest position is captured here and restored when the shake ends; a second shake
-			// mid-shake captures an already offset position.
-			m_cameraPosition=m_camera.transform.localPosition;
 		}
 //--------------------------------------------------------------------------
 		public override void SetActive(bool active)

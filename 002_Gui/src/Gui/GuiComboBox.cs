@@ -95,6 +95,9 @@ namespace Gui
 		// ==============================
 		public void SetItems(string[] items)
 		{
+			// A selection made in the old list does not carry over to the new one.
+			SetButtonSelected( m_itemSelected - m_firstItemIndex, false );
+			m_itemSelected = -1;
 			m_items = items;
 			
 			// Clear all rows
@@ -311,8 +314,8 @@ namespace Gui
 					// Change the position of the scrollbar
 					float yscroll = m_clip.height - Input.mousePosition.y - m_scrollBar.height*1.5f;
 					// Positions outside the track are ignored, so the bar stays at its last valid
-					// spot instead of clamping.
-					if (yscroll >= m_sbarInitPosition  &&  yscroll <= m_sbarEndPosition)
+					// spot instead of clamping. The end itself lies past the last stop's slot.
+					if (yscroll >= m_sbarInitPosition  &&  yscroll < m_sbarEndPosition)
 						m_scrollBar.y = yscroll;
 	
 					// Sinchronize the item indexs with the scrollbar
@@ -321,7 +324,7 @@ namespace Gui
 			}
 			
 			// Wheel down/up?
-			if (m_clip.visible  &&  HitTest(m_clip.stage.mouseX, m_clip.stage.mouseY))
+			if (m_clip.visible  &&  m_clipBg.visible  &&  HitTest(m_clip.stage.mouseX, m_clip.stage.mouseY))
 			{
 				// The wheel only scrolls while the mouse is over the background, which is shown
 				// only when scrolling is needed.

@@ -69,7 +69,7 @@ public class GuiGame : GuiScreen
 		clip.addChild( m_canvasEffects );
 		clip.addChild( m_canvasHud );
 
-		m_effectManager = new Game.ClipEffectManager( m_canvasGame );
+		m_effectManager = new Game.ClipEffectManager( m_canvasEffects );
 
 		m_game = new Game.GameDemo( m_canvasGame, m_canvasHud, nameClipHud, bonus );
 

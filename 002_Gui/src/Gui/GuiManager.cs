@@ -508,7 +508,7 @@ namespace Gui
 
 			//Convert to messages list
 			string msgList = "";
-			for(int i = 0; i < datas.Length-1; ++i)
+			for(int i = 0; i < datas.Length; ++i)
 				msgList += "<tns:string>" + datas[i] + "</tns:string>";
 
 			//Error checking

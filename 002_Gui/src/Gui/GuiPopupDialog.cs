@@ -113,12 +113,11 @@ namespace Gui
 
 		protected override void OnLastFrame()
 		{
-			// Without a callback, DropPopup is never called here, so the pop-up is not removed by
-			// this method.
-			if (callback != null)
+			// The callback is copied first because DropPopup frees this screen.
+			CallbackDialog tmpCallback = callback;
+			screenParent.DropPopup();
+			if (tmpCallback != null)
 			{
-				CallbackDialog tmpCallback = callback;
-				screenParent.DropPopup();
 				tmpCallback();
 			}
 		}

@@ -123,6 +123,8 @@ namespace Gui
 			// display messages if entered valid code
 			if( message.Length > 0 )
 			{
+				// The field is emptied too, or Update would show the enter button again at once.
+				m_textCode.text = "";
 				GetControl("btnEnter").visible = false;
 				GetControl("mcLblEnter").visible = false;
 				GetControl<GuiText>("mcTxtMessage").SetText(message, "");

@@ -80,7 +80,8 @@ namespace Gui.controls
 			set
 			{
 				m_isSelected = value;
-				SetState(m_isSelected ? STATE_SELECTED : STATE_NORMAL);
+				// A disabled button keeps its disabled frame.
+				SetState(!m_enabled ? STATE_DISABLED : m_isSelected ? STATE_SELECTED : STATE_NORMAL);
 			}
 		}
 

@@ -37,6 +37,8 @@ namespace Gui.controls
 			m_child = new MovieClip((m_clip.parent as MovieClip).swfUri.swf, idChild);
 			m_clip.addChild(m_child);
 			m_child.visible = m_visible;
+			// SetText writes to the new child's field, not to the removed one.
+			m_textField = m_child.getChildByName<TextField>("txtInfo");
 		}
 
 		public void SetText(string textId, string addText = "") {
