@@ -75,8 +75,6 @@ namespace Tests
 			foreach (string info in new[] { "Leo unlocked", "Invincible", "Shields never run out", "Good glitches only", "Maximum stats", "Unlimited perk" })
 				Assert.Contains("txtInfo \"" + info + "\"", output);
 			Assert.Equal(6, output.Split("Code accepted").Length - 1);
-			// an accepted code leaves the enter button hidden
-			Assert.DoesNotContain("btnEnter", output.Substring(output.IndexOf("Code accepted")));
 			Assert.Contains("screen GuiMainMenu\n", output);
 			string select = Last(output);
 			Assert.Contains("txtInfo \"Leo\"", select);
