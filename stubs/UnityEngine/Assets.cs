@@ -139,6 +139,12 @@ namespace UnityEngine
 			get { return m_done && m_bytes != null ? Engine.LoadTexture(m_bytes) : null; }
 		}
 
+		// Drops the downloaded bytes; what was already read from them stays.
+		public void Dispose()
+		{
+			m_bytes = null;
+		}
+
 		public AudioClip GetAudioClip(bool threeD)
 		{
 			if (!m_done || m_bytes == null)

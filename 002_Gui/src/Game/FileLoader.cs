@@ -42,7 +42,8 @@ namespace Game {
 		// -------------
 		public virtual void Load() {
 			// Loads a local file from the data folder as "url.extension". Calling this again
-			// replaces the pending request.
+			// releases the pending request and replaces it.
+			if (m_www != null) m_www.Dispose();
 			m_www = new WWW(Application.dataPath + "/" + m_url + "." + m_extension);
 			m_state = ST_LOADING;
 		} 
@@ -106,8 +107,9 @@ namespace Game {
 		
 		// ---------------
 		public virtual void Free() {
-			// Drops the request and callbacks. Getters called afterwards in the completed state
-			// would dereference null.
+			// Releases the request and drops it and the callbacks. Getters called afterwards in
+			// the completed state would dereference null.
+			if (m_www != null) m_www.Dispose();
 			m_www = null;
 			callbackComplete = null;
 			callbackError = null;

@@ -106,5 +106,13 @@ namespace Gui.transitions
 					break;
 			}
 		}
+
+
+		override public void Free ()
+		{
+			Object.Destroy(m_textureBg);
+			m_textureBg = null;
+			base.Free();
+		}
 	}
 }
