@@ -15,7 +15,7 @@ namespace Host
 		static int Main(string[] args)
 		{
 			// Options: --data DIR (Application.dataPath), --save FILE (the save data), --seed N, --stream N (scenes but the first stream in over the run's first N frames)
-			string dataPath = Path.Combine(AppContext.BaseDirectory, "../../../../002_Gui/Assets");
+			string dataPath = Path.Combine(AppContext.BaseDirectory, "../../../../src/Assets");
 			for (int i = 0; i + 1 < args.Length; i += 2)
 			{
 				switch (args[i])

@@ -51,7 +51,7 @@ namespace Tests
 		// another setting, e.g. DataWith("\"cheats\": 0", "\"cheats\": 1"); pass it as "--data " + path.
 		public static string DataWith(string from, string to)
 		{
-			string source = Path.Combine(Root, "002_Gui/Assets");
+			string source = Path.Combine(Root, "src/Assets");
 			string copy = Path.Combine(Path.GetTempPath(), "data-" + Guid.NewGuid().ToString("N"));
 			foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
 			{
@@ -66,7 +66,7 @@ namespace Tests
 
 		public static string Run(string script, string save = null, string options = "")
 		{
-			ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\" --data \"" + Path.Combine(Root, "002_Gui/Assets") + "\" --save \"" + (save ?? NewSave()) + "\" --seed 1 " + options);
+			ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\" --data \"" + Path.Combine(Root, "src/Assets") + "\" --save \"" + (save ?? NewSave()) + "\" --seed 1 " + options);
 			start.RedirectStandardInput = true;
 			start.RedirectStandardOutput = true;
 			using (Process host = Process.Start(start))

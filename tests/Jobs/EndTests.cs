@@ -188,7 +188,7 @@ namespace Tests
 		[Fact]
 		public void CollectingWithASecretCodeOnEarnsNothingAndReturns()
 		{
-			string folder = Path.Combine(HostRun.Root, "002_Gui/Assets/games/labr_spl_act_virtualbattletrainer/");
+			string folder = Path.Combine(HostRun.Root, "src/Assets/games/labr_spl_act_virtualbattletrainer/");
 			Hashtable settings = (Hashtable)((Hashtable)MiniJSON.JsonDecode(File.ReadAllText(folder + "settings.json")))["settings"];
 			GameDemo.ReadData(File.ReadAllText(folder + "config.json"), settings);
 			SStorage.filePath = HostRun.Save();

@@ -32,7 +32,7 @@ namespace Tests
 			Obnotia.Modules.SStorage.filePath = save;
 			UnityEngine.Random.seed = 1;
 			GuiGame.enableFirstHelp = false;
-			Engine.Start(Path.Combine(HostRun.Root, "002_Gui/Assets"), "Labrats_Lv1");
+			Engine.Start(Path.Combine(HostRun.Root, "src/Assets"), "Labrats_Lv1");
 			// Through the intro and the dialog until the enemy makes its first move.
 			for (int i = 0; i < 200 && (s_level == null || s_level.enemy == null || s_level.enemy.stateName == "ST_0"); ++i)
 			{
