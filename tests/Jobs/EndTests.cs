@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-	// Issue 12: the bonus levels, end of level, try again, end cut-scene and end game, driven through the host.
+	// The bonus levels, end of level, try again, end cut-scene and end game, driven through the host.
 	public class EndTests
 	{
 		// From the main menu of a fresh save into the first fight of level 1.

@@ -12,7 +12,7 @@ namespace Tests
 	[CollectionDefinition("Game statics", DisableParallelization = true)]
 	public class GameStaticsCollection { }
 
-	// The rules the fight rests on (issue 11), on the live game: level 1 is booted once in this process
+	// The rules the fight rests on, on the live game: level 1 is booted once in this process
 	// and its own enemy frozen, so the tests act on fresh enemies and on the player by calls and keys.
 	[Collection("Game statics")]
 	public class FightRulesTests

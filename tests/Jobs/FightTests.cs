@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests
 {
-	// The fight levels (issue 11), driven through the host from the start command: level map → level.
+	// The fight levels, driven through the host from the start command: level map → level.
 	public class FightTests
 	{
 		const string ToLevel1 = "frames 100;click btnPlay;frames 5;click btnNo;frames 200;click btnSkip;frames 60;click btnNext;frames 60;click btnLevel1;frames 300";

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests
 {
-	// The menus (issue 10): main menu, secret codes, intro cut-scene, hero selection, upgrades, level map,
+	// The menus: main menu, secret codes, intro cut-scene, hero selection, upgrades, level map,
 	// trophies and the progress kept across runs, driven through the host. Progress comes from a save
 	// file written beforehand with the keys the game stores itself.
 	public class MenuTests

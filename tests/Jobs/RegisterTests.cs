@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Tests
 {
-	// The start (issue 8) and the register popup (issue 9), driven through the host as the README does.
+	// The start and the register popup, driven through the host as the README does.
 	public class RegisterTests
 	{
 		[Fact]

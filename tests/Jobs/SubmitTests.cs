@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-	// Issue 9, submit trophies: the End level and End game screens post the trophies to the receiver stand-in.
+	// Submit trophies: the End level and End game screens post the trophies to the receiver stand-in.
 	public class SubmitTests
 	{
 		// Runs the script with cheats on and the receiver stand-in listening on a free port; returns the host's output
