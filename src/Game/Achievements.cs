@@ -257,7 +257,7 @@ namespace Game
 		/// </summary>
 		public void SaveWithCheat (int id, int level)
 		{
-			if (id < 0 || id >= 5)
+			if (id < 0 || id >= TOTAL_ACHIEVEMENTS)
 			{
 				SApplication.Warn ("Achievements::SaveWithCheat() - Invalid ID: '" + id + "'");
 				return;

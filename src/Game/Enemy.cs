@@ -301,7 +301,7 @@ namespace Game
 			m_attackForParry = null;
 
 			m_attackStates = new Dictionary<int, int>();
-			m_standHitState = 0;
+			m_standHitState = ST_NONE;
 
 			
 
@@ -341,51 +341,51 @@ namespace Game
 			m_action = new EnemyAction(this, GameDemo.settings.GetEnemyActionData(enemy.action));
 
 
-			AddState(ST_STAND, ANIM_STAND, 0, false);
-			AddState(ST_BREAK, ANIM_BREAK, 0, false);
-			AddState(ST_DIZZY, ANIM_DIZZY, 0, false);
+			AddState(ST_STAND, ANIM_STAND, ST_NONE, false);
+			AddState(ST_BREAK, ANIM_BREAK, ST_NONE, false);
+			AddState(ST_DIZZY, ANIM_DIZZY, ST_NONE, false);
 			AddAutoSignalState(ST_TAUNT, ANIM_TAUNT);
 			AddAutoSignalState(ST_DEFEAT, ANIM_DEFEAT);
 
 			AddState(ST_BLOCK_START, ANIM_BLOCK_START, ST_BLOCK_STAND, false);
-			AddState(ST_BLOCK_STAND, ANIM_BLOCK_STAND,0,false);
+			AddState(ST_BLOCK_STAND, ANIM_BLOCK_STAND,ST_NONE,false);
 			AddAutoSignalState(ST_BLOCK_END, ANIM_BLOCK_END);
 
 			AddState(ST_DODGE_START, ANIM_DODGE_START , ST_DODGE_STAND, false);
-			AddState(ST_DODGE_STAND,ANIM_DODGE_STAND,0,false);
+			AddState(ST_DODGE_STAND,ANIM_DODGE_STAND,ST_NONE,false);
 			AddAutoSignalState(ST_DODGE_END, ANIM_DODGE_END);
 
 			AddAutoSignalState(ST_HIT_LEFT, ANIM_HIT_LEFT);
 			AddAutoSignalState(ST_HIT_RIGHT, ANIM_HIT_RIGHT);
 			AddAutoSignalState(ST_HIT_CENTER, ANIM_HIT_CENTER);
-			AddState(ST_HIT_PARRY, ANIM_HIT_PARRY, 0, false);
+			AddState(ST_HIT_PARRY, ANIM_HIT_PARRY, ST_NONE, false);
 
 			// The first argument is the attack id used by AttackAction.id. Ids are not ordered
 			// like the state constants, and each id may be added only once, since Dictionary.Add
 			// throws on duplicates.
-			AddAttackState(7, ST_ATTACK_LIGHT_LEFT_1, ANIM_ATTACK_LIGHT_LEFT_1);
-			AddAttackState(15, ST_ATTACK_LIGHT_RIGHT_1, ANIM_ATTACK_LIGHT_RIGHT_1);
-			AddAttackState(8, ST_ATTACK_LIGHT_LEFT_2, ANIM_ATTACK_LIGHT_LEFT_2);
-			AddAttackState(16, ST_ATTACK_LIGHT_RIGHT_2, ANIM_ATTACK_LIGHT_RIGHT_2);
-			AddAttackState(9, ST_ATTACK_LIGHT_LEFT_3, ANIM_ATTACK_LIGHT_LEFT_3);
-			AddAttackState(17, ST_ATTACK_LIGHT_RIGHT_3, ANIM_ATTACK_LIGHT_RIGHT_3);
-			AddAttackState(10, ST_ATTACK_LIGHT_LEFT_4, ANIM_ATTACK_LIGHT_LEFT_4);
-			AddAttackState(18, ST_ATTACK_LIGHT_RIGHT_4, ANIM_ATTACK_LIGHT_RIGHT_4);
+			AddAttackState(Action.ATTACK_LIGHT_LEFT_1, ST_ATTACK_LIGHT_LEFT_1, ANIM_ATTACK_LIGHT_LEFT_1);
+			AddAttackState(Action.ATTACK_LIGHT_RIGHT_1, ST_ATTACK_LIGHT_RIGHT_1, ANIM_ATTACK_LIGHT_RIGHT_1);
+			AddAttackState(Action.ATTACK_LIGHT_LEFT_2, ST_ATTACK_LIGHT_LEFT_2, ANIM_ATTACK_LIGHT_LEFT_2);
+			AddAttackState(Action.ATTACK_LIGHT_RIGHT_2, ST_ATTACK_LIGHT_RIGHT_2, ANIM_ATTACK_LIGHT_RIGHT_2);
+			AddAttackState(Action.ATTACK_LIGHT_LEFT_3, ST_ATTACK_LIGHT_LEFT_3, ANIM_ATTACK_LIGHT_LEFT_3);
+			AddAttackState(Action.ATTACK_LIGHT_RIGHT_3, ST_ATTACK_LIGHT_RIGHT_3, ANIM_ATTACK_LIGHT_RIGHT_3);
+			AddAttackState(Action.ATTACK_LIGHT_LEFT_4, ST_ATTACK_LIGHT_LEFT_4, ANIM_ATTACK_LIGHT_LEFT_4);
+			AddAttackState(Action.ATTACK_LIGHT_RIGHT_4, ST_ATTACK_LIGHT_RIGHT_4, ANIM_ATTACK_LIGHT_RIGHT_4);
 
-			AddAttackState(11, ST_ATTACK_HEAVY_LEFT_1, ANIM_ATTACK_HEAVY_LEFT_1);
-			AddAttackState(23, ST_ATTACK_HEAVY_CENTER_1, ANIM_ATTACK_HEAVY_CENTER_1);
-			AddAttackState(19, ST_ATTACK_HEAVY_RIGHT_1, ANIM_ATTACK_HEAVY_RIGHT_1);
-			AddAttackState(12, ST_ATTACK_HEAVY_LEFT_2, ANIM_ATTACK_HEAVY_LEFT_2);
-			AddAttackState(24, ST_ATTACK_HEAVY_CENTER_2, ANIM_ATTACK_HEAVY_CENTER_2);
-			AddAttackState(20, ST_ATTACK_HEAVY_RIGHT_2, ANIM_ATTACK_HEAVY_RIGHT_2);
-			AddAttackState(13, ST_ATTACK_HEAVY_LEFT_3, ANIM_ATTACK_HEAVY_LEFT_3);
-			AddAttackState(25, ST_ATTACK_HEAVY_CENTER_3, ANIM_ATTACK_HEAVY_CENTER_3);
-			AddAttackState(21, ST_ATTACK_HEAVY_RIGHT_3, ANIM_ATTACK_HEAVY_RIGHT_3);
-			AddAttackState(14, ST_ATTACK_HEAVY_LEFT_4, ANIM_ATTACK_HEAVY_LEFT_4);
-			AddAttackState(26, ST_ATTACK_HEAVY_CENTER_4, ANIM_ATTACK_HEAVY_CENTER_4);
-			AddAttackState(22, ST_ATTACK_HEAVY_RIGHT_4, ANIM_ATTACK_HEAVY_RIGHT_4);
+			AddAttackState(Action.ATTACK_HEAVY_LEFT_1, ST_ATTACK_HEAVY_LEFT_1, ANIM_ATTACK_HEAVY_LEFT_1);
+			AddAttackState(Action.ATTACK_HEAVY_CENTER_1, ST_ATTACK_HEAVY_CENTER_1, ANIM_ATTACK_HEAVY_CENTER_1);
+			AddAttackState(Action.ATTACK_HEAVY_RIGHT_1, ST_ATTACK_HEAVY_RIGHT_1, ANIM_ATTACK_HEAVY_RIGHT_1);
+			AddAttackState(Action.ATTACK_HEAVY_LEFT_2, ST_ATTACK_HEAVY_LEFT_2, ANIM_ATTACK_HEAVY_LEFT_2);
+			AddAttackState(Action.ATTACK_HEAVY_CENTER_2, ST_ATTACK_HEAVY_CENTER_2, ANIM_ATTACK_HEAVY_CENTER_2);
+			AddAttackState(Action.ATTACK_HEAVY_RIGHT_2, ST_ATTACK_HEAVY_RIGHT_2, ANIM_ATTACK_HEAVY_RIGHT_2);
+			AddAttackState(Action.ATTACK_HEAVY_LEFT_3, ST_ATTACK_HEAVY_LEFT_3, ANIM_ATTACK_HEAVY_LEFT_3);
+			AddAttackState(Action.ATTACK_HEAVY_CENTER_3, ST_ATTACK_HEAVY_CENTER_3, ANIM_ATTACK_HEAVY_CENTER_3);
+			AddAttackState(Action.ATTACK_HEAVY_RIGHT_3, ST_ATTACK_HEAVY_RIGHT_3, ANIM_ATTACK_HEAVY_RIGHT_3);
+			AddAttackState(Action.ATTACK_HEAVY_LEFT_4, ST_ATTACK_HEAVY_LEFT_4, ANIM_ATTACK_HEAVY_LEFT_4);
+			AddAttackState(Action.ATTACK_HEAVY_CENTER_4, ST_ATTACK_HEAVY_CENTER_4, ANIM_ATTACK_HEAVY_CENTER_4);
+			AddAttackState(Action.ATTACK_HEAVY_RIGHT_4, ST_ATTACK_HEAVY_RIGHT_4, ANIM_ATTACK_HEAVY_RIGHT_4);
 
-			AddAttackState(27, ST_ATTACK_SPECIAL, ANIM_ATTACK_SPECIAL); 
+			AddAttackState(Action.ATTACK_SPECIAL, ST_ATTACK_SPECIAL, ANIM_ATTACK_SPECIAL); 
 
 		}
 		
@@ -396,7 +396,7 @@ namespace Game
 		protected void AddAttackState(int attackId, int state, string animation)
 		{
 			m_attackStates.Add(attackId, state);
-			AddState(state, animation, 0, true);
+			AddState(state, animation, ST_NONE, true);
 		}
 
 		/// <summary>
@@ -481,7 +481,7 @@ namespace Game
 			m_standHitState = ST_BLOCK_START;
 			GotoState(ST_STAND);
 			m_events.ScheduleEvent(EV_END_STAND, time);
-			m_game.OnEnemyAction(1);
+			m_game.OnEnemyAction(TutorialManager.ENEMY_STAND);
 		}
 
 		public void DoStandDodge(int time)
@@ -489,7 +489,7 @@ namespace Game
 			m_standHitState = ST_DODGE_START;
 			GotoState(ST_STAND);
 			m_events.ScheduleEvent(EV_END_STAND, time);
-			m_game.OnEnemyAction(1);
+			m_game.OnEnemyAction(TutorialManager.ENEMY_STAND);
 		}
 
 		public void DoAttack(AttackAction attack)
@@ -498,11 +498,8 @@ namespace Game
 			// the dictionary lookup.
 			GotoState(m_attackStates[attack.id]);
 
-			// This compares attack.id, not the mapped state, with ST_ATTACK_HEAVY_LEFT_3 (27).
-			// With the table in the constructor, id 27 maps to ST_ATTACK_SPECIAL, so this branch
-			// drives the special attack: thruster effects and a centre hit followed by both side
-			// hits.
-			if(attack.id == ST_ATTACK_HEAVY_LEFT_3)
+			// The special attack: thruster effects and a centre hit followed by both side hits.
+			if(attack.id == Action.ATTACK_SPECIAL)
 			{
 				m_canBeHit = false;
 
@@ -598,7 +595,7 @@ namespace Game
 			}
 
 			// Indicator codes: 6 for left attacks, 7 for central attacks, 5 for everything else.
-			int indicator = attack.isLeftSide? 6 : attack.isCentral? 7 : 5;
+			int indicator = attack.isLeftSide? TutorialManager.ENEMY_ATTACK_LEFT : attack.isCentral? TutorialManager.ENEMY_ATTACK_CENTER : TutorialManager.ENEMY_ATTACK_RIGHT;
 			// The warning indicator is raised 0.15 of the clip length before the centre hit.
 			// Example: hitCenterFactor 0.5 on a 2s clip shows it at 0.7s. The special-attack
 			// branch returns early and raises no indicator.
@@ -731,12 +728,12 @@ namespace Game
 			GotoState(ST_DIZZY);
 
 			// Cancels the pending end of the break that led into dizzy so it cannot end the dizzy
-			// state early. Ids 3 and 2 are the break action ids this relies on.
-			if(action.id == 3) { m_events.CancelEvent(EV_END_HITS_DODGE_BREAK, true); }
-			else if(action.id == 2) { m_events.CancelEvent(EV_END_BLOCK_BREAK, true); }
+			// state early.
+			if(action.id == Action.BREAK_DODGE) { m_events.CancelEvent(EV_END_HITS_DODGE_BREAK, true); }
+			else if(action.id == Action.BREAK_BLOCK) { m_events.CancelEvent(EV_END_BLOCK_BREAK, true); }
 
 			m_events.ScheduleEvent(EV_END_DIZZY, time);	
-			m_game.OnEnemyAction(2);  
+			m_game.OnEnemyAction(TutorialManager.ENEMY_DIZZY);  
 		}
 
 		protected void OnEndDizzyState()
@@ -754,9 +751,9 @@ namespace Game
 			if(m_metaState == State.BLOCK_BREAK) { return; }
 
 			m_level.player.OnEnemyStartBreak(false);
-			m_game.OnEnemyAction(4);
+			m_game.OnEnemyAction(TutorialManager.ENEMY_BLOCKBREAK);
 
-			ClipEffect textBreak = m_game.SetClipEffect( "Swf/lru_combatsim_gui.swf:mcGuiMessages", 1, 0);
+			ClipEffect textBreak = m_game.SetClipEffect( "Swf/lru_combatsim_gui.swf:mcGuiMessages", GameDemo.CLIP_EFX_RIGHT_BOTTOM, 0);
 			if(textBreak != null)
 			{
 				textBreak.AddGuiControl("text_2", "mcGuiMessage", "gui_txt_screen_message01", "STR_LVL_BLOCKBREAK");
@@ -769,7 +766,7 @@ namespace Game
 			// a 1.5s clip with breakBlockTime 3 plays at 0.5.
 			animationSpeed = animationTotalTime / m_action.breakBlockTime;
 
-			m_game.PlayFx( FX_BREAK, m_level.spot.GetMarker(0), m_level.spot.rotation);
+			m_game.PlayFx( FX_BREAK, m_level.spot.GetMarker(Spot.PLAYER), m_level.spot.rotation);
 		}
 
 		protected void OnEndBlockBreak()
@@ -789,9 +786,9 @@ namespace Game
 			if(m_metaState == State.DODGE_BREAK) { return; }
 			
 			m_level.player.OnEnemyStartBreak(m_action.isMiniBreak);
-			m_game.OnEnemyAction(3);
+			m_game.OnEnemyAction(TutorialManager.ENEMY_DODGEBREAK);
 
-			ClipEffect textBreak = m_game.SetClipEffect( "Swf/lru_combatsim_gui.swf:mcGuiMessages", 1, 0);
+			ClipEffect textBreak = m_game.SetClipEffect( "Swf/lru_combatsim_gui.swf:mcGuiMessages", GameDemo.CLIP_EFX_RIGHT_BOTTOM, 0);
 			if(textBreak != null)
 			{
 				textBreak.AddGuiControl("text_2", "mcGuiMessage", "gui_txt_screen_message01", "STR_LVL_DODGEBREAK");
@@ -891,7 +888,7 @@ namespace Game
 			// left the recoil, and its defeat keeps its own speed.
 			if(m_state == ST_HIT_PARRY) { animationSpeed = animationTotalTime / m_action.breakParryTime; }
 
-			m_game.PlayFx(FX_HIT_CENTER, m_level.spot.GetMarker(3), m_level.spot.rotation);
+			m_game.PlayFx(FX_HIT_CENTER, m_level.spot.GetMarker(Spot.ENEMY), m_level.spot.rotation);
 		}
 
 		protected void OnStartPlayerParry(AttackAction attack)
@@ -911,7 +908,7 @@ namespace Game
 					m_game.AttachFx( ref m_fxParry, FX_PARRY_INDICATOR, parentFx);
 				}
 
-				m_game.OnEnemyAction(8);
+				m_game.OnEnemyAction(TutorialManager.ENEMY_COUNTERPUNCH);
 			}
 		}
 
@@ -941,7 +938,7 @@ namespace Game
 				m_events.CancelEvent(EV_ATTACK_LEFT_CENTER, true);
 				m_events.CancelEvent(EV_ATTACK_LEFT, true);
 
-				m_game.PlayFx(FX_HIT_LEFT, m_level.spot.GetMarker(3), m_level.spot.rotation);
+				m_game.PlayFx(FX_HIT_LEFT, m_level.spot.GetMarker(Spot.ENEMY), m_level.spot.rotation);
 			}
 
 			if(m_attackForParry.isRightSide)
@@ -949,7 +946,7 @@ namespace Game
 				m_events.CancelEvent(EV_ATTACK_RIGHT_CENTER, true);
 				m_events.CancelEvent(EV_ATTACK_RIGHT, true);
 
-				m_game.PlayFx(FX_HIT_RIGHT, m_level.spot.GetMarker(3), m_level.spot.rotation);
+				m_game.PlayFx(FX_HIT_RIGHT, m_level.spot.GetMarker(Spot.ENEMY), m_level.spot.rotation);
 			}
 
 			// The dodge check is cancelled without firing, so the player is not credited with a
@@ -971,7 +968,7 @@ namespace Game
 			SApplication.DestroyAndNull(ref m_fxParry);
 
 			m_game.ShowHitResultMessage("STR_FASTMSG_COUNTERPUNCH", true);
-			Achievements.instance.RegisterEvent(3, GameDemo.idPlayer);
+			Achievements.instance.RegisterEvent(Achievements.EVENT_COUNTERPUNCH, GameDemo.idPlayer);
 
 		}
 
@@ -1146,25 +1143,25 @@ namespace Game
 
 			if(m_metaState == State.DIZZY)
 			{
-				string meshGui = "";
+				string messageKey = "";
 
 				// The combo message appears only when the hit count equals a threshold exactly, so
 				// it shows once per threshold.
 				if(m_action.hits == GameDemo.settings.countHitsEnemyGreat)
 				{
-					meshGui = "STR_LVL_GREAT";
+					messageKey = "STR_LVL_GREAT";
 				}
 				else if(m_action.hits == GameDemo.settings.countHitsEnemyAmazing)
 				{
-					meshGui = "STR_LVL_AMAZING";
+					messageKey = "STR_LVL_AMAZING";
 				}
 				
-				if(meshGui.Length > 0)
+				if(messageKey.Length > 0)
 				{
-					ClipEffect textEffect = m_game.SetClipEffect( "Swf/lru_combatsim_gui.swf:mcGuiMessages", 1, 0);
+					ClipEffect textEffect = m_game.SetClipEffect( "Swf/lru_combatsim_gui.swf:mcGuiMessages", GameDemo.CLIP_EFX_RIGHT_BOTTOM, 0);
 					if(textEffect != null)
 					{
-						textEffect.AddGuiControl("text_2", "mcGuiMessage", "gui_txt_screen_message01", meshGui);
+						textEffect.AddGuiControl("text_2", "mcGuiMessage", "gui_txt_screen_message01", messageKey);
 					}
 				}
 			}
@@ -1206,7 +1203,7 @@ namespace Game
 			}
 			else
 			{
-				m_game.CancelSheduledTutorial();
+				m_game.CancelScheduledTutorial();
 
 				if(m_metaState != State.DIZZY && !m_isBoss)
 				{
@@ -1255,7 +1252,7 @@ namespace Game
 				}
 
 				GotoState(ST_HIT_LEFT);
-				m_game.PlayFx(FX_HIT_LEFT, m_level.spot.GetMarker(3), m_level.spot.rotation);
+				m_game.PlayFx(FX_HIT_LEFT, m_level.spot.GetMarker(Spot.ENEMY), m_level.spot.rotation);
 				m_action.OnReceiveHit();
 				OnReceiveDamage(hitDamage, true);
 				m_level.DoCameraShake(2);
@@ -1274,14 +1271,14 @@ namespace Game
 			{
 				if(isScratchVulnerable)
 				{
-					m_game.PlayFx( FX_SCRATCH_LEFT_STRONG, m_level.spot.GetMarker(3), m_level.spot.rotation);
+					m_game.PlayFx( FX_SCRATCH_LEFT_STRONG, m_level.spot.GetMarker(Spot.ENEMY), m_level.spot.rotation);
 					OnReceiveDamage(hitDamage, true);
 					m_level.DoCameraShake(3);
 					m_game.ShowHitResultMessage("STR_FASTMSG_HIT", true);
 				}
 				else
 				{
-					m_game.PlayFx( FX_SCRATCH_LEFT, m_level.spot.GetMarker(3), m_level.spot.rotation);
+					m_game.PlayFx( FX_SCRATCH_LEFT, m_level.spot.GetMarker(Spot.ENEMY), m_level.spot.rotation);
 					OnReceiveDamage(scratchDamage, false);
 					m_level.DoCameraShake(1);
 					m_game.ShowHitResultMessage("STR_FASTMSG_SCRATCH", false);
@@ -1305,7 +1302,7 @@ namespace Game
 				}
 
 				GotoState(ST_HIT_RIGHT);
-				m_game.PlayFx(FX_HIT_RIGHT, m_level.spot.GetMarker(3), m_level.spot.rotation);				
+				m_game.PlayFx(FX_HIT_RIGHT, m_level.spot.GetMarker(Spot.ENEMY), m_level.spot.rotation);				
 				m_action.OnReceiveHit();
 				OnReceiveDamage(hitDamage, true);
 				m_level.DoCameraShake(2);
@@ -1322,14 +1319,14 @@ namespace Game
 			{
 				if(isScratchVulnerable)
 				{
-					m_game.PlayFx( FX_SCRATCH_RIGHT_STRONG, m_level.spot.GetMarker(3), m_level.spot.rotation);
+					m_game.PlayFx( FX_SCRATCH_RIGHT_STRONG, m_level.spot.GetMarker(Spot.ENEMY), m_level.spot.rotation);
 					OnReceiveDamage(hitDamage, true);
 					m_level.DoCameraShake(3);
 					m_game.ShowHitResultMessage("STR_FASTMSG_HIT", true);
 				}
 				else
 				{
-					m_game.PlayFx( FX_SCRATCH_RIGHT, m_level.spot.GetMarker(3), m_level.spot.rotation);
+					m_game.PlayFx( FX_SCRATCH_RIGHT, m_level.spot.GetMarker(Spot.ENEMY), m_level.spot.rotation);
 					OnReceiveDamage(scratchDamage, false);
 					m_level.DoCameraShake(1);
 					m_game.ShowHitResultMessage("STR_FASTMSG_SCRATCH", false);
@@ -1353,7 +1350,7 @@ namespace Game
 				}
 
 				GotoState(ST_HIT_CENTER);
-				m_game.PlayFx(FX_HIT_CENTER, m_level.spot.GetMarker(3), m_level.spot.rotation);				
+				m_game.PlayFx(FX_HIT_CENTER, m_level.spot.GetMarker(Spot.ENEMY), m_level.spot.rotation);				
 				m_action.OnReceiveHit();
 				OnReceiveDamage(hitDamage, true);
 				m_level.DoCameraShake(2);
@@ -1369,14 +1366,14 @@ namespace Game
 			{
 				if(isScratchVulnerable)
 				{
-					m_game.PlayFx( FX_SCRATCH_CENTER_STRONG, m_level.spot.GetMarker(3), m_level.spot.rotation);
+					m_game.PlayFx( FX_SCRATCH_CENTER_STRONG, m_level.spot.GetMarker(Spot.ENEMY), m_level.spot.rotation);
 					OnReceiveDamage(hitDamage, true);
 					m_level.DoCameraShake(3);
 					m_game.ShowHitResultMessage("STR_FASTMSG_HIT", true);
 				}
 				else
 				{
-					m_game.PlayFx( FX_SCRATCH_CENTER, m_level.spot.GetMarker(3), m_level.spot.rotation);
+					m_game.PlayFx( FX_SCRATCH_CENTER, m_level.spot.GetMarker(Spot.ENEMY), m_level.spot.rotation);
 					OnReceiveDamage(scratchDamage, false);
 					m_level.DoCameraShake(1);
 					m_game.ShowHitResultMessage("STR_FASTMSG_SCRATCH", false);
@@ -1394,13 +1391,13 @@ namespace Game
 			{
 				if(m_standHitState == ST_BLOCK_START)
 				{
-					m_standHitState = 0;
+					m_standHitState = ST_NONE;
 					m_events.CancelEvent(EV_END_STAND, true);
 					DoBlock(GameDemo.settings.enemyStandBlockTime);
 				}
 				else if(m_standHitState == ST_DODGE_START)
 				{
-					m_standHitState = 0;
+					m_standHitState = ST_NONE;
 					m_events.CancelEvent(EV_END_STAND, true);
 					DoDodge(GameDemo.settings.enemyDodgeTime);
 				}

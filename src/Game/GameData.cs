@@ -330,8 +330,7 @@ namespace Game
 			ArrayList sounds = (ArrayList)m_data["sounds"];
 			m_sounds = new SoundData[sounds.Count];
 			for (int i = 0 ; i < sounds.Count ; i++) {
-				Hashtable temp = (Hashtable)sounds[i] ;
-				m_sounds[i] = new SoundData(temp);
+				m_sounds[i] = new SoundData((Hashtable)sounds[i]);
 			}
 			
 			ArrayList achievements = (ArrayList)m_data["achievements"];

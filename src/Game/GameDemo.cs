@@ -32,7 +32,7 @@ namespace Game
         public const int CHEAT_MAXIMIZE_STATES = 5;
         public const int CHEAT_UNLIMIT_PERKS = 6;
 
-        public const int SKILL_DAMAGE = Player.SKILL_STRENGHT, SKILL_COOLDOWN = Player.SKILL_SPEED, SKILL_SHIELD = Player.SKILL_SHIELD, SKILL_PERK = Player.SKILL_PERK, SKILL_GLITCH = Player.SKILL_GLITCH;
+        public const int SKILL_DAMAGE = Player.SKILL_STRENGTH, SKILL_COOLDOWN = Player.SKILL_SPEED, SKILL_SHIELD = Player.SKILL_SHIELD, SKILL_PERK = Player.SKILL_PERK, SKILL_GLITCH = Player.SKILL_GLITCH;
 
         // Storage keys of the web services registration
         public const string WS_USER_NAME = "ws_username";
@@ -78,7 +78,7 @@ namespace Game
         public static bool someCheatCodeEnabled = false;
 
         // Web services
-        public static bool wsRegistergEnabled = false;
+        public static bool wsRegisterEnabled = false;
         /// <summary>
         /// Defaults hold only until InitWebServicesRegistration, which replaces all three with the
         /// stored strings or with empty strings.
@@ -147,9 +147,9 @@ namespace Game
                 m_level = new Level(this);
 
                 // Saves selected level to resume the game next time
-                if(Stats.instance.GetRegister(1,-1) < (indexLevel + 1))
+                if(Stats.instance.GetRegister(Stats.REG_MAX_LEVEL_PLAYED,-1) < (indexLevel + 1))
                 {
-                    Stats.instance.SaveRegister(1,indexLevel + 1,-1);
+                    Stats.instance.SaveRegister(Stats.REG_MAX_LEVEL_PLAYED,indexLevel + 1,-1);
                 }
             }
         }
@@ -231,7 +231,7 @@ namespace Game
         public static void InitWebServicesRegistration()
         {
             // Loads the stored values
-            wsRegistergEnabled = m_data.wsEnabled && SStorage.LoadInt(WS_REGISTER_ENABLED,0) != 0;
+            wsRegisterEnabled = m_data.wsEnabled && SStorage.LoadInt(WS_REGISTER_ENABLED,0) != 0;
             wsUserName = SStorage.LoadString(WS_USER_NAME,"");
             wsUserAge = SStorage.LoadString(WS_USER_AGE,"");
             wsUserState = SStorage.LoadString(WS_USER_STATE,"");
@@ -243,9 +243,9 @@ namespace Game
         /// </summary>
         public static void SaveWebServicesRegistration(bool registerOn)
         {
-            wsRegistergEnabled = registerOn;
+            wsRegisterEnabled = registerOn;
 
-            if(wsRegistergEnabled)
+            if(wsRegisterEnabled)
             {
                 SStorage.SaveInt(WS_REGISTER_ENABLED,1);
                 SStorage.SaveString(WS_USER_NAME,wsUserName);
@@ -262,7 +262,7 @@ namespace Game
         {
             // Register 2 at 1 or more unlocks the character, and so does the cheat, without
             // changing the register.
-            return Stats.instance.GetRegister(2,-1) >= 1 || cheatLeoUnlocked;
+            return Stats.instance.GetRegister(Stats.REG_END_GAME,-1) >= 1 || cheatLeoUnlocked;
         }
         
         // ==============================================================================
@@ -281,11 +281,11 @@ namespace Game
         // PUBLIC - INTERFACE
         // ==============================================================================
         /// <summary>
-        /// Cancels the shedule of any tutorial
+        /// Cancels the schedule of any tutorial
         /// </summary>
-        public void CancelSheduledTutorial()
+        public void CancelScheduledTutorial()
         {
-            m_tutorialManager.CancelSheduledTutorial();
+            m_tutorialManager.CancelScheduledTutorial();
         }
 
         /// <summary>
@@ -453,7 +453,7 @@ namespace Game
                     SApplication.Warn("Achievements.ID_GLITCH: " + value);
                     // The else-if chain handles only one achievement per frame, even when keys
                     // from several groups are pressed together.
-                    OnCheatAchievement(0,value);
+                    OnCheatAchievement(Achievements.ID_GLITCH,value);
                 }
                 // Press one of: 'w', '2' or 's'
                 else 
@@ -461,7 +461,7 @@ namespace Game
                 {
                     value = Input.GetKeyDown(KeyCode.Alpha2) ? 1 : Input.GetKeyDown(KeyCode.W) ? 2 : 3;
                     SApplication.Warn("Achievements.ID_FIGHTING: " + value);
-                    OnCheatAchievement(1,value);
+                    OnCheatAchievement(Achievements.ID_FIGHTING,value);
                 }
                 // Press one of: 'e', '3' or 'd'
                 else 
@@ -469,21 +469,21 @@ namespace Game
                 {
                     value = Input.GetKeyDown(KeyCode.Alpha3) ? 1 : Input.GetKeyDown(KeyCode.E) ? 2 : 3;
                     SApplication.Warn("Achievements.ID_COLLECTING: " + value);
-                    OnCheatAchievement(2,value);
+                    OnCheatAchievement(Achievements.ID_COLLECTING,value);
                 }
                 else
                 if(Input.GetKeyDown(KeyCode.R) || Input.GetKeyDown(KeyCode.Alpha4) || Input.GetKeyDown(KeyCode.F))
                 {
                     value = Input.GetKeyDown(KeyCode.Alpha4) ? 1 : Input.GetKeyDown(KeyCode.R) ? 2 : 3;
                     SApplication.Warn("Achievements.ID_PERK: " + value);
-                    OnCheatAchievement(3,value);
+                    OnCheatAchievement(Achievements.ID_PERK,value);
                 }
                 else
                 if(Input.GetKeyDown(KeyCode.T) || Input.GetKeyDown(KeyCode.Alpha5) || Input.GetKeyDown(KeyCode.G))
                 {
                     value = Input.GetKeyDown(KeyCode.Alpha5) ? 1 : Input.GetKeyDown(KeyCode.T) ? 2 : 3;
                     SApplication.Warn("Achievements.ID_UPGRADE: " + value);
-                    OnCheatAchievement(4,value);
+                    OnCheatAchievement(Achievements.ID_UPGRADE,value);
                 }
             }
         }
@@ -549,11 +549,11 @@ namespace Game
         /// </summary>
         public void OnWinGame()
         {
-            wsAchievements = string.Concat(Achievements.instance.GetLevelAchievementEarned(0),
-                                           Achievements.instance.GetLevelAchievementEarned(1),
-                                           Achievements.instance.GetLevelAchievementEarned(2),
-                                           Achievements.instance.GetLevelAchievementEarned(3),
-                                           Achievements.instance.GetLevelAchievementEarned(4));
+            wsAchievements = string.Concat(Achievements.instance.GetLevelAchievementEarned(Achievements.ID_GLITCH),
+                                           Achievements.instance.GetLevelAchievementEarned(Achievements.ID_FIGHTING),
+                                           Achievements.instance.GetLevelAchievementEarned(Achievements.ID_COLLECTING),
+                                           Achievements.instance.GetLevelAchievementEarned(Achievements.ID_PERK),
+                                           Achievements.instance.GetLevelAchievementEarned(Achievements.ID_UPGRADE));
         }
 
         // ------------------------------------------------------------------------------

@@ -25,7 +25,7 @@ namespace Game
         public const int LEO = 3;
         public const int TYPES = 4;
 
-        public const int SKILL_STRENGHT = 0;
+        public const int SKILL_STRENGTH = 0;
         public const int SKILL_SPEED = 1;
         public const int SKILL_SHIELD = 2;
         public const int SKILL_PERK = 3;
@@ -92,7 +92,7 @@ namespace Game
         
         protected const int ST_BLOCK_START = 15;
         protected const int ST_BLOCK_STAND = 16;
-        protected const int ST_BLOCK_END = 16+1;
+        protected const int ST_BLOCK_END = 17;
         
         protected const int ST_LEFT = 18; // no animation
         protected const int ST_RIGHT = 19; // no animation
@@ -279,13 +279,13 @@ namespace Game
             m_currentState.health = Mathf.Min(Mathf.Max(0, health), m_initHealth);
             
             // update power bar
-            float clientHealth = m_currentState.health / m_initHealth;
-            m_game.hud.SetPlayerHealth(clientHealth, m_healthRegeneration > 0);
-            m_game.hud.ShowWarningHealth(clientHealth <= m_healthWarningFactor, clientHealth <= m_halfHealthWarningFactor);
+            float healthRatio = m_currentState.health / m_initHealth;
+            m_game.hud.SetPlayerHealth(healthRatio, m_healthRegeneration > 0);
+            m_game.hud.ShowWarningHealth(healthRatio <= m_healthWarningFactor, healthRatio <= m_halfHealthWarningFactor);
             
             // The tutorial life bar prompt is skipped while a perk or glitch is active, since the
             // character cannot be changed then.
-            if(m_level.typeLevel == Level.LEVEL_FIGHT && clientHealth <= m_tutorialHealthFactor && canChangeCharacter)
+            if(m_level.typeLevel == Level.LEVEL_FIGHT && healthRatio <= m_tutorialHealthFactor && canChangeCharacter)
             {
                 m_game.RegisterEventTutorial(TutorialManager.EVENT_WARNING_HEALTH);
             }
@@ -375,7 +375,7 @@ namespace Game
 
         protected virtual void InitAnimationStates()
         {
-			AddState( ST_STAND, ANIM_STAND, 0, false );
+			AddState( ST_STAND, ANIM_STAND, ST_NONE, false );
 
             AddState( ST_ATTACK_LEFT, ANIM_ATTACK_LEFT, ST_STAND, false );
             AddState( ST_ATTACK_CENTER, ANIM_ATTACK_CENTER, ST_STAND, false );
@@ -399,15 +399,15 @@ namespace Game
             AddAutoSignalState( ST_BLOCK_START, ANIM_BLOCK_START);
             // A next state of 0 means the state does not move on by itself; input or events must
             // leave it.
-            AddState( ST_BLOCK_STAND, ANIM_BLOCK_STAND, 0, false );
+            AddState( ST_BLOCK_STAND, ANIM_BLOCK_STAND, ST_NONE, false );
             AddState( ST_BLOCK_END, ANIM_BLOCK_END, ST_STAND, false );
             
-        	AddState( ST_LEFT, ANIM_LEFT, 0, false );			
-            AddState( ST_RIGHT, ANIM_RIGHT, 0, false );			                        
+        	AddState( ST_LEFT, ANIM_LEFT, ST_NONE, false );			
+            AddState( ST_RIGHT, ANIM_RIGHT, ST_NONE, false );			                        
             AddState( ST_PERK, ANIM_PERK, ST_STAND, false );
             AddState( ST_GLITCH, ANIM_GLITCH, ST_STAND, false );            
-            AddState( ST_DEFEAT, ANIM_DEFEAT, 0, false );
-            AddState( ST_WIN, ANIM_WIN, 0, false );            
+            AddState( ST_DEFEAT, ANIM_DEFEAT, ST_NONE, false );
+            AddState( ST_WIN, ANIM_WIN, ST_NONE, false );            
         }
 
 		protected virtual void CreateCharacter(int idPlayer, PlayerUpgrades upgrades, Vector3 position, Quaternion rotation)
@@ -440,11 +440,11 @@ namespace Game
             m_currentState = m_stateCharacters[m_idPlayer];
             
             // set upgrade bar
-            m_game.hud.SetPlayerUpgrade(0, upgrades.damage);
-            m_game.hud.SetPlayerUpgrade(1, upgrades.shield);
-            m_game.hud.SetPlayerUpgrade(2, upgrades.glitch);
-            m_game.hud.SetPlayerUpgrade(3, upgrades.perk);
-            m_game.hud.SetPlayerUpgrade(4, upgrades.cooldown);
+            m_game.hud.SetPlayerUpgrade(GuiHud.UPGRADE_STRENGTH, upgrades.damage);
+            m_game.hud.SetPlayerUpgrade(GuiHud.UPGRADE_SHIELD, upgrades.shield);
+            m_game.hud.SetPlayerUpgrade(GuiHud.UPGRADE_GLITCH, upgrades.glitch);
+            m_game.hud.SetPlayerUpgrade(GuiHud.UPGRADE_PERK, upgrades.perk);
+            m_game.hud.SetPlayerUpgrade(GuiHud.UPGRADE_SPEED, upgrades.cooldown);
 		}
 
         protected override bool GotoState(int state)
@@ -483,17 +483,17 @@ namespace Game
             case ST_ATTACK_LEFT:		
                     // The hit lands partway through the animation, so its delay is divided by the
                     // animation speed; with a hit time of 300 at speed 0.5 it lands after 600.
-                    m_events.ScheduleEvent(EV_ATTACK_LEFT, (float)PlayerData.hitTime / (float)globalAnimationSpeed);						
+                    m_events.ScheduleEvent(EV_ATTACK_LEFT, PlayerData.hitTime / globalAnimationSpeed);						
                     AudioManager.instance.PlaySound("snd_lru_player_punch_l");
                                         
                     break;
             case ST_ATTACK_CENTER:
-                    m_events.ScheduleEvent(EV_ATTACK_CENTER, (float)PlayerData.hitTime / (float)globalAnimationSpeed);					
+                    m_events.ScheduleEvent(EV_ATTACK_CENTER, PlayerData.hitTime / globalAnimationSpeed);					
 
                     break;
             
             case ST_ATTACK_RIGHT:
-                    m_events.ScheduleEvent(EV_ATTACK_RIGHT, (float)PlayerData.hitTime / (float)globalAnimationSpeed);				
+                    m_events.ScheduleEvent(EV_ATTACK_RIGHT, PlayerData.hitTime / globalAnimationSpeed);				
                     AudioManager.instance.PlaySound("snd_lru_player_punch_r");
                     break;
                     
@@ -510,7 +510,7 @@ namespace Game
                         // Any earlier shield effect is removed first so repeated block starts do
                         // not stack effects.
                         SApplication.DestroyAndNull(ref m_fxShield);
-                        m_fxShield = m_game.PlayFx(FX_BLOCK_ACTIVE, m_level.spot.GetMarker(0), m_level.spot.rotation); 
+                        m_fxShield = m_game.PlayFx(FX_BLOCK_ACTIVE, m_level.spot.GetMarker(Spot.PLAYER), m_level.spot.rotation); 
                     }
                     break;
             
@@ -743,9 +743,9 @@ namespace Game
                 return;
 			}
             
-            ClipEffect clip = GuiManager.instance.effectManager.Add("Swf/lru_combatsim_gui.swf:mcGuiPopupsDamagePoint01");
-            clip.AddGuiControl("text", "mcInfoDamage", "", "STR_EMPTY");
-            clip.gui.GetControl<GuiText>("mcInfoDamage").SetText("STR_EMPTY", "-"+damage);
+            ClipEffect damageEffect = GuiManager.instance.effectManager.Add("Swf/lru_combatsim_gui.swf:mcGuiPopupsDamagePoint01");
+            damageEffect.AddGuiControl("text", "mcInfoDamage", "", "STR_EMPTY");
+            damageEffect.gui.GetControl<GuiText>("mcInfoDamage").SetText("STR_EMPTY", "-"+damage);
             
             m_level.enemy.OnPlayerReceiveHit();		
         }
@@ -777,7 +777,7 @@ namespace Game
             AudioManager.instance.PlaySound("snd_lru_player_block_gethit"); 
             
             // create special effect
-            m_game.PlayFx(FX_BLOCK, m_level.spot.GetMarker(0), m_level.spot.rotation);    
+            m_game.PlayFx(FX_BLOCK, m_level.spot.GetMarker(Spot.PLAYER), m_level.spot.rotation);    
             
             // notify
             m_level.enemy.OnPlayerBlockHit();
@@ -802,7 +802,7 @@ namespace Game
             AudioManager.instance.PlaySound("snd_lru_player_block_gethit"); 
             
             // create special effect
-            m_game.PlayFx(FX_BLOCK, m_level.spot.GetMarker(0), m_level.spot.rotation);    
+            m_game.PlayFx(FX_BLOCK, m_level.spot.GetMarker(Spot.PLAYER), m_level.spot.rotation);    
             
             // notify
             m_level.enemy.OnPlayerBlockHit();
@@ -823,7 +823,7 @@ namespace Game
                     return;
                 }
                    
-                m_game.PlayFx(FX_HIT_LEFT, m_level.spot.GetMarker(1), m_level.spot.rotation);
+                m_game.PlayFx(FX_HIT_LEFT, m_level.spot.GetMarker(Spot.PLAYER_LEFT), m_level.spot.rotation);
                 
             	GotoState(ST_HIT_LEFT);
                 OnReceiveDamage(attack.damage, true);
@@ -840,7 +840,7 @@ namespace Game
                     return;
                 }
                     
-                m_game.PlayFx(FX_HIT_RIGHT, m_level.spot.GetMarker(2), m_level.spot.rotation);
+                m_game.PlayFx(FX_HIT_RIGHT, m_level.spot.GetMarker(Spot.PLAYER_RIGHT), m_level.spot.rotation);
                 
             	GotoState(ST_HIT_RIGHT);
                 OnReceiveDamage(attack.damage, true);
@@ -866,7 +866,7 @@ namespace Game
                     return;
                 }
                 
-                m_game.PlayFx(FX_HIT_CENTER, m_level.spot.GetMarker(0), m_level.spot.rotation);
+                m_game.PlayFx(FX_HIT_CENTER, m_level.spot.GetMarker(Spot.PLAYER), m_level.spot.rotation);
 
             	GotoState(ST_HIT_CENTER);
                 OnReceiveDamage(attack.damage, true);
@@ -892,7 +892,7 @@ namespace Game
                     return;
                 }
                    
-                m_game.PlayFx(FX_HIT_RIGHT, m_level.spot.GetMarker(0), m_level.spot.rotation);
+                m_game.PlayFx(FX_HIT_RIGHT, m_level.spot.GetMarker(Spot.PLAYER), m_level.spot.rotation);
                 
             	GotoState(ST_HIT_CENTER_RIGHT);
                 OnReceiveDamage(attack.damage, true);
@@ -917,7 +917,7 @@ namespace Game
                     return;
                 }
                    
-                m_game.PlayFx(FX_HIT_LEFT, m_level.spot.GetMarker(0), m_level.spot.rotation);
+                m_game.PlayFx(FX_HIT_LEFT, m_level.spot.GetMarker(Spot.PLAYER), m_level.spot.rotation);
                 
             	GotoState(ST_HIT_CENTER_LEFT);
                 OnReceiveDamage(attack.damage, true);
@@ -1076,15 +1076,15 @@ namespace Game
         {
             if(goodGlitch)
             {
-                m_currentState.ActiveGoodGlitch();
+                m_currentState.ActivateGoodGlitch();
                 GotoState(ST_GLITCH);
                 
-                m_game.PlayFx(FX_GLITCH_GOOD, m_level.spot.GetMarker(0), m_level.spot.rotation);
+                m_game.PlayFx(FX_GLITCH_GOOD, m_level.spot.GetMarker(Spot.PLAYER), m_level.spot.rotation);
                 AudioManager.instance.PlaySound("snd_lru_player_good_glitch"); 
             }
             else
             {
-                m_currentState.ActiveBadGlitch();
+                m_currentState.ActivateBadGlitch();
                 AudioManager.instance.PlaySound("snd_lru_player_bad_glitch"); 
                 // Bad glitch penalties last until EV_END_GLITCH fires and calls OnEndBadGlitch,
                 // which undoes each hero's penalty.
@@ -1111,7 +1111,7 @@ namespace Game
             Achievements.instance.RegisterEvent((goodGlitch? Achievements.EVENT_GOOD_GLITCH: Achievements.EVENT_BAD_GLITCH));
 
             /// Displays message
-            ClipEffect efx = m_game.SetClipEffect("Swf/lru_combatsim_gui.swf:mcGuiMessages", 1, 1, (goodGlitch? null : new ClipEffect.CallbackEffect(OnEndMessageBadGlitch)) );
+            ClipEffect efx = m_game.SetClipEffect("Swf/lru_combatsim_gui.swf:mcGuiMessages", GameDemo.CLIP_EFX_RIGHT_BOTTOM, 1, (goodGlitch? null : new ClipEffect.CallbackEffect(OnEndMessageBadGlitch)) );
             if(efx != null)
                 efx.AddGuiControl("text_2", "mcGuiMessage", "gui_txt_screen_message01", "STR_LVL_GLITCH");
             
@@ -1173,7 +1173,7 @@ namespace Game
                         
                     case Player.BREE:
                     case Player.LEO:
-                        m_game.RegisterEventTutorial(TutorialManager.EVENT_DODOGE_LOCKED, time);
+                        m_game.RegisterEventTutorial(TutorialManager.EVENT_DODGE_LOCKED, time);
                         break;
                         
                 }

@@ -115,7 +115,7 @@ namespace Game
 		{
 			// Only stand and hit states exist here, so any other state id passed to GotoState has
 			// no skate animation.
-			AddState(ST_STAND, ANIM_STAND_SKATE, 0, false);
+			AddState(ST_STAND, ANIM_STAND_SKATE, ST_NONE, false);
 			AddState(ST_HIT_CENTER, 		ANIM_HIT_SKATE, 1, false);
 		}
 

@@ -16,7 +16,7 @@ namespace Game
 		private float m_hitCooldown;
 		private float m_perkTime;
 		private float m_glitchDamage;
-		private float m_glitchFactor;
+		private float m_goodGlitchProbability;
 
 		// player related status
 		public int shield;
@@ -33,7 +33,7 @@ namespace Game
 		/// <summary>
 		/// This is a fraction, because PlayerStatsData divides the configured percent by 100.
 		/// </summary>
-		public float goodGlitchProbability	{ get { return m_glitchFactor; } }
+		public float goodGlitchProbability	{ get { return m_goodGlitchProbability; } }
 
 		private GlitchState m_glitchState;
 
@@ -99,7 +99,7 @@ namespace Game
 			m_hitDamage = upgrades.damageValue;
 			m_hitCooldown = upgrades.cooldownValue;
 			m_perkTime = upgrades.perkTime;
-			m_glitchFactor = upgrades.goodGlitchProbability;
+			m_goodGlitchProbability = upgrades.goodGlitchProbability;
 			m_glitchDamage = upgrades.goodGlitchDamage;
 
 			perkCounter = 0f;
@@ -114,12 +114,12 @@ namespace Game
 			m_glitchState = GlitchState.GOOD_READY;
 		}
 
-		public void ActiveGoodGlitch()
+		public void ActivateGoodGlitch()
 		{
 			m_glitchState = GlitchState.GOOD_ACTIVE;
 		}
 
-		public void ActiveBadGlitch()
+		public void ActivateBadGlitch()
 		{
 			m_glitchState = GlitchState.BAD_ACTIVE;
 		}

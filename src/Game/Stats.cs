@@ -89,7 +89,7 @@ namespace Game
 			for (i=0;i<Player.TYPES;i++)
 			{
 				m_upgrades.Add(new int[Player.SKILLS]);
-				m_upgrades[i][Player.SKILL_STRENGHT]=PlayerData.GetData(i).initStrength;
+				m_upgrades[i][Player.SKILL_STRENGTH]=PlayerData.GetData(i).initStrength;
 				m_upgrades[i][Player.SKILL_SPEED]=PlayerData.GetData(i).initSpeed;
 				m_upgrades[i][Player.SKILL_SHIELD]=PlayerData.GetData(i).initShield;
 				// Scroll and tool skills start at level 1 for every character; the other three
@@ -367,7 +367,7 @@ namespace Game
 			}
 			for (i=0;i<Player.TYPES;i++)
 			{
-				m_upgrades[i][Player.SKILL_STRENGHT]=PlayerData.GetData(i).initStrength;
+				m_upgrades[i][Player.SKILL_STRENGTH]=PlayerData.GetData(i).initStrength;
 				m_upgrades[i][Player.SKILL_SPEED]=PlayerData.GetData(i).initSpeed;
 				m_upgrades[i][Player.SKILL_SHIELD]=PlayerData.GetData(i).initShield;
 				m_upgrades[i][Player.SKILL_PERK]=1;

@@ -38,7 +38,7 @@ namespace Game {
 		// Event constants:
 		public const int EVENT_PERK_ENABLED = 1;
 		public const int EVENT_WARNING_HEALTH = 2;
-		public const int EVENT_DODOGE_LOCKED = 3;
+		public const int EVENT_DODGE_LOCKED = 3;
 		public const int EVENT_SHIELD_LOCKED = 4;
 		public const int EVENT_ATTACK_WEAK = 5;
 		public const int EVENT_BONUS_STARTMOVE = 6;
@@ -149,7 +149,7 @@ namespace Game {
 						m_statesEnabled = PLAYER_SELECT_CHARACTER;
 					}
 					break;
-				case EVENT_DODOGE_LOCKED:
+				case EVENT_DODGE_LOCKED:
 					if(ProcessCreationTutorial(TUTORIAL_DODGE_LOCKED, 0.0f, timeDuration)) {
 						m_statesEnabled = 0;
 					}
@@ -189,7 +189,7 @@ namespace Game {
 		/// Only a prompt still waiting on its freeze timer can be cancelled; its show is refunded
 		/// so it can appear later, never dropping the count below 0.
 		/// </summary>
-		public void CancelSheduledTutorial() {
+		public void CancelScheduledTutorial() {
 			if(m_currentTutorial == null && m_timerToFreeze > 0.0f) {
 				Obnotia.Core.SApplication.Warn("Cancelando tutorial programado!!");
 				if(m_currentRepetitions[m_idTutorial] > 0) {
@@ -236,7 +236,7 @@ namespace Game {
 
 			if(ValidateRepetitions(id)) {
 				// The count is taken when the prompt is scheduled, not when it is shown;
-				// CancelSheduledTutorial undoes it.
+				// CancelScheduledTutorial undoes it.
 				m_currentRepetitions[id]++;
 				// A newly accepted tutorial replaces any prompt still on screen.
 				if(m_currentTutorial != null) {
@@ -278,7 +278,7 @@ namespace Game {
 				m_timerToFreeze = -1.0f;
 				// Level type 1 is the fight, where the enemy was frozen; otherwise the level is a
 				// bonus run and the player stopped advancing.
-				if(m_game.level.typeLevel == 1) {
+				if(m_game.level.typeLevel == Level.LEVEL_FIGHT) {
 					m_game.level.enemy.SetFreeze(false);
 				}
 				else {
@@ -374,7 +374,7 @@ namespace Game {
 						CreateTutorial(m_idTutorial, m_timeTutorial);
 					}
 					
-					if(m_game.level.typeLevel == 1) {
+					if(m_game.level.typeLevel == Level.LEVEL_FIGHT) {
 						m_game.level.enemy.SetFreeze(true);
 					}
 					else {

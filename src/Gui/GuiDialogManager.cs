@@ -2,7 +2,7 @@ using System;
 using Game;
 using Gui.controls;
 using pumpkin.display;
-using pumpkin.tweenner;
+using pumpkin.tweener;
 using UnityEngine;
 
 namespace Gui

@@ -32,7 +32,7 @@ internal class GuiEndGame : GuiScreen
 
 		// Submission is offered only when registration is enabled and at least one of the five
 		// stored trophy states differs from the current one.
-		bool enableSubmit = Game.GameDemo.wsRegistergEnabled;
+		bool enableSubmit = Game.GameDemo.wsRegisterEnabled;
 		if( enableSubmit )
 		{
 			enableSubmit = false;

@@ -49,7 +49,7 @@ internal class GuiEndLevel : GuiScreen
 		m_currentTrophiesState = new int[5];
 
 		int trophyState = 0;
-		bool enableSubmit = Game.GameDemo.wsRegistergEnabled;
+		bool enableSubmit = Game.GameDemo.wsRegisterEnabled;
 		if( enableSubmit )
 		{
 			enableSubmit = false;

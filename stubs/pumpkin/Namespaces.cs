@@ -30,9 +30,9 @@ namespace pumpkin.swf.clips
 	}
 }
 
-namespace pumpkin.tweenner
+namespace pumpkin.tweener
 {
-	public static class TweennerStandIn
+	public static class TweenerStandIn
 	{
 	}
 }

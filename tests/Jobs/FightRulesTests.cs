@@ -263,7 +263,7 @@ namespace Tests
 
 			tutorials.OnEnemyAction(TutorialManager.ENEMY_ATTACK_LEFT, 400);
 			Assert.False(tutorials.CheckPlayerState(TutorialManager.PLAYER_ATTACK_CENTER));
-			tutorials.CancelSheduledTutorial();
+			tutorials.CancelScheduledTutorial();
 			tutorials.Update(500);
 			Assert.True(tutorials.CheckPlayerState(TutorialManager.PLAYER_ATTACK_CENTER));
 			Assert.False(level.enemy.paused);

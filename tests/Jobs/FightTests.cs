@@ -38,7 +38,7 @@ namespace Tests
 			return HostRun.Shows(output).Skip(1).ToArray();
 		}
 
-		// Job 1: help popup pages, intro cut-scene, the spot's dialog, READY/FIGHT.
+		// Help popup pages, intro cut-scene, the spot's dialog, READY/FIGHT.
 		[Fact]
 		public void EnteringLevelOneShowsTheHelpPagesThenTheIntroTheDialogAndReadyFight()
 		{
@@ -54,7 +54,7 @@ namespace Tests
 			Assert.Contains("txtInfo \"Fight!\"", shows[6]);
 		}
 
-		// Job 2: blocking, the enemy's block break and a full hit in it, the hero switch.
+		// Blocking, the enemy's block break and a full hit in it, the hero switch.
 		[Fact]
 		public void BlocksCostShieldsAndBreakTheEnemyAFullHitBeatsItAndUpSwitchesTheHero()
 		{
@@ -70,7 +70,7 @@ namespace Tests
 			Assert.Contains("txtCountShields \"6\"", shows[4]);
 		}
 
-		// Jobs 3 and 6: the 4 spots, the boss dialog chain, the boss finished off (X on it at 0 health), level 3
+		// The 4 spots, the boss dialog chain, the boss finished off (X on it at 0 health), level 3
 		// won: the end cut-scene, the game beaten; with a code on, no score.
 		[Fact]
 		public void BeatenEnemiesLeadThroughTheSpotsToTheBossDialogsAndLevelThreeEndsTheGame()
@@ -90,7 +90,7 @@ namespace Tests
 			Assert.Contains("Stats_globalRegisters_3=0", saved);
 		}
 
-		// Job 4: tutorials shown at their trigger, enemy frozen until the asked move, count saved.
+		// Tutorials shown at their trigger, enemy frozen until the asked move, count saved.
 		[Fact]
 		public void TutorialsFreezeTheEnemyUntilTheirMoveAndShowNoMoreThanTheirCount()
 		{
@@ -111,7 +111,7 @@ namespace Tests
 			Assert.DoesNotContain("mcGuiPopupsTutorial", HostRun.Run(enter, save));
 		}
 
-		// Job 5: the pause popup's buttons; the game stands still meanwhile.
+		// The pause popup's buttons; the game stands still meanwhile.
 		[Fact]
 		public void PauseContinuesHelpsMutesRestartsWithoutTheHelpAndQuitsToTheMenu()
 		{
@@ -132,7 +132,7 @@ namespace Tests
 			Assert.StartsWith("SceneContent\nscreen GuiMainMenu", shows[8]);
 		}
 
-		// Job 6: level 1 won (4 spots).
+		// Level 1 won (4 spots).
 		[Fact]
 		public void WinningLevelOneSavesScoreAndProgressAndGoesToTheBonusLevel()
 		{
@@ -143,7 +143,7 @@ namespace Tests
 			Assert.Contains("Stats_globalRegisters_0=1", saved);
 		}
 
-		// Job 2 from Bree: Up opens the switch with Bree selected, and is kept held while Left picks Adam.
+		// From Bree: Up opens the switch with Bree selected, and is kept held while Left picks Adam.
 		[Fact]
 		public void UpHeldWhileAnotherArrowIsPressedSwitchesAwayFromBree()
 		{
@@ -152,7 +152,7 @@ namespace Tests
 			Assert.Equal("GuiGame", HostRun.LastScreen(output));
 		}
 
-		// Job 7: trophies in play (counterpunch, perk) and the cheat keys.
+		// Trophies in play (counterpunch, perk) and the cheat keys.
 		[Fact]
 		public void TrophiesEarnedInPlayShowTheirPopupAndAreSavedAndTheCheatKeysAwardWinAndLose()
 		{
@@ -175,7 +175,7 @@ namespace Tests
 			Assert.Equal("GuiTryAgain", HostRun.LastScreen(HostRun.Run(Level1 + "frames 30;key Alpha8;frames 100;show", Save(), cheats)));
 		}
 
-		// Job 8: max stats, shields never run out, unlimited perk, invincible, good glitches only.
+		// Max stats, shields never run out, unlimited perk, invincible, good glitches only.
 		[Fact]
 		public void SecretCodesActInTheFight()
 		{

@@ -29,9 +29,9 @@ namespace Game.modules
 			string strType = SCommon.GetString(table, "type");
 			// Maps "text" to 1, "texture" to 2 and "audio" to 3; any other value leaves type at 0.
 			switch(strType) {
-			case "text" : type = 1; break;
-			case "texture" : type = 2; break;
-			case "audio" : type = 3; break;
+			case "text" : type = FileLoader.FORMAT_TEXT; break;
+			case "texture" : type = FileLoader.FORMAT_TEXTURE; break;
+			case "audio" : type = FileLoader.FORMAT_AUDIO; break;
 			}
 		}
 	}

@@ -28,7 +28,7 @@ namespace Game.modules
 		
         private DataUrl[] m_dataUrls;
         private Hashtable m_settings;
-        private int m_currenContent;
+        private int m_currentContent;
         private Dictionary<string, FileLoader> m_resourceLoaders;
         
         // =======================================================================
@@ -40,16 +40,16 @@ namespace Game.modules
         // PUBLIC - INTERFACE
         // =======================================================================
         // ---------------------------------
-		public LoaderManager(string settingsPath, string extension): base(settingsPath, extension, 1)
+		public LoaderManager(string settingsPath, string extension): base(settingsPath, extension, FORMAT_TEXT)
 		{
             // The list file is read by a separate loader, not through the base-class load.
-            m_urlsLoader     = new FileLoader(settingsPath,extension,1);
+            m_urlsLoader     = new FileLoader(settingsPath,extension,FORMAT_TEXT);
 
 		    m_dataUrls       = null;
 		    m_settings       = null;
             m_resourceLoaders = new Dictionary<string,FileLoader>();
 
-            m_currenContent = -1;
+            m_currentContent = -1;
 		}
         /// <summary>
 		/// Loads the url file
@@ -105,18 +105,18 @@ namespace Game.modules
         private void LoadNextContent()
         {
             // One load at a time: each completion calls this again for the next entry.
-            if(m_currenContent + 1 < m_dataUrls.Length)
+            if(m_currentContent + 1 < m_dataUrls.Length)
             {
-                ++ m_currenContent;
-                FileLoader loader = new FileLoader(m_dataUrls[m_currenContent].path,
-                                                   m_dataUrls[m_currenContent].extension,
-                                                   m_dataUrls[m_currenContent].type);
+                ++ m_currentContent;
+                FileLoader loader = new FileLoader(m_dataUrls[m_currentContent].path,
+                                                   m_dataUrls[m_currentContent].extension,
+                                                   m_dataUrls[m_currentContent].type);
                 loader.callbackComplete = OnContentLoadCompleted;
                 loader.callbackError = OnContentLoadError;
                 loader.Load();
 
                 // Points to it
-                m_resourceLoaders[m_dataUrls[m_currenContent].strId] = loader;
+                m_resourceLoaders[m_dataUrls[m_currentContent].strId] = loader;
             }
             else
             {
@@ -128,7 +128,7 @@ namespace Game.modules
                     callbackComplete = null;
                     callback(this);
                     // State 2 is reached only when a completion callback was set.
-                    m_state = 2;
+                    m_state = ST_COMPLETED;
                 }
             }
         }
@@ -160,13 +160,13 @@ namespace Game.modules
                 {
                     m_dataUrls[i] = new DataUrl((Hashtable) urls[i]);
                 }
-                m_state = 1;
+                m_state = ST_LOADING;
                 LoadNextContent();
             }
             else
             {
                 SApplication.Error("LoaderManager: File loaded: '" + loader.resourcePath + "' but does not contain the field 'urls'");
-                m_state = 3;
+                m_state = ST_ERROR;
             }
         }
 
@@ -177,7 +177,7 @@ namespace Game.modules
         {
             SApplication.Error("LoaderManager::OnFileSettingsError() - " + loader.messageError);
             
-            m_state = 3;
+            m_state = ST_ERROR;
         }
 
         /// <summary>
@@ -195,7 +195,7 @@ namespace Game.modules
         {
             SApplication.Error("LoadManager: Could not load resource: " + loader.messageError);
             // Loading stops at the first failed resource; no later entries are requested.
-            m_state = 3;
+            m_state = ST_ERROR;
         }
 
         // =======================================================================
@@ -213,7 +213,7 @@ namespace Game.modules
             case 1:
                 // Only the loader for the current entry is polled, since loads run one after
                 // another.
-                m_resourceLoaders[m_dataUrls[m_currenContent].strId].Update();
+                m_resourceLoaders[m_dataUrls[m_currentContent].strId].Update();
                 break;
             }
         }
