@@ -69,22 +69,22 @@ namespace Game
 			if (buffer.Length==0)
 				return;
 
-			string[] data=buffer.Split('^');
-			string[] collected;
+			string[] entries=buffer.Split('^');
+			string[] fields;
 			CounterCollectible collectible=null;
-			for (int i=data.Length-1; i>=0; i--)
+			for (int i=entries.Length-1; i>=0; i--)
 			{
-				collected=data[i].Split(',');
-				if (collected.Length==3)
+				fields=entries[i].Split(',');
+				if (fields.Length==3)
 				{
-					collectible=GetCollectible(collected[0]);
+					collectible=GetCollectible(fields[0]);
 					if (collectible==null)
 					{
-						AddCollectible(collected[0]);
-						collectible=GetCollectible(collected[0]);
+						AddCollectible(fields[0]);
+						collectible=GetCollectible(fields[0]);
 					}
-					collectible.currentCount=int.Parse(collected[1]);
-					collectible.totalCount=int.Parse(collected[2]);
+					collectible.currentCount=int.Parse(fields[1]);
+					collectible.totalCount=int.Parse(fields[2]);
 				}
 			}
 		}

@@ -317,13 +317,13 @@ namespace Game
 				// Any id other than 1, 2 or 3 falls back to the default player prefab.
 				switch (idPlayer)
 				{
-					case 1:
+					case Player.BREE:
 						o = SApplication.Instantiate("player/lru_player03_cutscene_bree", enemyPosition, enemyRotation);
 						break;
-					case 2:
+					case Player.CHASE:
 						o = SApplication.Instantiate("player/lru_player01_cutscene_chase", enemyPosition, enemyRotation);
 						break;
-					case 3:
+					case Player.LEO:
 						o = SApplication.Instantiate("player/lru_player04_cutscene_leo", enemyPosition, enemyRotation);
 						break;
 					default:
@@ -357,7 +357,7 @@ namespace Game
 			{
 				SetState(ST_CUTSCENE_INTRO);
 				m_cutsceneIntro.Play();
-				m_game.hud.SetMode(8);
+				m_game.hud.SetMode(GuiHud.MODE_CUTSCENE);
 			}
 			else
 			{

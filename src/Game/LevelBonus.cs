@@ -16,7 +16,7 @@ namespace Game
     // =======================================================================
     public class LevelBonus: Level
 	{
-        public const float CAMERA_WORLD_WIDHT = 236.0f;
+        public const float CAMERA_WORLD_WIDTH = 236.0f;
         /// <summary>
         /// Road width split into three lanes: 236 / 3 ≈ 78.67 world units each.
         /// </summary>
@@ -42,14 +42,14 @@ namespace Game
             
             GuiGame.enableFirstHelp = false;
 
-            m_typeLevel = 2;
+            m_typeLevel = LEVEL_BONUS;
         
             // Player's model
-            GameObject ro     = GameObject.FindGameObjectWithTag("Player");
+            GameObject playerSpawn = GameObject.FindGameObjectWithTag("Player");
             // The tagged scene object only gives the spawn position and is destroyed once the
             // player is created; a scene with no "Player" tag throws here.
-            m_player          = new PlayerBonus(GameDemo.idPlayer, m_game, this, PlayerData.GetSkills(GameDemo.idPlayer), ro.transform.position, new Quaternion());
-            Object.Destroy(ro);
+            m_player          = new PlayerBonus(GameDemo.idPlayer, m_game, this, PlayerData.GetSkills(GameDemo.idPlayer), playerSpawn.transform.position, new Quaternion());
+            Object.Destroy(playerSpawn);
             // Collectible resets and wave data use one-based level numbers, for example "B_1" when
             // indexLevel is 0.
             Stats.instance.ResetCollectible("0", GameDemo.indexLevel + 1);
@@ -83,10 +83,10 @@ namespace Game
                                             2);
             
             // Sets initial state of game
-            m_state = 0;
+            m_state = ST_INIT;
 
             // Adds an event mission completed
-            Achievements.instance.RegisterEvent(7, GameDemo.indexLevel + 1);
+            Achievements.instance.RegisterEvent(Achievements.EVENT_START_LEVEL, GameDemo.indexLevel + 1);
         }
 
         /// <summary>
@@ -99,7 +99,7 @@ namespace Game
 
         protected override void InitFights()
         {
-            m_game.hud.SetMode(4);
+            m_game.hud.SetMode(GuiHud.MODE_BONUS);
 
             // Gets the dialogs
             m_dialogsData = GameDemo.settings.GetSpotDialog(GameDemo.indexLevel + 1,/*not active*/-1);
@@ -118,7 +118,7 @@ namespace Game
             }
             if(showBonusLevelDialog)
             {
-                SetState(1);
+                SetState(ST_INTRO_DIALOG);
                 m_currentIndexDialogData = 0;
                 m_game.ShowDialog(m_dialogsData[m_currentIndexDialogData]);
             }
@@ -127,7 +127,7 @@ namespace Game
                 // -1 marks that no dialog is active; state 2 goes straight to play.
                 m_currentIndexDialogData = -1;
 
-                SetState(2);
+                SetState(ST_INTRO_FIGHT);
             }
         }
 
@@ -141,9 +141,9 @@ namespace Game
             m_state = state;
 
             // Notice to tutorial manager that stage's level is done
-            if(m_state == 2)
+            if(m_state == ST_INTRO_FIGHT)
             {
-                m_game.RegisterEventTutorial(6, 0);
+                m_game.RegisterEventTutorial(TutorialManager.EVENT_BONUS_STARTMOVE, 0);
             }
         }
 
@@ -168,11 +168,11 @@ namespace Game
 
                 // Adds the experience earned
                 GameDemo.scoreBonus = ((PlayerBonus) m_player).experienceEarned;
-                Stats.instance.SaveRegister(3, Stats.instance.GetRegister(3,-1) + GameDemo.scoreBonus,-1);
+                Stats.instance.SaveRegister(Stats.REG_UPGRADE_POINTS, Stats.instance.GetRegister(Stats.REG_UPGRADE_POINTS,-1) + GameDemo.scoreBonus,-1);
             }
 
             // Removes the game's scene
-            Gui.GuiGame.instance.RemoveGame("GuiLabScene", 9);
+            Gui.GuiGame.instance.RemoveGame("GuiLabScene", GuiManager.SC_ENDLEVEL);
         }
         
         // ======================================================================
@@ -211,14 +211,14 @@ namespace Game
             
             switch(m_state)
             {
-            case 0:
+            case ST_INIT:
                 OnCutsceneIntroStart();
                 break;
             // State 2 lasts only one frame before play in state 3.
-            case 2:
-                SetState(3);
+            case ST_INTRO_FIGHT:
+                SetState(ST_FIGHTING);
                 break;
-            case 3:
+            case ST_FIGHTING:
                 m_player.Update(dt);
                 
                 // The camera follows by the player's forward speed, not by the player's position.

@@ -13,7 +13,7 @@ namespace Game
 		protected const string ANIM_STAND_SKATE		= "skate_stand";
 		protected const string ANIM_HIT_SKATE			= "skate_hit";
 
-		protected const float BODY_WIDHT = 70;
+		protected const float BODY_WIDTH = 70;
 		protected const float BODY_DEPTH = 200;
 
 		/// <summary>
@@ -59,7 +59,7 @@ namespace Game
 
 			m_blockDisabled = true;
 
-			m_boundsBodyDepth = new UnityEngine.Rect(0f, 0f, BODY_WIDHT, BODY_DEPTH);
+			m_boundsBodyDepth = new UnityEngine.Rect(0f, 0f, BODY_WIDTH, BODY_DEPTH);
 
 			m_sideOffset = 0f;
 
@@ -70,7 +70,7 @@ namespace Game
 			for (int i = m_rails.Length-1; i >= 0; i--) {
 				// Rail centres are spaced 78.666666 apart and shifted by -118, so i=0 gives about
 				// -78.67, i=1 gives 0 and i=2 gives about 78.67; rail 1 is the middle one.
-				m_rails[i] = 78.666666f * (i+0.5f) - 118f;
+				m_rails[i] = LevelBonus.COLUMN_WORLD_WIDTH * (i+0.5f) - 118f;
 			}
 			// Both indices start at 0 and GotoRail(1) sets only the target, so the player slides
 			// from rail 0 toward the middle rail on the first updates.
@@ -116,7 +116,7 @@ namespace Game
 			// Only stand and hit states exist here, so any other state id passed to GotoState has
 			// no skate animation.
 			AddState(ST_STAND, ANIM_STAND_SKATE, ST_NONE, false);
-			AddState(ST_HIT_CENTER, 		ANIM_HIT_SKATE, 1, false);
+			AddState(ST_HIT_CENTER, 		ANIM_HIT_SKATE, ST_STAND, false);
 		}
 
 		/// <summary>
@@ -313,7 +313,7 @@ namespace Game
 				this.z += m_speedZ * dt;
 			}
 
-			// Offsets of 35 and 100 are half of BODY_WIDHT and BODY_DEPTH, which centres the
+			// Offsets of 35 and 100 are half of BODY_WIDTH and BODY_DEPTH, which centres the
 			// 70x200 rect on the position.
 			m_boundsBodyDepth.x = m_position.x - 35f + m_sideOffset;
 			m_boundsBodyDepth.y = m_position.z - 100f;

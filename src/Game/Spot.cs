@@ -189,7 +189,7 @@ namespace Game
 			go=GameObject.Find(MARKER_SPOTS+id+"/"+MARKER_CAMERA);
 			// The camera is spawned at the placeholder's transform before the placeholder is
 			// destroyed below.
-			m_camera=(GameObject)SApplication.Instantiate(CAMERA,go.transform.position,go.transform.rotation);
+			m_camera=SApplication.Instantiate(CAMERA,go.transform.position,go.transform.rotation);
 			m_motionBlur=(Behaviour)m_camera.GetComponent("MotionBlur");
 			if (m_motionBlur!=null) m_motionBlur.enabled=false;
 			m_grayScale=(Behaviour)m_camera.GetComponent("GrayscaleEffect");

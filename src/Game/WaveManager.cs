@@ -12,7 +12,7 @@ namespace Game {
 		public string strId;
 		public float offsetX;
 		public float offsetY;
-		public int id;
+		public int column;
 
 		/// <summary>
 		/// Parses a parameter string; missing keys keep the defaults, and a non-numeric ox or oy
@@ -22,13 +22,13 @@ namespace Game {
 			strId = "";
 			offsetX = 0.0f;
 			offsetY = 0.0f;
-			id = 0;
+			column = 0;
 			
-			Dictionary<string, string> tmp = SCommon.GetParams(data);
+			Dictionary<string, string> parameters = SCommon.GetParams(data);
 			
-			if (tmp.ContainsKey("id")) strId = tmp["id"];
-			if (tmp.ContainsKey("ox")) offsetX = float.Parse(tmp["ox"]); 
-			if (tmp.ContainsKey("oy")) offsetY = float.Parse(tmp["oy"]);
+			if (parameters.ContainsKey("id")) strId = parameters["id"];
+			if (parameters.ContainsKey("ox")) offsetX = float.Parse(parameters["ox"]); 
+			if (parameters.ContainsKey("oy")) offsetY = float.Parse(parameters["oy"]);
 		}		
 	}
 	
@@ -59,7 +59,7 @@ namespace Game {
 					s = table[idColumn].ToString();
 					if(s.Length > 0) {
 						data = new DataWaveField(s);
-						data.id = i;
+						data.column = i;
 						dataFields.Add(data);
 					}
 				}
@@ -155,10 +155,10 @@ namespace Game {
 			}
 		}
 		
-		private void CreateActorsWave(List<DataWaveField> dtField, float pos_z) {
+		private void CreateActorsWave(List<DataWaveField> dtFields, float pos_z) {
 			BonusObject actor;
-			for(int i = 0; i < dtField.Count; i++) {
-				actor = CreateActor(dtField[i], pos_z);
+			for(int i = 0; i < dtFields.Count; i++) {
+				actor = CreateActor(dtFields[i], pos_z);
 				if(actor != null) {
 					m_levelRef.AddActor(actor);
 				}
@@ -178,7 +178,7 @@ namespace Game {
 		
 		private BonusObject CreateActor(DataWaveField dtField, float pos_z) {
 			// Lane centres for ids 0, 1, 2 are about -78.7, 0 and 78.7, before offsetX.
-			float posX = 78.666664f * (dtField.id + 0.5f) - 118.0f + dtField.offsetX;
+			float posX = LevelBonus.COLUMN_WORLD_WIDTH * (dtField.column + 0.5f) - 118.0f + dtField.offsetX;
 			float posY = dtField.offsetY;
 			BonusObjectData bonusData = GameDemo.settings.GetBonusObjectData(dtField.strId);
 			if(bonusData != null) {

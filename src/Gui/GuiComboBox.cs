@@ -244,7 +244,7 @@ namespace Gui
 		}
 		
 		// ==============================
-		private void SinchronizeItemsWithScroll(bool repositionScroll)
+		private void SynchronizeItemsWithScroll(bool repositionScroll)
 		{
 			// Set the scroll bar in the correct position
 			int firstItemIndex = (int)((m_scrollBar.y-m_sbarPositions[0])/(m_sbarPositions[1]-m_sbarPositions[0]) + 0.5f);
@@ -260,7 +260,7 @@ namespace Gui
 		}
 		
 		// ==============================
-		private void SinchronizeScrollWithItems()
+		private void SynchronizeScrollWithItems()
 		{
 			// Set the scroll bar in the correct position
 			m_scrollBar.y = m_sbarPositions[m_firstItemIndex];
@@ -279,11 +279,11 @@ namespace Gui
 			{
 			case "btnUp":
 				DisplaceItemsToUp();
-				SinchronizeScrollWithItems();
+				SynchronizeScrollWithItems();
 				break;
 			case "btnDown":
 				DisplaceItemsToDown();
-				SinchronizeScrollWithItems();
+				SynchronizeScrollWithItems();
 				break;
 			default:
 				// Row buttons carry their row index; adding the first visible index gives the item
@@ -307,7 +307,7 @@ namespace Gui
 				if (Input.GetMouseButtonUp(0))
 				{
 					m_sbarDragged = false;
-					SinchronizeItemsWithScroll(true);
+					SynchronizeItemsWithScroll(true);
 				}
 				else
 				{
@@ -318,8 +318,8 @@ namespace Gui
 					if (yscroll >= m_sbarInitPosition  &&  yscroll < m_sbarEndPosition)
 						m_scrollBar.y = yscroll;
 	
-					// Sinchronize the item indexs with the scrollbar
-					SinchronizeItemsWithScroll(false);
+					// Synchronize the item indexs with the scrollbar
+					SynchronizeItemsWithScroll(false);
 				}
 			}
 			

@@ -34,14 +34,14 @@ namespace Gui
 		
 		public void ShowMessageDialog(MessageData message)
 		{
-			string nameSwf = "";
+			string nameClip = "";
 			if (message.toLeft)
-				nameSwf = "Swf/lru_combatsim_gui.swf:mcGuiPopupsDialogueLeft";
+				nameClip = "Swf/lru_combatsim_gui.swf:mcGuiPopupsDialogueLeft";
 			else
-				nameSwf = "Swf/lru_combatsim_gui.swf:mcGuiPopupsDialogueRight";
+				nameClip = "Swf/lru_combatsim_gui.swf:mcGuiPopupsDialogueRight";
 			
 			// AddPopup drops any previous popup, so only one message is shown at a time.
-			m_game.hud.AddPopup( typeof(GuiPopupDialog), nameSwf, 0, 0, GuiGame.instance.canvasGame );
+			m_game.hud.AddPopup( typeof(GuiPopupDialog), nameClip, 0, 0, GuiGame.instance.canvasGame );
 			(m_game.hud.popup as GuiPopupDialog).SetMessageData(message.character, message.message, message.time, OnPopupDialogCompleted);
 		}
 

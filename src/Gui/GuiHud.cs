@@ -118,7 +118,7 @@ namespace Gui
 			m_playerEnergyBar.visible = !((m_mode & (MODE_GAME|MODE_BONUS)) == 0);
 			
 			GetChild<MovieClip>("mcPlayerFace").visible = !((m_mode & (MODE_GAME|MODE_BONUS)) == 0);
-			// This also hides the perk icon; line 106 then shows it again for game mode.
+			// This also hides the perk icon; the line for it below then shows it again for game mode.
 			ShowPlayerPower(m_mode == MODE_GAME);
 			ShowCountShield(m_mode == MODE_GAME);
 			m_clipFxGlitchBar.visible = m_mode == MODE_GAME;
@@ -268,10 +268,10 @@ namespace Gui
 			// including the default -1, uses the plain name.
 			switch(color)
 			{
-				case 0: name += "_r"; break;
-				case 3: name += "_g"; break;
-				case 2: name += "_b"; break;
-				case 1: name += "_y"; break;
+				case Game.Enemy.RED: name += "_r"; break;
+				case Game.Enemy.GREEN: name += "_g"; break;
+				case Game.Enemy.BLUE: name += "_b"; break;
+				case Game.Enemy.YELLOW: name += "_y"; break;
 			}
 			clip.gotoAndStop(name);
 		}

@@ -47,13 +47,13 @@ internal class GuiLoader : GuiScreen
 			m_streamingInProgress = false;
 			// The statics are copied and cleared before LoadScene so the next loader does not
 			// reuse a stale request.
-			string		_sceneToLoad = sceneToLoad;
-			int			_screeToLoad = screenToLoad;
+			string		nextScene = sceneToLoad;
+			int			nextScreen = screenToLoad;
 			
 			sceneToLoad = "";
 			screenToLoad = 0;
 			
-			GuiManager.instance.LoadScene( _sceneToLoad, _screeToLoad );
+			GuiManager.instance.LoadScene( nextScene, nextScreen );
 		}
 		else
 		{

@@ -55,7 +55,7 @@ namespace Gui
 		}
 
 		private int m_oldScreenWidth = 0;
-		private int m_oldScreenHeigth = 0;
+		private int m_oldScreenHeight = 0;
 		private string m_nextTransitionScene = "";
 		private int m_nextTransitionScreen = -1;
 
@@ -101,7 +101,7 @@ namespace Gui
 			//Init variables
 			m_currentScreen = null;
 			m_oldScreenWidth = 0;
-			m_oldScreenHeigth = 0;
+			m_oldScreenHeight = 0;
 			m_nextTransitionScene = "";
 			m_nextTransitionScreen = -1;
 			m_sceneCamera = null;
@@ -159,11 +159,11 @@ namespace Gui
 			Game.Achievements.Create(Game.GameDemo.settings.achievementsData);
 
 			//Update player skills
-			for(int i = 0; i < 4; ++i)
+			for(int i = 0; i < Game.Player.TYPES; ++i)
 			{
 				// Skill levels are reapplied from the saved stats for 4 players by 5 skills. Stats
 				// must already exist at this point, so Stats.Create has to come first.
-				for(int j = 0; j < 5; ++j)
+				for(int j = 0; j < Game.Player.SKILLS; ++j)
 					Game.PlayerData.UpgradeSkillToLevel(i, j, Game.Stats.instance.GetUpgradeLevel(i, j));
 			}
 			
@@ -221,7 +221,7 @@ namespace Gui
 			//Create clips
 			if(firstScreen != -1)
 			{
-				//Get the stage of the SwiffCheese camera
+				//Get the stage of the uniSWF overlay camera
 				m_stage = MovieClipOverlayCameraBehaviour.instance.stage;
 
 				//Create the screen holder
@@ -429,7 +429,7 @@ namespace Gui
 				strData += "0";
 
 				//Create call
-				m_www = StartSOAPRequest(Game.GameDemo.settings.wsUrl, CreateSOAPRequestEnvelop(Game.GameDemo.settings.wsMessageFormat, strData));
+				m_www = StartSOAPRequest(Game.GameDemo.settings.wsUrl, CreateSOAPRequestEnvelope(Game.GameDemo.settings.wsMessageFormat, strData));
 			}
 		}
 
@@ -501,7 +501,7 @@ namespace Gui
 		#endregion
 
 		#region Web service
-		private string CreateSOAPRequestEnvelop(string format, string strData)
+		private string CreateSOAPRequestEnvelope(string format, string strData)
 		{
 			//Serialize message
 			string[] datas = strData.Split(new char[] { ',' });
@@ -514,8 +514,8 @@ namespace Gui
 			//Error checking
 			if(Game.GameDemo.settings.enableCheats)
 			{
-				SApplication.Warn("GuiManager::CreateSOAPRequestEnvelop() - tag: " + format);
-				SApplication.Warn("GuiManager::CreateSOAPRequestEnvelop() - msgList: " + strData);
+				SApplication.Warn("GuiManager::CreateSOAPRequestEnvelope() - tag: " + format);
+				SApplication.Warn("GuiManager::CreateSOAPRequestEnvelope() - msgList: " + strData);
 			}
 
 			//Add message to SOAP request
@@ -649,7 +649,7 @@ namespace Gui
 			//Check the stage dimensions
 			if(m_currentScreen != null)
 			{
-				if(m_oldScreenWidth != Screen.width || m_oldScreenHeigth != Screen.height)
+				if(m_oldScreenWidth != Screen.width || m_oldScreenHeight != Screen.height)
 				{
 					// The stage is scaled against a 1024x683 design size, so a 2048x1366 window
 					// gives a scale of 2.0 on both axes. The scale is recomputed only when the
@@ -657,7 +657,7 @@ namespace Gui
 					MovieClipOverlayCameraBehaviour.instance.stageScale.x = (Screen.width / 1024.0f);
 					MovieClipOverlayCameraBehaviour.instance.stageScale.y = (Screen.height / 683.0f);
 					m_oldScreenWidth = Screen.width;
-					m_oldScreenHeigth = Screen.height;
+					m_oldScreenHeight = Screen.height;
 				}
 			}
 

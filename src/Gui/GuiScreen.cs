@@ -171,7 +171,7 @@ namespace Gui
 			GuiControl control = null;
 			switch( typeControl )
 			{
-			case "button":
+			case GuiControl.TYPE_BUTTON:
 				control = new GuiButton( m_clip, id );
 				control.OnClick = OnClickControl;
 				control.OnOver = OnOverControl;
@@ -179,15 +179,15 @@ namespace Gui
 				// mid-transition stay disabled.
 				control.eventsEnabled = m_buttonsEventsEnabled;
 				break;
-			case "text":
+			case GuiControl.TYPE_TEXT:
 				control = new GuiText( m_clip, id, textId );
 				break;
-            case "text_2":
+            case GuiControl.TYPE_TEXT_2:
                 // The placeholder child of the target clip is removed before the control fills it.
                 m_clip.getChildByName<MovieClip>(id).removeChildAt(0);
                 control = new GuiText2(m_clip.getChildByName<MovieClip>(id), link, textId);
                 break;
-            case "clip":
+            case GuiControl.TYPE_CLIP:
                 m_clip.getChildByName<MovieClip>(id).removeChildAt(0);
                 control = new GuiClip(m_clip.getChildByName<MovieClip>(id), link);
                 break;
@@ -217,7 +217,7 @@ namespace Gui
 			m_buttonsEventsEnabled = enabled;
 			foreach (var pair in m_controls)
 			{
-				if (pair.Value.type == "button")
+				if (pair.Value.type == GuiControl.TYPE_BUTTON)
 					pair.Value.eventsEnabled = m_buttonsEventsEnabled;
             }
 		}

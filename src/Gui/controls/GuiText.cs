@@ -32,10 +32,10 @@ namespace Gui.controls
 
 
 		//internal use
-		protected string[] m_textPhrases;
+		protected string[] m_textWords;
 		protected string m_originalText;
-		protected int m_indexPhrase;
-		protected int m_indexPhraseCharacter;
+		protected int m_indexWord;
+		protected int m_indexWordCharacter;
 
 
 		//-----------------------------------------------------------
@@ -119,7 +119,7 @@ namespace Gui.controls
 			GuiManager.instance.LocalizeTextField(m_textField, textId, addText);
 			m_textId = textId;
 			// Clears any running blink or typewriter so a plain set wins.
-			m_timerBlink = -1.0f;;
+			m_timerBlink = -1.0f;
 			m_timerWriting = -1.0f;
 
 			if(blink)
@@ -153,9 +153,9 @@ namespace Gui.controls
 			m_originalText = m_textField.text;
 			// Words are split on single spaces; runs of spaces give empty words, which the
 			// typewriter still steps through.
-			m_textPhrases = m_textField.text.Split(' ');
-			m_indexPhrase = 0;
-			m_indexPhraseCharacter = 0;
+			m_textWords = m_textField.text.Split(' ');
+			m_indexWord = 0;
+			m_indexWordCharacter = 0;
 			m_textField.text = "";
 		}
 
@@ -188,13 +188,13 @@ namespace Gui.controls
 					// letter.
 					m_textField.text = "";
 					//print everyick including last phrase till current character
-					for(int i=0; i<m_indexPhrase; i++)
+					for(int i=0; i<m_indexWord; i++)
 					{
-						m_textField.text += m_textPhrases[i] + " ";
+						m_textField.text += m_textWords[i] + " ";
 					}
 
 					//print last phrase
-					m_textField.text += m_textPhrases[m_indexPhrase].Substring(0, Math.Min(m_indexPhraseCharacter+1, m_textPhrases[m_indexPhrase].Length));
+					m_textField.text += m_textWords[m_indexWord].Substring(0, Math.Min(m_indexWordCharacter+1, m_textWords[m_indexWord].Length));
 
 					//blinking?
 					if(m_blinkOn)
@@ -203,16 +203,16 @@ namespace Gui.controls
 					}
 
 					//next character?
-					if(m_indexPhraseCharacter+1 < m_textPhrases[m_indexPhrase].Length)
+					if(m_indexWordCharacter+1 < m_textWords[m_indexWord].Length)
 					{
-						m_indexPhraseCharacter++;
+						m_indexWordCharacter++;
 						m_timerWriting = m_timeCharacter;
 					}
 					//next phrase?
-					else if(m_indexPhrase+1 < m_textPhrases.Length)
+					else if(m_indexWord+1 < m_textWords.Length)
 					{
-						m_indexPhrase++;
-						m_indexPhraseCharacter = 0;
+						m_indexWord++;
+						m_indexWordCharacter = 0;
 						m_timerWriting = m_timeSpace;
 					}
 					//End!

@@ -18,8 +18,8 @@ namespace Gui.transitions
 		private Rect m_screenBounds;
 
 		//Constructors
-		public GuiTransitionFade(float timeMillisecs, CallbackFunction callbackIn, CallbackFunction callbackOut, bool continuos = true,  bool start = true):
-						base(callbackIn, callbackOut, continuos)
+		public GuiTransitionFade(float timeMillisecs, CallbackFunction callbackIn, CallbackFunction callbackOut, bool continuous = true,  bool start = true):
+						base(callbackIn, callbackOut, continuous)
 		{
 			// Alpha change per unit of dt. Example: 500 ms gives 0.002 per ms, so a full fade
 			// takes 500 ms when dt is in milliseconds.
