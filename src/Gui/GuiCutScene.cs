@@ -141,7 +141,7 @@ namespace Gui
 		// Super-impose. Call when last frame
 		protected override void OnLastFrame()
 		{
-			GuiManager.instance.GotoScreen(3);
+			GuiManager.instance.GotoScreen(GuiManager.SC_SELECTCHARACTER);
 		}
 		
 		protected virtual void OnMainFrameScenePanel(GuiCutScenePanel scenePanel)

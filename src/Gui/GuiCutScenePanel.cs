@@ -6,7 +6,7 @@ namespace Gui
 	//! Each code represent the state of a scene
 	public class GuiCutScenePanel
 	{
-		public delegate void CallbackFuction(GuiCutScenePanel scenePanel);
+		public delegate void CallbackFunction(GuiCutScenePanel scenePanel);
 	
 		//! States of panel
 		public const int ST_INIT			= 1;
@@ -23,11 +23,11 @@ namespace Gui
 		//! Clip of panel
 		protected MovieClip m_clip;
 		
-		protected CallbackFuction m_callbackMainFrame;
-		protected CallbackFuction m_callbackEndFrame;
+		protected CallbackFunction m_callbackMainFrame;
+		protected CallbackFunction m_callbackEndFrame;
 		
 		//! Constructor
-		public GuiCutScenePanel(MovieClip clip, int initFrame, int mainFrame, int endFrame, CallbackFuction callbackMainFrame=null, CallbackFuction callbackEndFrame=null)
+		public GuiCutScenePanel(MovieClip clip, int initFrame, int mainFrame, int endFrame, CallbackFunction callbackMainFrame=null, CallbackFunction callbackEndFrame=null)
 		{
 			m_clip = clip;
 			m_initFrame = initFrame;

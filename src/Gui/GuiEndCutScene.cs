@@ -62,7 +62,7 @@ internal class GuiEndCutScene : GuiCutScene
 	protected override void OnLastFrame()
 	{
 		// Screen 11 is entered once the last panel ends.
-		GuiManager.instance.GotoScreen( 11 );
+		GuiManager.instance.GotoScreen( GuiManager.SC_ENDGAME );
 	}
 
 
@@ -70,7 +70,7 @@ internal class GuiEndCutScene : GuiCutScene
 	{
 		// Once the entry camera clip stops, chain the win clip, which plays only once since the
 		// name then differs.
-		if( m_state == 1 && !GuiManager.instance.sceneCamera.animation.isPlaying )
+		if( m_state == ST_INIT && !GuiManager.instance.sceneCamera.animation.isPlaying )
 		{
 			if( GuiManager.instance.sceneCameraAnimation == "enterlevel_lab_cam01" )
 			{

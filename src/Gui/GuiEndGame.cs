@@ -27,7 +27,7 @@ internal class GuiEndGame : GuiScreen
         AddControl("button", "btnHome", "", "");
 		AddControl("button", "btnSubmit", "", "");
 		
-		m_currentTrophiesState = new int[5];
+		m_currentTrophiesState = new int[Game.Achievements.TOTAL_ACHIEVEMENTS];
 		int trophyState = 0;
 
 		// Submission is offered only when registration is enabled and at least one of the five
@@ -43,7 +43,7 @@ internal class GuiEndGame : GuiScreen
 			{
 				// A missing stored key reads as 0, so any nonzero current state counts as a change
 				// on first run.
-				trophyState = Obnotia.Modules.SStorage.LoadInt( "ENDLVL_TROPHY_" + i, 0 );
+				trophyState = Obnotia.Modules.SStorage.LoadInt( GuiEndLevel.KEY_TROPHY_STATE + i, 0 );
 
 				if( m_currentTrophiesState[i] != trophyState )
 				{
@@ -68,7 +68,7 @@ internal class GuiEndGame : GuiScreen
 			GetControl("mcLblSubmit").visible = false;
 		}
 
-		if( Game.Stats.instance.GetRegister( (int)Game.Stats.REG_END_GAME, -1 ) == 1 )
+		if( Game.Stats.instance.GetRegister( Game.Stats.REG_END_GAME, -1 ) == 1 )
 		{
 			mcTextInfo.SetText( "STR_ENDGAME_INFO_1", "", false );
 		}
@@ -76,7 +76,7 @@ internal class GuiEndGame : GuiScreen
 		{
 			bool	allTrophies = true;
 			// Stops early at the first level below Amethyst.
-			for( int i = 4; i >= 0 && allTrophies != false; --i )
+			for( int i = 4; i >= 0 && allTrophies; --i )
 				allTrophies = ( Game.Achievements.instance.GetLevelAchievementEarned( i ) >= 3 );
 
 			mcTextInfo.SetText( (allTrophies) ? "STR_ENDGAME_INFO_3" : "STR_ENDGAME_INFO_2", "", false );
@@ -141,7 +141,7 @@ internal class GuiEndGame : GuiScreen
 			// change again.
 			for( int i = m_currentTrophiesState.Length - 1; i >= 0; --i )
 			{
-				Obnotia.Modules.SStorage.SaveInt( "ENDLVL_TROPHY_" + i, m_currentTrophiesState[i] );
+				Obnotia.Modules.SStorage.SaveInt( GuiEndLevel.KEY_TROPHY_STATE + i, m_currentTrophiesState[i] );
 			}
 
             AddPopup(typeof(GuiPopupSubmitted), "Swf/lru_combatsim_gui.swf:mcGuiPopupsSubmitTrophies" );
@@ -159,23 +159,23 @@ internal class GuiEndGame : GuiScreen
 		else
 		{
 			// State 4 starts the exit; OnLastFrame then returns to the content scene.
-			SetState( 4 );
+			SetState( ST_TRANSITION_END );
 		}
 	}
 
 
 	protected override void OnLastFrame()
 	{
-		GuiManager.instance.LoadScene( "SceneContent", 1 );
+		GuiManager.instance.LoadScene( "SceneContent", GuiManager.SC_MAINMENU );
 	}
 
 	
 	public override void Update( float dt )
 	{
-		if( m_state == 1 && !GuiManager.instance.sceneCamera.animation.isPlaying )
+		if( m_state == ST_INIT && !GuiManager.instance.sceneCamera.animation.isPlaying )
 		{
 			SetVisible( true );
-			SetState( 2 );
+			SetState( ST_TRANSITION_INIT );
 		}
 
 		base.Update( dt );

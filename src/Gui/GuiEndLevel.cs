@@ -46,7 +46,7 @@ internal class GuiEndLevel : GuiScreen
 		GetControl<controls.GuiText>( "mcTextScore_value" ).SetText( "STR_EMPTY", totalPoints );
 		GetControl<controls.GuiText>( "mcTextBonus_value" ).SetText( "STR_EMPTY", bonusPoints );
 		
-		m_currentTrophiesState = new int[5];
+		m_currentTrophiesState = new int[Game.Achievements.TOTAL_ACHIEVEMENTS];
 
 		int trophyState = 0;
 		bool enableSubmit = Game.GameDemo.wsRegisterEnabled;
@@ -124,7 +124,7 @@ internal class GuiEndLevel : GuiScreen
 		case "btnNext":
 		case "btnHome":
 			Game.AudioManager.instance.PlaySound( "snd_lru_interface_next" );
-			SetState( 4 );
+			SetState( ST_TRANSITION_END );
 			break;
 
 		case "btnSubmit":
@@ -152,18 +152,18 @@ internal class GuiEndLevel : GuiScreen
 		// place.
 		if( m_lastControlClicked == "btnNext" )
 		{
-			GuiManager.instance.GotoScreen( 3 );
+			GuiManager.instance.GotoScreen( GuiManager.SC_SELECTCHARACTER );
 		}
 		else if( m_lastControlClicked == "btnHome" )
 		{
-			GuiManager.instance.GotoScreen( 10 );
+			GuiManager.instance.GotoScreen( GuiManager.SC_UPGRADE );
 		}
 	}
 
 	
 	public override void Update( float dt )
 	{
-		if( m_state == 1 && !GuiManager.instance.sceneCamera.animation.isPlaying)
+		if( m_state == ST_INIT && !GuiManager.instance.sceneCamera.animation.isPlaying)
 		{
 			if( GuiManager.instance.sceneCameraAnimation == "enterlevel_lab_cam01" )
 			{
@@ -172,7 +172,7 @@ internal class GuiEndLevel : GuiScreen
 			else if( GuiManager.instance.sceneCameraAnimation == "youwin_lab_cam01" )
 			{
 				SetVisible( true );
-				SetState( 2 );
+				SetState( ST_TRANSITION_INIT );
 			}
 		}
 

@@ -27,7 +27,7 @@ namespace Gui
 			
 			// When register 1 is above zero, play is hidden in favour of new game and continue.
 			// Otherwise only play is offered.
-			if( Game.Stats.instance.GetRegister(1) > 0 )
+			if( Game.Stats.instance.GetRegister(Game.Stats.REG_MAX_LEVEL_PLAYED) > 0 )
 			{
 				GetControl("btnPlay").visible = false;
 				GetControl("mcTextPlay").visible = false;
@@ -114,7 +114,7 @@ namespace Gui
 		
 		public override void OnEndTransitionScene()
 		{
-			SetState(2);
+			SetState(ST_TRANSITION_INIT);
 		}
 		
 		protected override void OnOverControl(GuiControl control)
@@ -138,7 +138,7 @@ namespace Gui
 				}
 				else
 				{
-					SetState(4);
+					SetState(ST_TRANSITION_END);
 				}
 			}
 			else if( control.name == "btnNew" )
@@ -176,7 +176,7 @@ namespace Gui
 			else
 			{
 				ShowCharacters(true);
-				SetState(4);
+				SetState(ST_TRANSITION_END);
 			}
 		}
 		
@@ -193,7 +193,7 @@ namespace Gui
 		protected void OnEndRegister()
 		{
 			ShowCharacters(true);
-			SetState(4);
+			SetState(ST_TRANSITION_END);
 		}
 		
 		/// <summary>
@@ -211,9 +211,9 @@ namespace Gui
 		/// </summary>
 		protected override void OnLastFrame()
 		{
-			int next = 3;
-			if( Game.Stats.instance.GetRegister(1) <= 0 )
-				next = 2;
+			int next = GuiManager.SC_SELECTCHARACTER;
+			if( Game.Stats.instance.GetRegister(Game.Stats.REG_MAX_LEVEL_PLAYED) <= 0 )
+				next = GuiManager.SC_CUTSCENE;
 			
 			GuiManager.instance.LoadScene("GuiLabScene", next);
 		}

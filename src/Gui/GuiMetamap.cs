@@ -29,7 +29,7 @@ namespace Gui
 				AddControl("button", "btnLevel" + i, "", "");
 				// Level i unlocks once register 0 reaches i-1. With register 0 at 1, levels 1 and
 				// 2 are enabled and level 3 is not.
-				GetControl("btnLevel" + i).enabled = ((i - 1) <= Game.Stats.instance.GetRegister(0));
+				GetControl("btnLevel" + i).enabled = ((i - 1) <= Game.Stats.instance.GetRegister(Game.Stats.REG_MAX_LEVEL_REACHED));
 			}
 
 			// Load external logo davenport:
@@ -95,17 +95,17 @@ namespace Gui
 					AudioManager.instance.PlaySound("snd_lru_interface_next");
                     // The level index is read from the clicked button's name in OnLastFrame, not
                     // set here.
-                    m_nextScreen = 6;
+                    m_nextScreen = GuiManager.SC_GAME;
 					SetState(ST_TRANSITION_END);
 					break;
 				case "btnBack":
 					AudioManager.instance.PlaySound("snd_lru_interface_next");
-					m_nextScreen = 3;
+					m_nextScreen = GuiManager.SC_SELECTCHARACTER;
 					SetState(ST_TRANSITION_END);
 					break;
 				case "btnTrophies":
 					AudioManager.instance.PlaySound("snd_lru_interface_next");
-					m_nextScreen = 5;
+					m_nextScreen = GuiManager.SC_TROPHIES;
 					SetState(ST_TRANSITION_END);
 					break;
 				case "btnHome":
@@ -119,13 +119,13 @@ namespace Gui
 
 		protected void OnQuit()
 		{
-			m_nextScreen = 1;
+			m_nextScreen = GuiManager.SC_MAINMENU;
 			SetState(ST_TRANSITION_END);
 		}
 
 		protected override void OnLastFrame()
 		{
-			if (m_nextScreen == 6)
+			if (m_nextScreen == GuiManager.SC_GAME)
             {
 				// This takes the last character of the button name, so "btnLevel3" gives index 2.
 				// It only works for single-digit level numbers.
@@ -135,7 +135,7 @@ namespace Gui
 				GuiManager.instance.PlaySceneCamera("youwin_lab_cam01", 0.8f);	
 				AudioManager.instance.PlaySound("snd_lru_scenario_tube");
             }
-			else if (m_nextScreen == 1)
+			else if (m_nextScreen == GuiManager.SC_MAINMENU)
 			{
 				GuiManager.instance.LoadScene("SceneContent", m_nextScreen);
 			}

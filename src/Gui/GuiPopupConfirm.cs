@@ -36,17 +36,17 @@ namespace Gui
 
 		public override bool HandleKeyboardEvents()
 		{
-			bool isCheck = base.HandleKeyboardEvents();
+			bool handled = base.HandleKeyboardEvents();
 
-			if (!isCheck && m_state == ST_MAINFRAME)
+			if (!handled && m_state == ST_MAINFRAME)
 			{
 				if (UnityEngine.Input.GetKeyDown(UnityEngine.KeyCode.Escape))
 				{
 					OnClickControl(GetControl("btnCancel"));
-					isCheck = true;
+					handled = true;
 				}
 			}
-			return isCheck;
+			return handled;
 		}
 
 		protected override void OnOverControl(controls.GuiControl control)

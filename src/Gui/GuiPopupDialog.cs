@@ -43,9 +43,9 @@ namespace Gui
 			{
 				switch (GameDemo.idPlayer)
 				{
-				case 0: character = CHAR_ADAM; break;
-				case 1: character = CHAR_BREE; break;
-				case 2: character = CHAR_CHASE; break;
+				case Player.ADAM: character = CHAR_ADAM; break;
+				case Player.BREE: character = CHAR_BREE; break;
+				case Player.CHASE: character = CHAR_CHASE; break;
 				default: character = CHAR_LEO; break;
 				}
 				SetMessageData(character, message, time, callbackFunc);
@@ -92,17 +92,17 @@ namespace Gui
 
 		public override bool HandleKeyboardEvents()
 		{
-			bool isCheck = base.HandleKeyboardEvents();
+			bool handled = base.HandleKeyboardEvents();
 			
-			if (!isCheck && m_state == ST_MAINFRAME)
+			if (!handled && m_state == ST_MAINFRAME)
 			{
 				if (UnityEngine.Input.GetKeyDown(UnityEngine.KeyCode.Escape))
 				{
 				SetState(ST_TRANSITION_END);
-				isCheck = true;
+				handled = true;
 				}
 			}
-			return isCheck;
+			return handled;
 		}
 
 		public override void OnPressSkipScreen()

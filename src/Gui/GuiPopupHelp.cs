@@ -24,17 +24,17 @@ namespace Gui
 		
 		public override bool HandleKeyboardEvents()
 		{
-			bool isCheck = base.HandleKeyboardEvents();
+			bool handled = base.HandleKeyboardEvents();
 			
-			if (!isCheck && m_state == ST_MAINFRAME)
+			if (!handled && m_state == ST_MAINFRAME)
 			{
 			if (UnityEngine.Input.GetKeyDown(UnityEngine.KeyCode.Escape))
 				{
 					OnClickControl(GetControl("btnBack"));
-					isCheck = true;
+					handled = true;
 				}
 			}
-			return isCheck;
+			return handled;
 		}
 		
 		public override void OnPressSkipScreen()

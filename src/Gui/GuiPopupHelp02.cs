@@ -24,22 +24,22 @@ namespace Gui
 
 			MovieClip mcHelpSelection =  GetChild<MovieClip>("mcHelpSelection");
 			// The selection panel frame depends on whether Leo is unlocked.
-			mcHelpSelection.gotoAndStop((GameDemo.IsLeoUnlocked() ? "unlock" : "lock"));
+			mcHelpSelection.gotoAndStop(GameDemo.IsLeoUnlocked() ? "unlock" : "lock");
 		}
 		
 		public override bool HandleKeyboardEvents()
 		{
-			bool isCheck = base.HandleKeyboardEvents();
+			bool handled = base.HandleKeyboardEvents();
 			
-			if (!isCheck && m_state == ST_MAINFRAME)
+			if (!handled && m_state == ST_MAINFRAME)
 			{
 			if (UnityEngine.Input.GetKeyDown(UnityEngine.KeyCode.Escape))
 				{
 					OnClickControl(GetControl("btnNext"));
-					isCheck = true;
+					handled = true;
 				}
 			}
-			return isCheck;
+			return handled;
 		}
 		
 		public override void OnPressSkipScreen()

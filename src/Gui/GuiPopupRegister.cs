@@ -75,16 +75,16 @@ namespace Gui
 		
 		public override bool HandleKeyboardEvents()
 		{
-			bool isCheck = base.HandleKeyboardEvents();
+			bool handled = base.HandleKeyboardEvents();
 			
 			// Return and Tab are handled only while the form is in the UPDATE state and the base
 			// class has not used the key.
-			if (isCheck || m_state != ST_MAINFRAME) return isCheck;
+			if (handled || m_state != ST_MAINFRAME) return handled;
 
 			if (UnityEngine.Input.GetKeyDown(UnityEngine.KeyCode.Return))
 			{
 				OnClickControl(GetControl("btnOk"));
-				isCheck = true;
+				handled = true;
 			}
 			else if (UnityEngine.Input.GetKeyDown(UnityEngine.KeyCode.Tab))
 			{
@@ -95,12 +95,12 @@ namespace Gui
 					if (clip.stage.focus.name == m_textName.name)
 					{
 						clip.stage.focus = m_textAge;
-						isCheck = true;
+						handled = true;
 					}
 					else if (clip.stage.focus.name == m_textAge.name)
 					{
 						clip.stage.focus = m_textName;
-						isCheck = true;
+						handled = true;
 					}
 				}
 				else
@@ -108,21 +108,21 @@ namespace Gui
 					if (m_textName.text.Length == 0)
 					{
 						clip.stage.focus = m_textName;
-						isCheck = true;
+						handled = true;
 					}
 					else if (m_textAge.text.Length == 0)
 					{
 						clip.stage.focus = m_textAge;
-						isCheck = true;
+						handled = true;
 					}
 					else
 					{
 						clip.stage.focus = m_textName;
-						isCheck = true;
+						handled = true;
 					}
 				}
 			}
-			return isCheck;
+			return handled;
 		}
 		
 		protected bool ValidateFields()

@@ -96,27 +96,27 @@ namespace Gui
 			{
 			case CODE_LEO:
 				message = "STR_SC_LEO_INFO";
-				Game.GameDemo.OnCheatEnabled(1);
+				Game.GameDemo.OnCheatEnabled(Game.GameDemo.CHEAT_LEO_UNLOCKED);
 				break;
 			case CODE_INVINCIBLE:
 				message = "STR_SC_INVINCIBLE_INFO";
-				Game.GameDemo.OnCheatEnabled(2);
+				Game.GameDemo.OnCheatEnabled(Game.GameDemo.CHEAT_INVINCIBILITY);
 				break;
 			case CODE_SHIELD:
 				message = "STR_SC_SHIELD_INFO";
-				Game.GameDemo.OnCheatEnabled(3);
+				Game.GameDemo.OnCheatEnabled(Game.GameDemo.CHEAT_INFINITE_SHIELD);
 				break;
 			case CODE_GLITCH:
 				message = "STR_SC_GOODGLITCH_INFO";
-				Game.GameDemo.OnCheatEnabled(4);
+				Game.GameDemo.OnCheatEnabled(Game.GameDemo.CHEAT_GOOD_GLITCHES);
 				break;
 			case CODE_STATS:
 				message = "STR_SC_MAXSTATS_INFO";
-				Game.GameDemo.OnCheatEnabled(5);
+				Game.GameDemo.OnCheatEnabled(Game.GameDemo.CHEAT_MAXIMIZE_STATES);
 				break;
 			case CODE_PERK:
 				message = "STR_SC_PERK_INFO";
-				Game.GameDemo.OnCheatEnabled(6);
+				Game.GameDemo.OnCheatEnabled(Game.GameDemo.CHEAT_UNLIMIT_PERKS);
 				break;
 			}
 
@@ -204,7 +204,7 @@ namespace Gui
 				// visibility check keeps the texts from being reset every frame.
 				if( m_textCode.text.Length == 0 )
 				{
-					if( GetControl("btnEnter").visible == true )
+					if( GetControl("btnEnter").visible )
 					{
 						GetControl("btnEnter").visible = false;
 						GetControl("mcLblEnter").visible = false;
@@ -213,7 +213,7 @@ namespace Gui
 						GetControl<GuiText>("mcTxtMessage").SetText("STR_EMPTY", "");
 					}
 				}
-				else if( GetControl("btnEnter").visible == false )
+				else if( !GetControl("btnEnter").visible )
 				{
 					// show buttons
 					GetControl("btnEnter").visible = true;

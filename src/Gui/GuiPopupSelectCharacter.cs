@@ -32,11 +32,11 @@ namespace Gui
 			: base(nameClip)
 		{
 			m_indexCharSelected = INDEX_CHAR_EMPTY;
-			m_btnCharacters = new MovieClip[4] { GetChild<MovieClip>("btnCharAdam"), 
+			m_btnCharacters = new MovieClip[TOTAL_CHARACTERS] { GetChild<MovieClip>("btnCharAdam"), 
 												 GetChild<MovieClip>("btnCharBree"), 
 												 GetChild<MovieClip>("btnCharChase"), 
 												 GetChild<MovieClip>("btnCharLeo") };
-			m_arrowCharacters = new string[4] { "btnArrowAdam",
+			m_arrowCharacters = new string[TOTAL_CHARACTERS] { "btnArrowAdam",
 												"btnArrowBree",
 												"btnArrowChase",
 												"btnArrowLeo" };
@@ -71,16 +71,16 @@ namespace Gui
 			}
 
 			// Health factor scaled to a frame number, e.g. 0.75 shows frame 75 of the energy bar.
-			int healthFactor = (int) (100f * GuiGame.instance.game.GetPlayerHealthFactor(0));
+			int healthFactor = (int) (100f * GuiGame.instance.game.GetPlayerHealthFactor(Game.Player.ADAM));
 			clip.getChildByName<MovieClip>("mcPlayerEnergyBarAdam").gotoAndStop(healthFactor);
 
-			healthFactor = (int) (100f * GuiGame.instance.game.GetPlayerHealthFactor(1));
+			healthFactor = (int) (100f * GuiGame.instance.game.GetPlayerHealthFactor(Game.Player.BREE));
 			clip.getChildByName<MovieClip>("mcPlayerEnergyBarBree").gotoAndStop(healthFactor);
 
-			healthFactor = (int) (100f * GuiGame.instance.game.GetPlayerHealthFactor(2));
+			healthFactor = (int) (100f * GuiGame.instance.game.GetPlayerHealthFactor(Game.Player.CHASE));
 			clip.getChildByName<MovieClip>("mcPlayerEnergyBarChase").gotoAndStop(healthFactor);
 
-			healthFactor = (int) (100f * GuiGame.instance.game.GetPlayerHealthFactor(3));
+			healthFactor = (int) (100f * GuiGame.instance.game.GetPlayerHealthFactor(Game.Player.LEO));
 			clip.getChildByName<MovieClip>("mcPlayerEnergyBarLeo").gotoAndStop(healthFactor);
 
 			SetCharSelected(Game.GameDemo.idPlayer);

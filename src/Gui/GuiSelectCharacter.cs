@@ -65,7 +65,7 @@ namespace Gui {
 			// Starts at -1 so the SetCharSelected call at the end of the constructor never takes
 			// the "same character" early return and never resets a previous button.
 			m_indexCharSelected = -1;
-			MovieClip clip = null;
+			MovieClip collision = null;
 			// A locked fourth hero keeps its button hidden and gets no listeners; Free relies on
 			// this same rule to remove only the listeners that were added.
 			for (int i = TOTAL_CHARACTERS - 1; i >= 0; i--) {
@@ -75,10 +75,10 @@ namespace Gui {
 					continue;
 				}
 				
-				clip = m_btnCharacters[i].getChildByName<MovieClip>("mcCollision");
-				clip.addEventListener(MouseEvent.MOUSE_ENTER, OnCharacterOver);
-				clip.addEventListener(MouseEvent.MOUSE_LEAVE, OnCharacterLeave);
-				clip.addEventListener(MouseEvent.MOUSE_DOWN, OnCharacterSelected);
+				collision = m_btnCharacters[i].getChildByName<MovieClip>("mcCollision");
+				collision.addEventListener(MouseEvent.MOUSE_ENTER, OnCharacterOver);
+				collision.addEventListener(MouseEvent.MOUSE_LEAVE, OnCharacterLeave);
+				collision.addEventListener(MouseEvent.MOUSE_DOWN, OnCharacterSelected);
 				m_btnCharacters[i].gotoAndStop("on");
 			}
 			m_btnLeoLocked = GetChild<MovieClip>("btnCharLeoLocked");
@@ -86,9 +86,9 @@ namespace Gui {
 				m_btnLeoLocked.stop();
 				m_btnLeoLocked.visible = false;
 			} else {
-				clip = m_btnLeoLocked.getChildByName<MovieClip>("mcCollision");
-				clip.addEventListener(MouseEvent.MOUSE_ENTER, OnCharacterOver);
-				clip.addEventListener(MouseEvent.MOUSE_LEAVE, OnCharacterLeave);
+				collision = m_btnLeoLocked.getChildByName<MovieClip>("mcCollision");
+				collision.addEventListener(MouseEvent.MOUSE_ENTER, OnCharacterOver);
+				collision.addEventListener(MouseEvent.MOUSE_LEAVE, OnCharacterLeave);
 			}
 			
 			// controls
@@ -207,27 +207,27 @@ namespace Gui {
 			PlayerData data = PlayerData.GetData(m_indexCharSelected);
 			// Register 3 is compared against the experience needed for the next level of each
 			// skill. The hint shows if any one skill can be raised.
-			int stats = Stats.instance.GetRegister(3, -1);
+			int upgradePoints = Stats.instance.GetRegister(Stats.REG_UPGRADE_POINTS, -1);
 			int totalStats = data.stats.Count;
 			bool flagUpgradeAvailable = false;
 			// at least one skill update
 			// cooldown
-			flagUpgradeAvailable = skills.cooldown + 1 <= totalStats && stats >= data.stats[skills.cooldown].experience;
+			flagUpgradeAvailable = skills.cooldown + 1 <= totalStats && upgradePoints >= data.stats[skills.cooldown].experience;
 			// damage
 			if (!flagUpgradeAvailable) {
-				flagUpgradeAvailable = skills.damage + 1 <= totalStats && stats >= data.stats[skills.damage].experience;
+				flagUpgradeAvailable = skills.damage + 1 <= totalStats && upgradePoints >= data.stats[skills.damage].experience;
 			}
 			// perk
 			if (!flagUpgradeAvailable) {
-				flagUpgradeAvailable = skills.perk + 1 <= totalStats && stats >= data.stats[skills.perk].experience;
+				flagUpgradeAvailable = skills.perk + 1 <= totalStats && upgradePoints >= data.stats[skills.perk].experience;
 			}
 			// shield
 			if (!flagUpgradeAvailable) {
-				flagUpgradeAvailable = skills.shield + 1 <= totalStats && stats >= data.stats[skills.shield].experience;
+				flagUpgradeAvailable = skills.shield + 1 <= totalStats && upgradePoints >= data.stats[skills.shield].experience;
 			}
 			// glitch
 			if (!flagUpgradeAvailable) {
-				flagUpgradeAvailable = skills.glitch + 1 <= totalStats && stats >= data.stats[skills.glitch].experience;
+				flagUpgradeAvailable = skills.glitch + 1 <= totalStats && upgradePoints >= data.stats[skills.glitch].experience;
 			}
 			
 			// The effect is only restarted when its visibility flips, so moving between two heroes
@@ -366,16 +366,16 @@ namespace Gui {
 			int charSelected = -1;
 			switch (m_indexCharSelected) {
 				case INDEX_CHAR_ADAM:
-					charSelected = 0;
+					charSelected = Game.Player.ADAM;
 					break;
 				case INDEX_CHAR_BREE:
-					charSelected = 1;
+					charSelected = Game.Player.BREE;
 					break;
 				case INDEX_CHAR_CHASE:
-					charSelected = 2;
+					charSelected = Game.Player.CHASE;
 					break;
 				case INDEX_CHAR_LEO:
-					charSelected = 3;
+					charSelected = Game.Player.LEO;
 					break;
 			}
 			if (charSelected >= 0) {
@@ -388,30 +388,30 @@ namespace Gui {
 				if (m_animatedSpot != null) {
 					m_animatedSpot.animation.Stop();
 				}
-				m_guiManager.GotoScreen(4);
+				m_guiManager.GotoScreen(GuiManager.SC_METAMAP);
 			} else if (m_lastControlClicked == "btnUpgrade") {
-				m_guiManager.GotoScreen(10);
+				m_guiManager.GotoScreen(GuiManager.SC_UPGRADE);
 			}
 		}
 		
 		public override bool HandleKeyboardEvents() {
-			bool flag = base.HandleKeyboardEvents();
-			if (flag)
+			bool handled = base.HandleKeyboardEvents();
+			if (handled)
 				return true;
 			
 			if (m_state == ST_MAINFRAME && Input.anyKeyDown) {
 				if (Input.GetKeyDown(KeyCode.RightArrow)) {
 					OnClickControl(GetControl("btnRight"));
-					flag = true;
+					handled = true;
 				} else if (Input.GetKeyDown(KeyCode.LeftArrow)) {
 					OnClickControl(GetControl("btnLeft"));
-					flag = true;
+					handled = true;
 				} else if (Input.GetKeyDown(KeyCode.UpArrow)) {
 					OnClickControl(GetControl("btnUpgrade"));
-					flag = true;
+					handled = true;
 				}
 			}
-			return flag;
+			return handled;
 		}
 		
 		public override void Update(float dt) {
@@ -420,7 +420,7 @@ namespace Gui {
 					// camera is not playing
 					if (!m_guiManager.sceneCamera.animation.isPlaying) {
 						SetVisible(true);
-						SetState(2);
+						SetState(ST_TRANSITION_INIT);
 					}
 					break;
 			}
@@ -431,17 +431,17 @@ namespace Gui {
 		}
 		
 		public override void Free() {
-			MovieClip clip = null;
+			MovieClip collision = null;
 			for (int i = TOTAL_CHARACTERS - 1; i >= 0; i--) {
 				if (i == INDEX_CHAR_LEO && !m_isLeoEnabled) {
 					m_btnCharacters[i] = null;
 					continue;
 				}
 				
-				clip = m_btnCharacters[i].getChildByName<MovieClip>("mcCollision");
-				clip.removeEventListener(MouseEvent.MOUSE_ENTER, OnCharacterOver);
-				clip.removeEventListener(MouseEvent.MOUSE_LEAVE, OnCharacterLeave);
-				clip.removeEventListener(MouseEvent.MOUSE_DOWN, OnCharacterSelected);
+				collision = m_btnCharacters[i].getChildByName<MovieClip>("mcCollision");
+				collision.removeEventListener(MouseEvent.MOUSE_ENTER, OnCharacterOver);
+				collision.removeEventListener(MouseEvent.MOUSE_LEAVE, OnCharacterLeave);
+				collision.removeEventListener(MouseEvent.MOUSE_DOWN, OnCharacterSelected);
 				m_btnCharacters[i] = null;
 			}
 			m_btnCharacters = null;
@@ -449,9 +449,9 @@ namespace Gui {
 			// The locked button is visible exactly when it got listeners, so visibility decides
 			// whether they are removed.
 			if (m_btnLeoLocked.visible) {
-				clip = m_btnLeoLocked.getChildByName<MovieClip>("mcCollision");
-				clip.removeEventListener(MouseEvent.MOUSE_ENTER, OnCharacterOver);
-				clip.removeEventListener(MouseEvent.MOUSE_LEAVE, OnCharacterLeave);
+				collision = m_btnLeoLocked.getChildByName<MovieClip>("mcCollision");
+				collision.removeEventListener(MouseEvent.MOUSE_ENTER, OnCharacterOver);
+				collision.removeEventListener(MouseEvent.MOUSE_LEAVE, OnCharacterLeave);
 			}
 			
 			m_tooltipPanel.Free();

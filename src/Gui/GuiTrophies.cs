@@ -108,19 +108,19 @@ namespace Gui {
 		}
 		/* ========================================================================== HANDLE INPUTS ========================================================================== */
 		public override bool HandleKeyboardEvents() {
-			bool flag = base.HandleKeyboardEvents();
-			if (!flag) {
+			bool handled = base.HandleKeyboardEvents();
+			if (!handled) {
 				if (m_state == ST_MAINFRAME && UnityEngine.Input.anyKeyDown) {
 					if (UnityEngine.Input.GetKeyDown(UnityEngine.KeyCode.RightArrow)) {
 						OnClickControl(GetControl("btnRight"));
-						flag = true;
+						handled = true;
 					} else if (UnityEngine.Input.GetKeyDown(UnityEngine.KeyCode.LeftArrow)) {
 						OnClickControl(GetControl("btnLeft"));
-						flag = true;
+						handled = true;
 					}
 				}
 			}
-			return flag;
+			return handled;
 		}
 		/* ========================================================================== EVENTS ========================================================================== */
 		public override void OnPressSkipScreen() {
@@ -167,7 +167,7 @@ namespace Gui {
 		}
 		
 		protected override void OnLastFrame() {
-			Gui.GuiManager.instance.GotoScreen(4);
+			Gui.GuiManager.instance.GotoScreen(GuiManager.SC_METAMAP);
 		}
 		
 		public override void Free() {

@@ -19,15 +19,15 @@ namespace Gui {
 			AddControl("button", "btnHome", "", "");
 			AddControl("button", "btnRetry", "", "");
 			
-			GameObject[] mcs = GameObject.FindGameObjectsWithTag("Player");
+			GameObject[] players = GameObject.FindGameObjectsWithTag("Player");
 			// Every object tagged Player is deactivated. Only the one named "tryagain" is used to
 			// place and scale the preview, which includes the fourth hero only when unlocked.
-			for (int i = mcs.Length - 1; i >= 0; i--) {
-				if (mcs[i].name == "tryagain") {
-					m_character = Obnotia.Core.SApplication.Instantiate(GameDemo.IsLeoUnlocked() ? "player/lru_players_models_ta" : "player/lru_players_models_ta_woleo", mcs[i].transform.position);
-					m_character.transform.localScale = mcs[i].transform.localScale;
+			for (int i = players.Length - 1; i >= 0; i--) {
+				if (players[i].name == "tryagain") {
+					m_character = Obnotia.Core.SApplication.Instantiate(GameDemo.IsLeoUnlocked() ? "player/lru_players_models_ta" : "player/lru_players_models_ta_woleo", players[i].transform.position);
+					m_character.transform.localScale = players[i].transform.localScale;
 				}
-				mcs[i].SetActive(false);
+				players[i].SetActive(false);
 			}
 		}
 		
@@ -69,7 +69,7 @@ namespace Gui {
 		
 		protected override void OnLastFrame() {
 			if (m_lastControlClicked == "btnHome") {
-				Gui.GuiManager.instance.LoadScene("SceneContent", 1);
+				Gui.GuiManager.instance.LoadScene("SceneContent", GuiManager.SC_MAINMENU);
 			} else {
 				// Retry first plays the camera back, and Update state 5 loads the level once it
 				// stops.
@@ -88,15 +88,15 @@ namespace Gui {
 						SetVisible(true);
 						// no longer in scene 3d camera
 						m_isInTransitionCamera = false;
-						SetState(2);
+						SetState(ST_TRANSITION_INIT);
 					}
 					break;
-				case 5:
+				case ST_END:
 					if (m_isInTransitionCamera && !GuiManager.instance.sceneCamera.animation.isPlaying) {
 						m_isInTransitionCamera = false;
 						// Level scenes are numbered from 1 while indexLevel starts at 0. For
 						// example, index 0 loads "Labrats_Lv1".
-						GuiManager.instance.LoadScene("Labrats_Lv" + (GameDemo.indexLevel + 1), 6);
+						GuiManager.instance.LoadScene("Labrats_Lv" + (GameDemo.indexLevel + 1), GuiManager.SC_GAME);
 					}
 					break;
 			}

@@ -12,7 +12,7 @@ namespace Gui
 {
 	/// <summary>
 	/// Upgrade screen for the current hero: purchases change only local copies of points and levels
-	/// until btnNext commits them in OnCompletePruchase.
+	/// until btnNext commits them in OnCompletePurchase.
 	/// </summary>
 	class GuiUpgrade : GuiScreen
 	{
@@ -109,22 +109,22 @@ namespace Gui
 			// leaves spotName empty, so no spot is found and the error below is logged.
 			switch(GameDemo.idPlayer)
 			{
-				case 0:
+				case Player.ADAM:
 					spotName = "adam";
 					m_modelName = MODEL_ADAM;
 					m_modelId = "a";
 				break;
-				case 1:
+				case Player.BREE:
 					spotName = "bree";
 					m_modelName = MODEL_BREE;
 					m_modelId = "b";
 				break;
-				case 2:
+				case Player.CHASE:
 					spotName = "chase";
 					m_modelName = MODEL_CHASE;
 					m_modelId = "c";
 				break;
-				case 3:
+				case Player.LEO:
 					spotName = "leo";
 					m_modelName = MODEL_LEO;
 					m_modelId = "l";
@@ -237,7 +237,7 @@ namespace Gui
 
 			for(int i=4; i>=0; --i)
 			{
-				int cost = GetCurrnetUpgradeCost(i);
+				int cost = GetCurrentUpgradeCost(i);
 				// A cost of -1 means the skill is at maximum level, so its cost text and label are
 				// hidden.
 				if(cost>=0)
@@ -267,7 +267,7 @@ namespace Gui
 				return;
 
 			//Spawn new one
-			UnityEngine.GameObject model = SApplication.Instantiate(m_modelName, m_spotCharacter.transform.position, m_spotCharacter.transform.rotation) as UnityEngine.GameObject;
+			UnityEngine.GameObject model = SApplication.Instantiate(m_modelName, m_spotCharacter.transform.position, m_spotCharacter.transform.rotation);
 
 
 			//player found?
@@ -298,7 +298,7 @@ namespace Gui
 		/// <summary>
 		/// Returns the price of the next level, or -1 once the skill is at maximum.
 		/// </summary>
-		int GetCurrnetUpgradeCost(int skill)
+		int GetCurrentUpgradeCost(int skill)
 		{
 			if(m_currentSkillsLevels[skill] < m_costsPerSkillLevel.Length )
 				return m_costsPerSkillLevel[m_currentSkillsLevels[skill]];
@@ -308,7 +308,7 @@ namespace Gui
 
 		string GetStringUpgradeCost(int skill)
 		{
-			int cost = GetCurrnetUpgradeCost(skill);
+			int cost = GetCurrentUpgradeCost(skill);
 			if(cost>=0)return cost.ToString();
 			else return "";
 		}
@@ -333,7 +333,7 @@ namespace Gui
 				//change screen
 				case "btnBack":
 					AudioManager.instance.PlaySound("snd_lru_interface_resume");
-					SetState(4);
+					SetState(ST_TRANSITION_END);
 					break;
 				case "btnNext":
 					// Purchases made on this screen are committed here; with none, Next just
@@ -345,13 +345,13 @@ namespace Gui
 						// cannot be committed twice.
 						SetButtonsEventsEnabled(false);
 						m_skipScreenEnabled = false;
-						OnCompletePruchase();
+						OnCompletePurchase();
 						m_pendingPurchase = false;
 					}
 					else
 					{
 						AudioManager.instance.PlaySound("snd_lru_interface_resume");
-						SetState(4);
+						SetState(ST_TRANSITION_END);
 					}
 					break;
 
@@ -411,16 +411,16 @@ namespace Gui
 
 		protected override void OnLastFrame()
 		{
-			GuiManager.instance.GotoScreen(3);
+			GuiManager.instance.GotoScreen(GuiManager.SC_SELECTCHARACTER);
 		}
 
 		/// <summary>
 		/// Spends points and raises the local level by one; nothing is saved until
-		/// OnCompletePruchase.
+		/// OnCompletePurchase.
 		/// </summary>
 		private void OnPreBuy(int skill)
 		{
-			int cost = GetCurrnetUpgradeCost(skill);
+			int cost = GetCurrentUpgradeCost(skill);
 			// Maximum level or too few points: the click does nothing.
 			if(cost < 0)	return ;
 			if(m_totalPoints < cost) return;
@@ -450,7 +450,7 @@ namespace Gui
 			UpdateBuyButtons();
 		}
 
-		protected void OnCompletePruchase()
+		protected void OnCompletePurchase()
 		{
 			//savegame		
 			Stats.instance.SaveRegister(Stats.REG_UPGRADE_POINTS, m_totalPoints);
@@ -471,7 +471,7 @@ namespace Gui
 						// this hero.
 						if(m_currentSkillsLevels[i]>= m_playerData.stats.Count)
 						{
-							Achievements.instance.RegisterEvent(5, m_idPlayer);
+							Achievements.instance.RegisterEvent(Achievements.EVENT_MAX_UPGRADE, m_idPlayer);
 						}
 
 					}
@@ -485,7 +485,7 @@ namespace Gui
 			//Effect particles
 			if(m_spotEffect!=null)
 			{
-				UnityEngine.GameObject effect = SApplication.Instantiate("effects/gui_character_lvup") as UnityEngine.GameObject;
+				UnityEngine.GameObject effect = SApplication.Instantiate("effects/gui_character_lvup");
 				effect.transform.parent = m_spotEffect.transform;
 			}
 		}
@@ -497,26 +497,26 @@ namespace Gui
 			switch(m_state)
 			{
 				//Transition in
-				case 1:
+				case ST_INIT:
 					// State 1 waits for the camera move started in OnInit to end, then shows the
 					// screen.
 					if(!GuiManager.instance.sceneCamera.animation.isPlaying)
 					{
 						SetVisible(true);
-						SetState(2);
+						SetState(ST_TRANSITION_INIT);
 					}
 
 				break;
 			
 				//Wait for the confirmation
-				case 3:
+				case ST_MAINFRAME:
 					if(m_clipPopupConfirm.visible)
 					{
 						// State 3 waits for the confirmation popup to reach its last frame, then
 						// leaves.
 						if(m_clipPopupConfirm.currentFrame == m_clipPopupConfirm.totalFrames)
 						{
-							SetState(4);
+							SetState(ST_TRANSITION_END);
 						}
 					}
 					break;		
