@@ -383,16 +383,16 @@ namespace Game
 			{
 				if (Action.IsAttackId(i))
 				{
-					System.Collections.Hashtable obj = (System.Collections.Hashtable)actions[i-1];
-					m_damageTable.Add(i, (float)obj[TAG_DAMAGE]);
-					m_damageCoverTable.Add(i, (float)obj[TAG_DAMAGE_COVER]);
-					m_parryStartTable.Add(i, (float)obj[TAG_PARRY_START]);
-					m_parryEndTable.Add(i, (float)obj[TAG_PARRY_END]);
-					m_hitCenterTable.Add(i, (float)obj[TAG_HIT_CENTER]);
-					m_hitSideTable.Add(i, (float)obj[TAG_HIT_SIDE]);
-					m_dodgeTable.Add(i, (float)obj[TAG_DODGE]);
-					m_startAttackTable.Add(i, (float)obj[TAG_START_ATTACK]);
-					m_endAttackTable.Add(i, (float)obj[TAG_END_ATTACK]);
+					System.Collections.Hashtable actionData = (System.Collections.Hashtable)actions[i-1];
+					m_damageTable.Add(i, (float)actionData[TAG_DAMAGE]);
+					m_damageCoverTable.Add(i, (float)actionData[TAG_DAMAGE_COVER]);
+					m_parryStartTable.Add(i, (float)actionData[TAG_PARRY_START]);
+					m_parryEndTable.Add(i, (float)actionData[TAG_PARRY_END]);
+					m_hitCenterTable.Add(i, (float)actionData[TAG_HIT_CENTER]);
+					m_hitSideTable.Add(i, (float)actionData[TAG_HIT_SIDE]);
+					m_dodgeTable.Add(i, (float)actionData[TAG_DODGE]);
+					m_startAttackTable.Add(i, (float)actionData[TAG_START_ATTACK]);
+					m_endAttackTable.Add(i, (float)actionData[TAG_END_ATTACK]);
 				}
 			}
 		}

@@ -318,11 +318,11 @@ namespace Game
 		/// <summary>
 		/// The index is the data slot of the next tier. The value is used only by the perk branch.
 		/// </summary>
-		private bool CheckRequirement (int index, int comparationField, int value = 0)
+		private bool CheckRequirement (int index, int idAchievement, int value = 0)
 		{
-			bool comparationResult = false;
+			bool requirementMet = false;
 			int counter = 0;
-			switch (comparationField)
+			switch (idAchievement)
 			{
 			case ID_FIGHTING:
 				for (int i = TOTAL_REGISTERS - 1; i >= 0; i--)
@@ -336,22 +336,22 @@ namespace Game
 				{
 					// A scope of 0 needs four of the counted players to meet the threshold. Any
 					// other scope needs just one.
-					comparationResult = (counter >= 4);
+					requirementMet = (counter >= 4);
 				}
 				else
 				{
-					comparationResult = (counter >= 1);
+					requirementMet = (counter >= 1);
 				}
 				break;
 			case ID_GLITCH:
 				// The bronze or silver or gold threshold must hold for both good and bad glitch
 				// counts together.
-				comparationResult =
+				requirementMet =
 					(m_data [index].Compare (m_registers [REG_GOODGLITCHES])
 					&& (m_data [index].Compare (m_registers [REG_BADGLITCHES])));
 				break;
 			case ID_PERK:
-				comparationResult = m_data [index].Compare (value);
+				requirementMet = m_data [index].Compare (value);
 				break;
 			case ID_UPGRADE:
 				for (int i = TOTAL_REGISTERS - 1; i >= 0; i--)
@@ -362,7 +362,7 @@ namespace Game
 					}
 				}
 				// Scope is the number of players that must reach the threshold.
-				comparationResult = (counter >= m_data [index].scope);
+				requirementMet = (counter >= m_data [index].scope);
 				break;
 			case ID_COLLECTING:
 				if (m_data [index].scope > 0)
@@ -374,25 +374,25 @@ namespace Game
 							counter++;
 						}
 					}
-					comparationResult = (counter >= m_data [index].scope);
+					requirementMet = (counter >= m_data [index].scope);
 				}
 				else if (m_data [index].scope == 0)
 				{
 					// A scope of 0 means every level must meet the threshold. A negative scope
 					// never passes.
-					comparationResult = true;
+					requirementMet = true;
 					for (int i = m_levelsBonusRegisters.Length - 1; i >= 0; i--)
 					{
 						if (!m_data [index].Compare (m_levelsBonusRegisters [i]))
 						{
-							comparationResult = false;
+							requirementMet = false;
 							break;
 						}
 					}
 				}
 				break;
 			}
-			return comparationResult;
+			return requirementMet;
 		}
 
 		private bool ValidateIndex (int index)

@@ -208,8 +208,7 @@ namespace Game
 		/// </summary>
 		public void PlaySoundRandomly( params string[] idSounds )
 		{
-			string s = idSounds[ SCommon.GetRandom( 0, idSounds.Length ) ];
-			PlaySound( s );
+			PlaySound( idSounds[ SCommon.GetRandom( 0, idSounds.Length ) ] );
 		}
 
 		/// <summary>
@@ -241,9 +240,9 @@ namespace Game
 			{
 				// Effects are matched by clip name, and the newest matching entry decides the
 				// result.
-				int croID = m_soundManager.sounds.Count;
+				int soundCount = m_soundManager.sounds.Count;
 			
-				for (int index = croID - 1; index >= 0; index--) 
+				for (int index = soundCount - 1; index >= 0; index--) 
 				{
 					if(((SoundBehaivour) m_soundManager.sounds[index]).clip.name == m_dataSounds[idSound].audioClip.name)
 					{
@@ -265,9 +264,9 @@ namespace Game
 			}
 			else if ( m_dataSounds[idSound].audioClip != null )
 			{
-				int croID = m_soundManager.sounds.Count;
+				int soundCount = m_soundManager.sounds.Count;
 				
-				for ( int index = croID - 1; index >= 0; index-- ) 
+				for ( int index = soundCount - 1; index >= 0; index-- ) 
 				{
 					// A looping effect is not cut off. It stops looping and ends after the current
 					// pass. Only the newest match is affected. An unregistered id throws; a
@@ -292,8 +291,8 @@ namespace Game
 				m_soundManager.music.audio.mute = mute;
 			}
 				
-			int croID = m_soundManager.sounds.Count;
-			for ( int index = croID - 1;  index >= 0; index-- ) 
+			int soundCount = m_soundManager.sounds.Count;
+			for ( int index = soundCount - 1;  index >= 0; index-- ) 
 			{
 				( ( SoundBehaivour) m_soundManager.sounds[index] ).audio.mute = mute;
 			}

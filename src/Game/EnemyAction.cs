@@ -93,10 +93,9 @@ namespace Game
 						ToInt(GetTag(action, TAG_COUNTER, id)));
 				else if (id == EnemyActionParser.ACTION_HP)
 				{
-					int minHealth = ToInt(GetTag(action, TAG_MIN_HP, id));
 					// The record's "p" value becomes the host's initial health. It is the base
 					// that the set percentages are scaled against in FindHealthRange.
-					m_host.initialHealth = minHealth;
+					m_host.initialHealth = ToInt(GetTag(action, TAG_MIN_HP, id));
 				}
 				// experience
 				else if (id == EnemyActionParser.ACTION_EXP)

@@ -131,7 +131,7 @@ namespace Game
 		private static string CMP_EQUAL = "equal";
 		public string nameId;
 		public string descriptionId;
-		public string comparation;
+		public string comparison;
 		public int amount;
 		public int scope;
 		public string strKey;
@@ -140,7 +140,7 @@ namespace Game
 		{
 			nameId = SCommon.GetString(table, "n");
 			descriptionId = SCommon.GetString(table, "d");
-			comparation = SCommon.GetString(table, "c");
+			comparison = SCommon.GetString(table, "c");
 			amount = SCommon.GetInt(table, "a");
 			scope = SCommon.GetInt(table, "s");
 			strKey = SCommon.GetString(table, "k");
@@ -150,14 +150,14 @@ namespace Game
 		/// Any comparison string other than the three constants logs an error and never unlocks.
 		/// </summary>
 		public bool Compare(int value) {
-			if (this.comparation == CMP_EQUAL)
+			if (this.comparison == CMP_EQUAL)
 				return value == this.amount; 
-			else if (this.comparation == CMP_LESS_EQUAL)
+			else if (this.comparison == CMP_LESS_EQUAL)
 				return value <= this.amount; 
-			else if (this.comparation == CMP_GREATER_EQUAL)
+			else if (this.comparison == CMP_GREATER_EQUAL)
 				return value >= this.amount;
 			else {
-				SApplication.Error("AchievementData::Compare() - Comparation unknown: '"+this.comparation+"'");
+				SApplication.Error("AchievementData::Compare() - Comparation unknown: '"+this.comparison+"'");
 				return false;
 			}
 		}

@@ -1108,7 +1108,7 @@ namespace Game
             }
             
             // schedule achievement
-            Achievements.instance.RegisterEvent((goodGlitch? Achievements.EVENT_GOOD_GLITCH: Achievements.EVENT_BAD_GLITCH));
+            Achievements.instance.RegisterEvent(goodGlitch? Achievements.EVENT_GOOD_GLITCH: Achievements.EVENT_BAD_GLITCH);
 
             /// Displays message
             ClipEffect efx = m_game.SetClipEffect("Swf/lru_combatsim_gui.swf:mcGuiMessages", GameDemo.CLIP_EFX_RIGHT_BOTTOM, 1, (goodGlitch? null : new ClipEffect.CallbackEffect(OnEndMessageBadGlitch)) );

@@ -60,8 +60,8 @@ namespace Gui
 		}
 
 		/// <summary>
-		/// Returns the index of the exact match, or -1 when none matches; the first entry whose
-		/// text matches wins, so a duplicate code text resolves to the lower index.
+		/// Returns the index of the exact match, or -1 when none matches; the last entry whose
+		/// text matches wins, so a duplicate code text resolves to the higher index.
 		/// </summary>
 		protected int GetIndexCode(string strCode)
 		{
